@@ -1,0 +1,10 @@
+using dwsford.umbraco.ModelsStandard;
+
+namespace Zalrador.Core.Services.Offers
+{
+    public class OfferDto
+    {
+        public promoDto Offer { get; set; }
+        public categoriaDto Category { get; set; }
+    }
+}

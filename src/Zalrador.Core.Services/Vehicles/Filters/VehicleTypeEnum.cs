@@ -1,0 +1,12 @@
+namespace Zalrador.Core.Services.Vehicles
+{
+    public enum VehicleTypeEnum
+    {
+        Auto,
+        Camion,
+        Fuoristrada,
+        VeicoloCommerciale,
+        Moto,
+        EBike
+    }
+}

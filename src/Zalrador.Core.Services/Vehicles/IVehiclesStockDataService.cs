@@ -1,0 +1,9 @@
+using dwsford.umbraco.ModelsStandard;
+
+namespace Zalrador.Core.Services.Vehicles
+{
+    public interface IVehiclesStockDataService
+    {
+        GestioneStock GetStockData();
+    }
+}

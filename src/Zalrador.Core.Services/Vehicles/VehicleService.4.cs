@@ -1,0 +1,199 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Zalrador.Core.Data.Interfaces;
+using Zalrador.Core.Data.Models;
+using Zalrador.Core.Interfaces;
+using Zalrador.Core.Interfaces.Vehicles;
+
+namespace Zalrador.Core.Services.Vehicles
+{
+    public partial class VehicleService : IVehicleService
+    {
+    }
+
+    public class MapPathInfoComparer : IEqualityComparer<MapPathInfo>
+    {
+        public bool Equals(MapPathInfo x, MapPathInfo y)
+        {
+            if (ReferenceEquals(x, null) || ReferenceEquals(y, null))
+                return false;
+
+            return x.OriginalValue.ToLower() == y.OriginalValue.ToLower();
+        }
+
+        public int GetHashCode(MapPathInfo obj)
+        {
+            int hash = 13;
+
+            hash = string.IsNullOrEmpty(obj.OriginalValue) ? (hash * 7) : (hash * 7) + obj.OriginalValue.GetHashCode();
+            hash = string.IsNullOrEmpty(obj.Parent) ? (hash * 7) : (hash * 7) + obj.Parent.GetHashCode();
+            hash = string.IsNullOrEmpty(obj.EncodedValue) ? (hash * 7) : (hash * 7) + obj.EncodedValue.GetHashCode();
+
+            return hash;
+        }
+    }
+
+    public class VehicleServiceMinimalVersion : IVehicleServiceMinimalVersion
+    {
+        private IVehiclesProvider _dataProvider;
+        private IVehiclesImagesProvider _imageProvider;
+
+        public VehicleServiceMinimalVersion(IVehiclesProvider dataProvider, IVehiclesImagesProvider imageProvider)
+        {
+            _dataProvider = dataProvider;
+            _imageProvider = imageProvider;
+        }
+
+        private string _SetCorrectBodyStyle(Vehicle v)
+        {
+            string vehicleType = v.VehicleType.ToUpper().Trim();
+            string vehicleBodyStyleCode = !string.IsNullOrWhiteSpace(v.BodyStyleCode) ? v.BodyStyleCode.ToUpper().Trim() : "";
+            string vehicleBodyStyle = "";
+            int length = !string.IsNullOrWhiteSpace(v.Length) ? Convert.ToInt32(v.Length) : 0;
+
+            if (vehicleType == "M")
+            {
+                vehicleBodyStyle = "Moto";
+                return vehicleBodyStyle;
+            }
+
+            if (vehicleType == "F" && (vehicleBodyStyleCode == "SW" || vehicleBodyStyleCode == "SUV" || vehicleBodyStyleCode == "FUO"))
+            {
+                vehicleBodyStyle = "SUV";
+                return vehicleBodyStyle;
+            }
+
+            if (vehicleBodyStyleCode == "SW")
+            {
+                vehicleBodyStyle = "Wagon";
+                return vehicleBodyStyle;
+            }
+
+            if (vehicleType == "R" && (vehicleBodyStyleCode == "A" || vehicleBodyStyleCode == "PU"))
+            {
+                vehicleBodyStyle = "Pick-up";
+                return vehicleBodyStyle;
+            }
+
+            if (vehicleBodyStyleCode == "SH" || vehicleBodyStyleCode == "M" || vehicleBodyStyleCode == "MPV" || vehicleBodyStyleCode == "P" || vehicleBodyStyleCode == "PC" || vehicleBodyStyleCode == "PS" || vehicleBodyStyleCode == "S")
+            {
+                vehicleBodyStyle = "Furgone";
+                return vehicleBodyStyle;
+            }
+
+            if (vehicleType == "R" && vehicleBodyStyleCode == "MPW")
+            {
+                vehicleBodyStyle = "Furgone";
+                return vehicleBodyStyle;
+            }
+
+            if (vehicleBodyStyleCode == "CC" || vehicleBodyStyleCode == "B2V" && length > 0 && length <= 4100)
+            {
+                vehicleBodyStyle = "City Car";
+                return vehicleBodyStyle;
+            }
+
+            if ((vehicleBodyStyleCode == "B2V" && (length == 0 || length > 4100)) || vehicleBodyStyleCode == "B3V")
+            {
+                vehicleBodyStyle = "Berlina";
+                return vehicleBodyStyle;
+            }
+
+            if (vehicleBodyStyleCode == "C2V" || vehicleBodyStyleCode == "C3V")
+            {
+                vehicleBodyStyle = "Coupé";
+                return vehicleBodyStyle;
+            }
+
+            if (vehicleBodyStyleCode == "A")
+            {
+                vehicleBodyStyle = "Cabriolet";
+                return vehicleBodyStyle;
+            }
+
+            if (vehicleBodyStyleCode == "MPW")
+            {
+                vehicleBodyStyle = "Monovolume";
+                return vehicleBodyStyle;
+            }
+
+            if (vehicleBodyStyleCode == "CRV")
+            {
+                vehicleBodyStyle = "Crossover";
+                return vehicleBodyStyle;
+            }
+
+            vehicleBodyStyle = "Altro";
+            return vehicleBodyStyle;
+        }
+
+        public Vehicle GetVehicle(long uid, int dealerID)
+        {
+            Vehicle v = _dataProvider.GetVehicle(uid);
+            if (v != null)
+            {
+                v.BodyStyle = _SetCorrectBodyStyle(v);
+                IList<VehicleAccessory> allVehicleAccessories = _dataProvider.GetAccessories(v.ID, dealerID, VehicleAccessoryType.All);
+
+                // Accessori STANDARD
+                IList<VehicleAccessoryStandard> allVehicleAccessoriesStd = _dataProvider.GetAccessoriesStandard(v.ID, dealerID);
+                v.StandardAccessories = allVehicleAccessoriesStd.Select(s => s.Description).ToList();
+
+                // Accessori LIBERI
+                v.FreeAccessories = allVehicleAccessories.Where(va => va.Type.Trim().ToUpper() == "L")
+                                                         .Select(s => s.Description).ToList();
+
+                // Accessori OPZIONALI
+                v.OptionalAccessories = allVehicleAccessories.Where(va => va.Type.Trim().ToUpper() == "O")
+                                                             .Select(s => s.Description).ToList();
+
+                // Nuovi Accessori LIBERI
+                v.FreeAccessoriesEx = allVehicleAccessories.Where(va => va.Type.Trim().ToUpper() == "L")
+                                                           .ToList();
+
+                // Nuovi Accessori OPZIONALI
+                v.OptionalAccessoriesEx = allVehicleAccessories.Where(va => va.Type.Trim().ToUpper() == "O")
+                                                               .ToList();
+
+            }
+
+            return v;
+        }
+
+        public Vehicle GetVehicleSold(long uid, int dealerID)
+        {
+            Vehicle v = _dataProvider.GetVehicleSold(uid);
+            if (v != null)
+            {
+                v.BodyStyle = _SetCorrectBodyStyle(v);
+                v.ImagesCount = _imageProvider.GetVehicleImagesCount(uid);
+
+                IList<VehicleAccessory> allVehicleAccessories = _dataProvider.GetAccessories(v.ID, dealerID, VehicleAccessoryType.All);
+
+                // Accessori STANDARD
+                IList<VehicleAccessoryStandard> allVehicleAccessoriesStd = _dataProvider.GetAccessoriesStandard(v.ID, dealerID);
+                v.StandardAccessories = allVehicleAccessoriesStd.Select(s => s.Description).ToList();
+
+                // Accessori LIBERI
+                v.FreeAccessories = allVehicleAccessories.Where(va => va.Type.Trim().ToUpper() == "L")
+                                                         .Select(s => s.Description).ToList();
+
+                // Accessori OPZIONALI
+                v.OptionalAccessories = allVehicleAccessories.Where(va => va.Type.Trim().ToUpper() == "O")
+                                                             .Select(s => s.Description).ToList();
+
+                // Nuovi Accessori LIBERI
+                v.FreeAccessoriesEx = allVehicleAccessories.Where(va => va.Type.Trim().ToUpper() == "L")
+                                                           .ToList();
+
+                // Nuovi Accessori OPZIONALI
+                v.OptionalAccessoriesEx = allVehicleAccessories.Where(va => va.Type.Trim().ToUpper() == "O")
+                                                               .ToList();
+
+            }
+
+            return v;
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Zalrador.Core.Services.CacheService
+{
+    public interface ICacheUpdateServiceFactory
+    {
+        public CacheUpdateService CreateService();
+    }
+
+
+}

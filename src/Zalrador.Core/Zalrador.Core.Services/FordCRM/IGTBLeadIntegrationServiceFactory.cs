@@ -1,0 +1,7 @@
+namespace Zalrador.Core.Services.FordCRM
+{
+    public interface IGTBLeadIntegrationServiceFactory
+    {
+        ELVEDORLeadIntegrationService CreateService(bool withLocalContext = false);
+    }
+}

@@ -1,0 +1,7 @@
+namespace Zalrador.Core.Services.Utils
+{
+    public interface IHostingEnvironmentService
+    {
+        string EnvironmentName { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+using dratatro.umbraco.ModelsStandard.Team;
+
+namespace Zalrador.Core.Services.Offices
+{
+    public interface IMotorCycleTeamService
+    {
+        TeamDto GetTeams();
+    }
+}
