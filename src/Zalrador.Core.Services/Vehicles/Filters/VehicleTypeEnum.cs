@@ -7,6 +7,12 @@ namespace Zalrador.Core.Services.Vehicles
         Fuoristrada,
         VeicoloCommerciale,
         Moto,
-        EBike
+        EBike,
+        Automobile = Auto,
+        Commercial = Camion,
+        Truck = Fuoristrada,
+        Trailer = VeicoloCommerciale,
+        Motorcycle = Moto,
+        ReadyPy = EBike
     }
 }

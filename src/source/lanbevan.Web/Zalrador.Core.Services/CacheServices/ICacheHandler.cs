@@ -1,3 +1,5 @@
+using Microsoft.Extensions.Caching.Memory;
+
 namespace Zalrador.Core.Services.CacheService
 {
     /// <summary>
@@ -9,6 +11,8 @@ namespace Zalrador.Core.Services.CacheService
 
 
         T Set<T>(string key, T data);
+
+        T Set<T>(string key, T data, MemoryCacheEntryOptions memoryCacheEntryOptions);
 
         bool IsStaleCache(string context, string id);
 

@@ -1,0 +1,7 @@
+namespace lanbevan.umbraco.ModelsStandard
+{
+    public class gammaDto
+    {
+        public string categoriaModello { get; set; }
+    }
+}
