@@ -18,5 +18,15 @@ namespace Zalrador.Core.Services
                 (IOptions<DataProvidersOptions>)Instance.GetService(typeof(IOptions<DataProvidersOptions>)),
                 new ImagesDbContextFactory().CreateDbContext(null)), imageServiceOptions).VehicleUrlImage(vehicle.UID, order, version);
         }
+        public static string VehicleImageSizeAsString(this Vehicle vehicle, int order, ImageSizeVersions version)
+        {
+            var imageServiceOptions = (IOptions<ImageServiceOptions>)Instance.GetService(typeof(IOptions<ImageServiceOptions>));
+            using (var context = new ImagesDbContextFactory().CreateDbContext(null))
+            {
+                return new VehicleImageService(new VehiclesImagesProvider(
+                    (IOptions<DataProvidersOptions>)Instance.GetService(typeof(IOptions<DataProvidersOptions>)),
+                    context), imageServiceOptions).VehicleImageSizeAsString(vehicle.UID, order, version);
+            }
+        }
     }
 }

@@ -3,15 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using Zalrador.Core.Data.Interfaces;
 using Zalrador.Core.Data.Models;
-using Zalrador.Core.Interfaces;
-using Zalrador.Core.Interfaces.Vehicles;
 
 namespace Zalrador.Core.Services.Vehicles
 {
-    public partial class VehicleService : IVehicleService
-    {
-    }
-
     public class MapPathInfoComparer : IEqualityComparer<MapPathInfo>
     {
         public bool Equals(MapPathInfo x, MapPathInfo y)

@@ -68,6 +68,8 @@ namespace Zalrador.Core.Services.Vehicles
         public bool haslesaphotos { get; set; }
         public bool haslesavideos { get; set; }
         public string campoLibero { get; set; }
+        public double? minprice { get; set; }
+        public bool isvatexcluded { get; set; }
 
         #region readonly props
         public List<int> statuscodeList { get; set; } = new List<int>() { 0, 2, 4 };
@@ -188,6 +190,10 @@ namespace Zalrador.Core.Services.Vehicles
                 result.minyearrange = this.minyearrange;
                 result.maxyearrange = this.maxyearrange;
                 result.campoLibero = this.campoLibero;
+                result.minprice = this.minprice;
+                result.isvatexcluded = this.isvatexcluded;
+                result.ContoVendita = this.ContoVendita;
+                result.fordprotect = this.fordprotect;
             }
 
             return result;

@@ -9,7 +9,19 @@ namespace Zalrador.Core.Services.Vehicles
         ModelUp = 4,
         ModelDown = 5,
         LastUpdateUp = 6,
-        LastUpdateDown = 7
+        LastUpdateDown = 7,
+        PriceAsc = PriceUp,
+        PriceDesc = PriceDown,
+        KmAsc = KmUp,
+        KmDesc = KmDown,
+        Alfabetic = ModelUp,
+        AlfabeticDesc = ModelDown,
+        LastUpdateAsc = LastUpdateUp,
+        LastUpdateDesc = LastUpdateDown,
+        BrandModelAsc = ModelUp,
+        BrandModelDesc = ModelDown,
+        Latest = LastUpdateUp,
+        LatestDesc = LastUpdateDown
     }
 
     public enum OrderExtendedType
@@ -17,6 +29,10 @@ namespace Zalrador.Core.Services.Vehicles
         nothing = 0,
         all = 1,
         imageFirst = 2,
-        priceFirst = 3
+        priceFirst = 3,
+        NoExtend = nothing,
+        DoNotHavePriceMapIsFirstWithImage = all,
+        ImageIsFirst = imageFirst,
+        PriceMapIsFirst = priceFirst
     }
 }

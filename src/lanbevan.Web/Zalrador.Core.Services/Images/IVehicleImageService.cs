@@ -22,6 +22,7 @@ namespace Zalrador.Core.Services.Images
         Large = 1,
         Medium = 2,
         Small = 3,
-        XSmall = 4
+        XSmall = 4,
+        Gallery = Large
     }
 }

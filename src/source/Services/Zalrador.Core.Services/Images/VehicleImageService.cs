@@ -1,3 +1,6 @@
+using System;
+using System.Linq;
+using System.Security.Cryptography;
 using Microsoft.Extensions.Options;
 using Zalrador.Core.Data.Interfaces;
 using Zalrador.Core.Data.Models;
@@ -11,6 +14,27 @@ namespace Zalrador.Core.Services.Images {
             _dataProvider = dataProvider;
             _imageServiceOptions = options.Value;
         }        
+        public void VehicleImageStore(long IDVehicle, int IDDealer, string Name, int Order, byte[] Image) {
+            var handler = new ImageSharpImageHandler(_imageServiceOptions);
+            foreach (var version in Enum.GetValues(typeof(ImageSizeVersions)).Cast<ImageSizeVersions>().Distinct()) {
+                var info = handler.CloneImageVersion(Image, version);
+                _dataProvider.StoreVehicleImage(new VehicleImageRecord() {
+                    IDVehicle = IDVehicle,
+                    IDDealer = IDDealer,
+                    ImageName = Name,
+                    ImageOrder = Order,
+                    ImageSizeVersion = (short)version,
+                    ImageHash = Convert.ToHexString(SHA256.HashData(info.Image)),
+                    ImageHashAlg = "SHA256",
+                    MimeType = SixLabors.ImageSharp.Image.DetectFormat(info.Image)?.DefaultMimeType ?? "image/jpeg",
+                    LastUpdate = DateTime.Now,
+                    Width = info.Width,
+                    Height = info.Height,
+                    SizeKB = (info.Image.Length + 1023) / 1024,
+                    ImageData = info.Image
+                });
+            }
+        }
         public void VehicleImagesDeleteAll(long IDVehicle) {
             _dataProvider.DeleteAllVehicleImages(IDVehicle);
         }

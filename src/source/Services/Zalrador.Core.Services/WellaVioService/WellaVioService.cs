@@ -4,6 +4,7 @@ using System.Net.Http;
 using System.Xml.Serialization;
 using Zalrador.Core.Data.WellaVioModels;
 using RestSharp;
+using Microsoft.Extensions.Options;
 
 namespace Zalrador.Core.Services.WellaVioService
 {
@@ -11,6 +12,14 @@ namespace Zalrador.Core.Services.WellaVioService
     {
         private const string URL_RATE = "https://creditpower.it/CreditPower/soap/wellaviostockdurate.wsdl";
         private const string URL_FINANZIAMENTO = "https://creditpower.it/CreditPower/soap/wellaviostock.wsdl";
+        private readonly string _urlRate;
+        private readonly string _urlFinanziamento;
+
+        public WellaVioService(IOptions<WellaVioServiceOptions> options = null)
+        {
+            _urlRate = options?.Value?.UrlRate ?? URL_RATE;
+            _urlFinanziamento = options?.Value?.UrlFinanziamento ?? URL_FINANZIAMENTO;
+        }
 
         public WellaVioRateResponse GetRateDisponibili(WellaVioRateRequest request)
         {
@@ -25,7 +34,7 @@ namespace Zalrador.Core.Services.WellaVioService
                 {
                     Timeout = TimeSpan.FromSeconds(3)
                 });
-                var rqst = new RestRequest(URL_RATE, Method.Post);
+                var rqst = new RestRequest(_urlRate, Method.Post);
                 rqst.AddHeader("Content-Type", "text/xml");
                 rqst.AddParameter("text/xml", xml, ParameterType.RequestBody);
 
@@ -61,7 +70,7 @@ namespace Zalrador.Core.Services.WellaVioService
                 {
                     Timeout = TimeSpan.FromSeconds(3)
                 });
-                var rqst = new RestRequest(URL_FINANZIAMENTO, Method.Post);
+                var rqst = new RestRequest(_urlFinanziamento, Method.Post);
                 rqst.AddHeader("Content-Type", "text/xml");
                 rqst.AddParameter("text/xml", xml, ParameterType.RequestBody);
 

@@ -19,25 +19,4 @@ namespace Zalrador.Core.Services.Vehicles
         string QueryStringParametersToString(System.Collections.Specialized.NameValueCollection query, string onlyForKey = "");
         Dictionary<string, MapPathInfo> GetPathSegmentsMap();
     }
-
-    public enum FilterKeys
-    {
-        ClasseVeicoli = 0,
-        Tipologia = 1,
-        Marca = 2,
-        Modello = 3,
-        Carrozzeria = 4,
-        Alimentazione = 5,
-        Trasmissione = 6,
-        Anno = 7,
-        Km = 8,
-        Prezzo = 9,
-        NeoPatentati = 10,
-        FordApproved = 11,
-        Dwa = 12,
-        Psp = 13,
-        Colore = 14,
-
-
-    }
 }

@@ -10,3 +10,16 @@ namespace Zalrador.Core.Services.WellaVioService
         public double importoAnticipo { get; set; }
     }
 }
+
+namespace Zalrador.Core.Services.WellaVioService
+{
+    /// <summary>
+    /// The addresses of the WellaVio calls; unset, the service uses the creditpower.it ones.
+    /// </summary>
+    public class WellaVioServiceOptions
+    {
+        public string UrlRate { get; set; }
+
+        public string UrlFinanziamento { get; set; }
+    }
+}
