@@ -1,4 +1,4 @@
-using dwsford.umbraco.ModelsStandard;
+using lanbevan.umbraco.ModelsStandard;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using Newtonsoft.Json;

@@ -183,6 +183,8 @@ namespace Zalrador.Core.Services.Offices
         public OfficeInfos GetOfficeInfos(int id)
         {
             OfficeInfos infos;
+            GetOffices();
+            GetAllOfficeInfos();
 
             if (_officeInfos.TryGetValue(id, out infos))
             {
@@ -199,6 +201,8 @@ namespace Zalrador.Core.Services.Offices
         }
         public int GetOfficeInfosCount(OfficeType officeType)
         {
+            GetOffices();
+            GetAllOfficeInfos();
             return _officeInfos.Count(o => o.Value.Type == officeType);
         }
         private Dictionary<int, OfficeInfos> GetAllOfficeInfos()

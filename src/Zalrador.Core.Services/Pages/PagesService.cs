@@ -1,5 +1,5 @@
 using System;
-using dwsford.umbraco.ModelsStandard;
+using lanbevan.umbraco.ModelsStandard;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using Newtonsoft.Json;

@@ -8,7 +8,7 @@ using Microsoft.Extensions.Caching.Memory;
 using Zalrador.Core.Interfaces.Content;
 using Zalrador.Core.Interfaces.Common;
 using Microsoft.Extensions.Primitives;
-using dwsford.umbraco.ModelsStandard;
+using lanbevan.umbraco.ModelsStandard;
 
 namespace Zalrador.Core.Services.Vehicles
 {

@@ -1,4 +1,4 @@
-using dwsford.umbraco.ModelsStandard;
+using lanbevan.umbraco.ModelsStandard;
 
 namespace Zalrador.Core.Services.Offers
 {

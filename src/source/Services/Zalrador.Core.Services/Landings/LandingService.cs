@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using dwsford.umbraco.ModelsStandard;
+using lanbevan.umbraco.ModelsStandard;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using Newtonsoft.Json;

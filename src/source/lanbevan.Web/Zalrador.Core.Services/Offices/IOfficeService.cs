@@ -50,6 +50,11 @@ namespace Zalrador.Core.Services.Offices
         Rivenditore = 1,
         Officina = 2,
         Carrozzeria = 3,
-        Quicklane = 4
+        Quicklane = 4,
+        General = Tutti,
+        Dealership = Rivenditore,
+        Workshop = Officina,
+        Bodyshop = Carrozzeria,
+        Quickshop = Quicklane
     }
 }
