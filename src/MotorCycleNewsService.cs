@@ -1,4 +1,4 @@
-using dwstriumph.umbraco.ModelsStandard.News;
+using dratatro.umbraco.ModelsStandard.News;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using Newtonsoft.Json;

@@ -1,4 +1,4 @@
-using dwstriumph.umbraco.ModelsStandard.Promozioni;
+using dratatro.umbraco.ModelsStandard.Promozioni;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using Newtonsoft.Json;

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using dwstriumph.umbraco.ModelsStandard.Sedi;
+using dratatro.umbraco.ModelsStandard.Sedi;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using Newtonsoft.Json;

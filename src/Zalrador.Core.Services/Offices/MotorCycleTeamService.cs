@@ -1,4 +1,4 @@
-using dwstriumph.umbraco.ModelsStandard.Team;
+using dratatro.umbraco.ModelsStandard.Team;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using Newtonsoft.Json;

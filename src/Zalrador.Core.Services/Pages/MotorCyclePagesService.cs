@@ -3,7 +3,7 @@ using Zalrador.Core.Services.CacheService;
 using Zalrador.Core.Services.Http;
 using Zalrador.Core.Services.MultiTenancy;
 using System;
-using dwstriumph.umbraco.ModelsStandard.Chi_siamo;
+using dratatro.umbraco.ModelsStandard.Chi_siamo;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using Newtonsoft.Json;

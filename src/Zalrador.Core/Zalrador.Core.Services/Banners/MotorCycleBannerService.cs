@@ -1,4 +1,4 @@
-using dwstriumph.umbraco.ModelsStandard.Banner;
+using dratatro.umbraco.ModelsStandard.Banner;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using Newtonsoft.Json;

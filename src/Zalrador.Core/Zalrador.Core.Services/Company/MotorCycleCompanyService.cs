@@ -1,4 +1,4 @@
-using dwstriumph.umbraco.ModelsStandard.Azienda;
+using dratatro.umbraco.ModelsStandard.Azienda;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using Newtonsoft.Json;

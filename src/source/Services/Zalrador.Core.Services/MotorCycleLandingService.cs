@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
-using dwstriumph.umbraco.ModelsStandard.Landing;
-using dwstriumph.umbraco.ModelsStandard.Generic;
+using dratatro.umbraco.ModelsStandard.Landing;
+using dratatro.umbraco.ModelsStandard.Generic;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using Newtonsoft.Json;

@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using dwstriumph.umbraco.ModelsStandard.Gamma;
-using dwstriumph.umbraco.ModelsStandard.Promozioni;
+using dratatro.umbraco.ModelsStandard.Gamma;
+using dratatro.umbraco.ModelsStandard.Promozioni;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using Newtonsoft.Json;

@@ -1,0 +1,6 @@
+namespace dratatro.umbraco.ModelsStandard.Chi_siamo
+{
+    public class ChiSiamoDto
+    {
+    }
+}

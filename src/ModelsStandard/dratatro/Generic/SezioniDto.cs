@@ -1,0 +1,6 @@
+namespace dratatro.umbraco.ModelsStandard.Generic
+{
+    public class SezioniDto
+    {
+    }
+}
