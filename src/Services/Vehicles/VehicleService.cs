@@ -1,11 +1,6 @@
 using Microsoft.Extensions.Logging;
 using Zalrador.Core.Data.Models;
-using Zalrador.Core.Interfaces.Api;
-using Zalrador.Core.Interfaces.Services;
-using Zalrador.Core.Services.Cache;
 using Zalrador.Core.Services.Financial;
-using Zalrador.Core.Services.Lead;
-using Zalrador.Core.Services.PaymentFormula;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -32,7 +27,7 @@ namespace Zalrador.Core.Services.Vehicles
             List<Vehicle> allVehicles = this.GetAllVehicles(true, false, filterStockWithDealerPolicies, false);
             List<Vehicle> allMotorCycles = this.GetAllVehicles(true, false, filterStockWithDealerPolicies, true);
             allStockVehicles = this.GetStockFilteredDTO(this._filtersBaseDTO, filterStockWithDealerPolicies, false, null, false, onlyMotorCycles, false);
-            if (applyScarcity || VehicleService.APPLY_SCARCITY_FALLBACK_RULE)
+            if (applyScarcity || this.APPLY_SCARCITY_FALLBACK_RULE)
                 allStockVehicles = this.ApplyScarcity(allStockVehicles, "priceup");
             if (filters == null)
                 filters = new FiltersDTO();
@@ -49,7 +44,7 @@ namespace Zalrador.Core.Services.Vehicles
                 Name = s.Key,
                 Code = "0",
                 Count = s.Count()
-            }).OrderBy(o => VehicleService.orderBodyStyle.IndexOf(o.Name.ToLower())).ToList();
+            }).OrderBy(o => this.orderBodyStyle.IndexOf(o.Name.ToLower())).ToList();
             filtersDto = filters.Copy().ClearProperty("fuel");
             stockSummaryDto.FuelsSummary = this.GetStockFilteredDTO(filtersDto, filterStockWithDealerPolicies, separatesVehiclesFromVic, financialParams, false, onlyMotorCycles, applyScarcity).GroupBy(g => g.Fuel).Select(s => new VehiclePropertySummaryDTO
             {

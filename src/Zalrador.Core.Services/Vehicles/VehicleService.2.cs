@@ -1,21 +1,9 @@
-using Select.HtmlToPdf;
-using Zalrador.Core.Data.Helpers;
 using Zalrador.Core.Data.Models;
-using Zalrador.Core.Data.Models.Defaults;
-using Zalrador.Core.Data.Models.Lists;
-using Zalrador.Core.Data.Models.Umbraco;
-using Zalrador.Core.Data.Models.Umbraco.CalculatorResults;
-using Zalrador.Core.Data.Services.Vehicles;
-using Zalrador.Core.Services.Facades;
-using Zalrador.Core.Interfaces.Vehicles;
-using Zalrador.Core.Services.Facades.MailMergeFacadeRules.MailMergeAppointmentActions;
 using System;
 using System.Collections.Generic;
 using System.Drawing.Imaging;
 using System.Linq;
-using static Zalrador.Core.Data.Services.Vehicles.VehicleService;
 using Microsoft.Extensions.Caching.Memory;
-using HtmlToPdf = Select.HtmlToPdf.HtmlToPdf;
 
 namespace Zalrador.Core.Services.Vehicles;
 
@@ -25,7 +13,7 @@ public partial class VehicleService : IVehicleService
     {
         List<Vehicle> result = null;
 
-        List<Vehicle> vehiclesList = this.GetAllVehicles(withDiscount: true, filterFranchisingVehicles: false, filterStockWithDealerPolicies, onlyMotorCyclesList: onlyMotorCycles);
+        List<Vehicle> vehiclesList = this.GetAllVehicles(true, false, filterStockWithDealerPolicies, onlyMotorCycles);
         vehiclesList = vehiclesList.Where(v => v.Brand != "n.d." && v.ImagesCount > 0).ToList(); // hides vehicles without images
 
         if (applyScarcicty || this.APPLY_SCARCITY_FALLBACK_RULE) vehiclesList = this.ApplyScarcity(vehiclesList, "priceup");

@@ -395,25 +395,10 @@ namespace Zalrador.Core.Services.Vehicles
 			var cacheKeys = new List<string>();
 			try
 			{
-				var Memcache = _Cache;
-				var field = typeof(Microsoft.Extensions.Caching.Memory.MemoryCache).GetProperty("EntriesCollection", BindingFlags.NonPublic | BindingFlags.Instance);
-				var collection = field.GetValue(Memcache) as System.Collections.ICollection;
-				if (collection != null)
+				var Memcache = _Cache as CacheHttpServices;
+				if (Memcache != null)
 				{
-					foreach (var item in collection)
-					{
-						try
-						{
-							var methodInfo = item.GetType().GetProperty("Key");
-							var val = methodInfo?.GetValue(item);
-							if (val != null)
-							{
-								cacheKeys.Add(val.ToString());
-							}
-						}
-						catch { }
-						
-					}
+					cacheKeys = Memcache.GetAllKeys();
 				}
 			}
 			catch { }

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
  
 using Zalrador.Core.Data.Models;
-using Zalrador.Core.Interfaces.Vehicles;
 
 namespace Zalrador.Core.Services.Vehicles {
     public partial class VehicleService : IVehicleService {

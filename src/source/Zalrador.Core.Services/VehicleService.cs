@@ -3,10 +3,7 @@ using Zalrador.Core.Data.Models;
 using System.Collections.Generic;
 using System.Linq;
 using Zalrador.Core.Data.Interfaces;
-using Zalrador.Core.Interfaces.Options;
 using Microsoft.Extensions.Caching.Memory;
-using Zalrador.Core.Interfaces.Content;
-using Zalrador.Core.Interfaces.Common;
 using Microsoft.Extensions.Primitives;
 using lanbevan.umbraco.ModelsStandard;
 

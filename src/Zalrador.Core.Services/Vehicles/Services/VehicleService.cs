@@ -1,34 +1,14 @@
 using Zalrador.Core.Data.Interfaces;
 using Zalrador.Core.Data.Models;
-using Zalrador.Core.Interfaces.DTO.LegacyAPI;
-using Zalrador.Core.Interfaces.Services.Events;
-using Zalrador.Core.Interfaces.ViewModels.Pages.CarList;
-using Zalrador.Core.Interfaces.ViewModels.Pages.HomePage;
-using Zalrador.Core.Interfaces.ViewModels.Pages.PrivateServices.MOT;
-using Zalrador.Core.Interfaces.ViewModels.Pages.PrivateServices.MySpaceOws;
-using Zalrador.Core.Interfaces.ViewModels.Pages.ProductPage;
-using Zalrador.Core.Interfaces.ViewModels.Pages.ProductPage.FinancialForm;
-using Zalrador.Core.Interfaces.ViewModels.Pages.ProductPage.MakeAnOffer;
-using Zalrador.Core.Interfaces.ViewModels.Pages.ProductPage.OtherVehicles;
-using Zalrador.Core.Interfaces.ViewModels.Pages.ProductPage.SalesForm;
-using Zalrador.Core.Interfaces.ViewModels.Pages.ProductPage.SpecialOffers;
-using Zalrador.Core.Interfaces.ViewModels.Pages.ProductPage.Terms;
-using Zalrador.Core.Interfaces.ViewModels.Pages.ProductPage.TrendingCars;
 using Zalrador.Core.Services;
 using Zalrador.Core.Services.CacheService;
-using Zalrador.Core.Services.Exceptions;
-using Zalrador.Core.Services.Extensions;
 using Zalrador.Core.Services.Financial;
 using Zalrador.Core.Services.WellaVioService;
 using Zalrador.Core.Services.MultiTenancy;
-using Zalrador.Core.Services.Umbraco;
 using Zalrador.Core.Services.Utils;
-using Zalrador.Core.Services.Vehicles.DTO;
-using Zalrador.Core.Services.Vehicles.Helpers;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Umbraco.Core.Models;
 
 namespace Zalrador.Core.Services.Vehicles
 {
@@ -142,7 +122,7 @@ namespace Zalrador.Core.Services.Vehicles
             if (_stock == null)
             {
 
-                _stock = GetAllVehiclesRaw(_dealerID);
+                _stock = GetAllVehiclesRaw(_dealerID).ToList();
 
 
                 if (!includeNewVehicles || (_tenant.Retailer != null && _tenant.Retailer.ShowNewVehiclesStock == false))

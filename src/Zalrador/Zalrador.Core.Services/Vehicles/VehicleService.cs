@@ -3,21 +3,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.ServiceModel;
-using Zalrador.Core.Bases.Helpers;
 using Zalrador.Core.Data.Interfaces;
 using Zalrador.Core.Data.Models;
-using Zalrador.Core.Interfaces.Models;
-using Zalrador.Core.Interfaces.Services.Vehicles;
-using Zalrador.Core.Selldoit;
 using MimeKit;
 using PhoneNumbers;
-using Zalrador.Core.Extensions;
-using Zalrador.Core.Request.Context;
-using static Zalrador.Core.Extensions.Cryptography;
-using Zalrador.Core.Interfaces.Umbraco;
 using System.Net.Http;
 using Microsoft.AspNetCore.Routing;
-using Select.HtmlToPdf;
 using RestSharp;
 using Newtonsoft.Json;
 using System.Xml.Linq;
@@ -26,7 +17,6 @@ using Microsoft.AspNetCore.Mvc;
 using Newtonsoft.Json.Linq;
 using System.Linq.Expressions;
 using System.Drawing.Imaging;
-using JaldaNo.Umbraco.ModelsBuilder.v8;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using Microsoft.Extensions.Primitives;
@@ -40,7 +30,7 @@ namespace Zalrador.Core.Services.Vehicles
         public List<Vehicle> GetStockFilteredDTO(FiltersDTO filter, bool filterStockWithDealerPolicies = false, bool separatesVehiclesFromVic = false,
             List<Zalrador.Core.Services.Financial.PresetParameters> financialParams = null, bool includeAccessories = false, bool onlyMotorCycles = false, bool applyScarcity = false, OrderExtendedType orderExtended = OrderExtendedType.NoExtend)
         {
-            var allVehicles = GetAllVehicles(orderquickly: true, onlyLeasys: false, applyGroupPolicies: filterStockWithDealerPolicies, onlyMotorCycles: onlyMotorCycles);
+            var allVehicles = GetAllVehicles(true, false, filterStockWithDealerPolicies, onlyMotorCycles);
 
             if ((applyScarcity || APPLY_SCARCITY_FALLBACK_RULE))
             {

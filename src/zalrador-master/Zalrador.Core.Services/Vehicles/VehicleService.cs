@@ -144,7 +144,7 @@ namespace Zalrador.Core.Services.Vehicles
 
             if (allVehicles != null && allVehicles.Count > 0)
             {
-                int[] indexes = GetRandomRangeIndexes(quantity, allVehicles.Count + 1);
+                var indexes = GetRandomRangeIndexes(quantity, allVehicles.Count + 1);
                 foreach (int i in indexes)
                 {
                     try
