@@ -29,7 +29,7 @@ namespace Zalrador.Core.Services.Tests
     {
         public const long Puma = 1001001, Puma2 = 1001002, Focus = 1001003, Fiesta = 1001004, Transit = 1001005, Golf = 1001006, Polo = 1001007, Kuga = 1000010, Sold = 1001099;
 
-        public string Db { get; } = "Data Source=" + Path.Combine(Path.GetTempPath(), "cars-" + Guid.NewGuid().ToString("N") + ".db");
+        public string File { get; } = Path.Combine(Path.GetTempPath(), "cars-" + Guid.NewGuid().ToString("N") + ".db");
         public string Content { get; } = Path.Combine(Path.GetTempPath(), "cars-content-" + Guid.NewGuid().ToString("N"));
         public StubServer ContentApi { get; }
         public WellaVioServer WellaVio { get; } = new WellaVioServer();
@@ -71,13 +71,13 @@ namespace Zalrador.Core.Services.Tests
         }
 
         /// <summary>Points the data layer's one setting at this world's database.</summary>
-        public void Use() => Environment.SetEnvironmentVariable(DataConnection.SETTING, Db);
+        public void Use() => Environment.SetEnvironmentVariable(DataConnection.SETTING, "Data Source=" + File);
 
         public void Write(string path, object content)
         {
             string file = Path.Combine(Content, path + ".json");
             Directory.CreateDirectory(Path.GetDirectoryName(file));
-            File.WriteAllText(file, content as string ?? JsonConvert.SerializeObject(content));
+            System.IO.File.WriteAllText(file, content as string ?? JsonConvert.SerializeObject(content));
         }
 
         public static Vehicle Car(int id, long uid, string brand, string model, string macro, double price, int km, string type = "A", string b = "B2V",
@@ -129,6 +129,8 @@ namespace Zalrador.Core.Services.Tests
             ContentApi.Dispose();
             WellaVio.Dispose();
             Directory.Delete(Content, true);
+            Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
+            System.IO.File.Delete(File);
         }
     }
 }

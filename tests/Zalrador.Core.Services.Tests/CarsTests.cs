@@ -278,16 +278,16 @@ namespace Zalrador.Core.Services.Tests
             {
                 Vehicles = new[] { Pers(Puma, true, past, future) },
                 VehiclesUsed = new[] { Pers(Focus, false, past, future), Pers(Golf, true, future, future.AddDays(1)) },
-                DisableCarline = new[] { "Kuga" }, DisableVehicles = new long[0],
+                DisableCarline = new[] { "PUMA" }, DisableVehicles = new long[0],
                 DisableCarlineUsed = new[] { "Transit Custom" }, DisableVehiclesUsed = new[] { Fiesta }
             });
             var stock = _stock.Service(policies: "policies").GetAllVehicles(true, false, true);
 
-            Assert.Equal(new[] { Puma, Puma2, Golf }, Uids(stock));
+            Assert.Equal(new[] { Puma, Golf }, Uids(stock));
             var puma = stock[0];
             Assert.Equal((24500d, 2000d, "S", "Offerta", "Fino a esaurimento"), (puma.SalePrice.Value, puma.TotalDiscount, puma.IsPromo, puma.DiscountDescription, puma.TermsOfSale));
             Assert.True(puma.HasDiscountOverride && puma.HasWellaVioFinancing);
-            var golf = stock[2];
+            var golf = stock[1];
             Assert.Equal((12000d, 1000d, "Sconto", false), (golf.SalePrice.Value, golf.RetailPricePrimaryDiscount.Value, golf.RetailPricePrimaryDiscountLabel, golf.HasDiscountOverride));
         }
 
