@@ -7,9 +7,6 @@ using System.Web;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.Routing;
 using Microsoft.AspNetCore.Routing;
-using Zalrador.Core.Interfaces.Vehicles;
-using Zalrador.Core.Models.DTO;
-using Zalrador.Core.Models.Filters;
 
 namespace Zalrador.Core.Services.Vehicles
 {

@@ -220,5 +220,7 @@ namespace Zalrador.Core.Services.Vehicles
             }
             return result;
         }
+
+        public double? minprice { get; set; }
     }
 }

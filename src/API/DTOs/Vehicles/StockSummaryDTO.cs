@@ -104,5 +104,7 @@ namespace Zalrador.Core.Services.Vehicles
         public double? LastSelectedMinYearRange { get; set; }
         public double? LastSelectedMaxYearRange { get; set; }
         public string LastSelectedCampoLibero { get; set; }
+        public IList<VehiclePropertySummaryDTO> MinPriceSummary { get; set; }
+        public double? LastSelectedMinPrice { get; set; }
     }
 }

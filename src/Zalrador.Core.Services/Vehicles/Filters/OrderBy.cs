@@ -9,7 +9,15 @@ namespace Zalrador.Core.Services.Vehicles
         ModelUp = 4,
         ModelDown = 5,
         LastUpdateUp = 6,
-        LastUpdateDown = 7
+        LastUpdateDown = 7,
+        priceup = 0,
+        pricedown = 1,
+        kmup = 2,
+        kmdown = 3,
+        modelup = 4,
+        modeldown = 5,
+        lastupdateup = 6,
+        lastupdatedown = 7
     }
 
     public enum OrderExtendedType

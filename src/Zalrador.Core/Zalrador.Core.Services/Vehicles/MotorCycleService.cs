@@ -2,8 +2,6 @@ using Microsoft.Extensions.Caching.Memory;
 using Microsoft.Extensions.Options;
 using Zalrador.Core.Data.Interfaces;
 using Zalrador.Core.Data.Models;
-using Zalrador.Core.Services.AccountService.Dealer;
-using Zalrador.Core.Services.AppSettings;
 using Zalrador.Core.Services.CacheService;
 using Zalrador.Core.Services.Financial;
 using Zalrador.Core.Services.Utils;
