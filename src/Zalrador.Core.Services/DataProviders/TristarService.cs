@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using Newtonsoft.Json;
 using Zalrador.Core.Data.Models;
 using Microsoft.Extensions.Options;
@@ -9,8 +10,6 @@ using Zalrador.Core.Services.CacheService;
 using Microsoft.Extensions.Caching.Memory;
 using System.Linq;
 using Zalrador.Core.Services.Vehicles;
-using dratatro.umbraco.ModelsStandard.PagineEditoriali;
-using dratatro.umbraco.ModelsStandard.Veicoli;
 using Zalrador.Core.Services.Ratings;
 using dratatro.umbraco.ModelsStandard.Sedi;
 using dratatro.umbraco.ModelsStandard.Promozioni;
@@ -19,7 +18,6 @@ using dratatro.umbraco.ModelsStandard.ExternalSite;
 using dratatro.umbraco.ModelsStandard.Generic;
 using dratatro.umbraco.ModelsStandard.Gamma;
 using Zalrador.Core.Services.MultiTenancy;
-using dratatro.umbraco.ModelsStandard.RetailOnlyFinanziamenti;
 
 namespace Zalrador.Core.Services.Tristar
 {
@@ -143,12 +141,12 @@ namespace Zalrador.Core.Services.Tristar
                 }
                 catch
                 {
-                    _models = new GammaDto();
+                    _models = new GammaDto { Modelli = new List<Modello>() };
                 }
             }
             else
             {
-                _models = new GammaDto();
+                _models = new GammaDto { Modelli = new List<Modello>() };
             }
         }
 
@@ -291,7 +289,7 @@ namespace Zalrador.Core.Services.Tristar
                         {
                             string lat = currentOffice.officeLatitude.Replace(".", ",");
                             string lon = currentOffice.officeLongitude.Replace(".", ",");
-                            if (double.TryParse(lat, out double laValue) && double.TryParse(lon, out double loValue))
+                            if (double.TryParse(lat, NumberStyles.Float, CultureInfo.GetCultureInfo("it-IT"), out double laValue) && double.TryParse(lon, NumberStyles.Float, CultureInfo.GetCultureInfo("it-IT"), out double loValue))
                             {
                                 vehicle.DistanceFromATarget = ExtensionMethods.GeometryDistance((double)filter.lat, (double)filter.lng, laValue, loValue, 'K');
                             }
