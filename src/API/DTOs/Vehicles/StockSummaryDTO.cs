@@ -105,6 +105,8 @@ namespace Zalrador.Core.Services.Vehicles
         public double? LastSelectedMaxYearRange { get; set; }
         public string LastSelectedCampoLibero { get; set; }
         public IList<VehiclePropertySummaryDTO> MinPriceSummary { get; set; }
+        public IList<VehiclePropertySummaryDTO> VATExcludedSummary { get; set; }
         public double? LastSelectedMinPrice { get; set; }
+        public bool? LastSelectedVATExcluded { get; set; }
     }
 }

@@ -10,14 +10,26 @@ namespace Zalrador.Core.Services.Vehicles
         ModelDown = 5,
         LastUpdateUp = 6,
         LastUpdateDown = 7,
-        priceup = 0,
-        pricedown = 1,
-        kmup = 2,
-        kmdown = 3,
-        modelup = 4,
-        modeldown = 5,
-        lastupdateup = 6,
-        lastupdatedown = 7
+        PriceAsc = PriceUp,
+        PriceDesc = PriceDown,
+        KmAsc = KmUp,
+        KmDesc = KmDown,
+        Alfabetic = ModelUp,
+        AlfabeticDesc = ModelDown,
+        LastUpdateAsc = LastUpdateUp,
+        LastUpdateDesc = LastUpdateDown,
+        BrandModelAsc = ModelUp,
+        BrandModelDesc = ModelDown,
+        Latest = LastUpdateUp,
+        LatestDesc = LastUpdateDown,
+        priceup = PriceUp,
+        pricedown = PriceDown,
+        kmup = KmUp,
+        kmdown = KmDown,
+        modelup = ModelUp,
+        modeldown = ModelDown,
+        lastupdateup = LastUpdateUp,
+        lastupdatedown = LastUpdateDown
     }
 
     public enum OrderExtendedType
@@ -25,6 +37,10 @@ namespace Zalrador.Core.Services.Vehicles
         nothing = 0,
         all = 1,
         imageFirst = 2,
-        priceFirst = 3
+        priceFirst = 3,
+        NoExtend = nothing,
+        DoNotHavePriceMapIsFirstWithImage = all,
+        ImageIsFirst = imageFirst,
+        PriceMapIsFirst = priceFirst
     }
 }
