@@ -194,6 +194,7 @@ namespace Zalrador.Core.Services.Vehicles
                 result.isvatexcluded = this.isvatexcluded;
                 result.ContoVendita = this.ContoVendita;
                 result.fordprotect = this.fordprotect;
+                result.license = this.license;
             }
 
             return result;
