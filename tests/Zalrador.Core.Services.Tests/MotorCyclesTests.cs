@@ -3,6 +3,12 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.Mvc;
+using Microsoft.AspNetCore.Mvc.Abstractions;
+using Microsoft.AspNetCore.Mvc.Routing;
+using Microsoft.AspNetCore.Routing;
 using Microsoft.Extensions.Caching.Memory;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging.Abstractions;
@@ -136,6 +142,10 @@ namespace Zalrador.Core.Services.Tests
             Assert.Equal(("nuova", 2022), (street.MacroUsageCode, street.RegistrationDate.Value.Year));
             Assert.Equal("Triumph", service.GetPathSegmentsMap()["streettriple"].Parent);
             Assert.Equal("Usate Triumph Approved Da Euro 8.000", service.FiltersParametersToString(new FiltersDTO { usedvehicles = true, certificationcode = 1, minprice = 8000 }));
+            var query = new NameValueCollection { { "brand", "triumph" }, { "model", "tiger" } };
+            Assert.Equal(("triumph tiger", "tiger"), (service.QueryStringParametersToString(query), service.QueryStringParametersToString(query, "model")));
+            Assert.Equal("1", Uids(service.GetSampleVehicles()));
+            Assert.All(service.GetRandomVehicles(3), b => Assert.Contains(b, stock));
         }
 
         [Fact]
@@ -180,6 +190,17 @@ namespace Zalrador.Core.Services.Tests
             Assert.Equal(new[] { 1, 1, 2, 3, 3 }, pager.PagerItems.Where(i => i.IsVisible).Select(i => i.ItemIndex));
             Assert.Equal("brand=triumph&page=2", new Uri(pager.PagerItems[3].LinkedUrl).Query.TrimStart('?'));
             Assert.Equal(("page=1", "page=3"), (new Uri(pager.prevPage).Query.Split('&')[1], new Uri(pager.nextPage).Query.Split('&')[1]));
+
+            // the same links from a URL helper and a named route
+            var services = new ServiceCollection().AddLogging().AddRouting().BuildServiceProvider();
+            var routes = new RouteCollection();
+            routes.Add(new Route(new RouteHandler(c => Task.CompletedTask), "stock", "moto/usate", null, null, null, services.GetRequiredService<IInlineConstraintResolver>()));
+            var routeData = new RouteData();
+            routeData.Routers.Add(routes);
+            var urls = new UrlHelper(new ActionContext(new DefaultHttpContext { RequestServices = services }, routeData, new ActionDescriptor()));
+            var routed = new PaginationService().GenerateWindowedPaginationLinks(urls, "stock", new NameValueCollection { { "brand", "Triumph" }, { "maxprice", "9000" } }, 13, 2, 5, 10);
+            Assert.Equal("/moto/usate?brand=triumph&vehicletype=auto&maxprice=9000&page=2", routed.PagerItems[3].LinkedUrl);
+            Assert.Equal(("/moto/usate?brand=triumph&vehicletype=auto&maxprice=9000&page=1", 3), (routed.prevPage, routed.TotalPages));
         }
 
         [Fact]
