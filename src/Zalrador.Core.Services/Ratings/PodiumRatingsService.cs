@@ -31,6 +31,7 @@ namespace Zalrador.Core.Services.Ratings
 
         private static HttpClientHandler _clientHandler = new HttpClientHandler();
         private RatingBranchDTO _ratingBranchDTO;
+        private ReviewSummaryDTO _reviewSummaryDTO;
 
         public PodiumRatingsService(IOptions<PodiumRatingsServiceOptions> ratingOptions, ICacheHandler cache, Tenant tenant, ILogger<PodiumRatingsService> logger)
         {
@@ -61,6 +62,19 @@ namespace Zalrador.Core.Services.Ratings
             return _ratingBranchDTO;
         }
 
+        public ReviewSummaryDTO GetReviews(string dealerIdBranch, string type = "", bool fetchAll = false, int pageSize = 10, int pageNumber = 1)
+        {
+            if (!string.IsNullOrWhiteSpace(dealerIdBranch) && pageNumber > 0 && pageSize > 0)
+            {
+                _reviewSummaryDTO = _cache.Get<ReviewSummaryDTO>(CACHE_KEY + dealerIdBranch + "_" + type + "_" + fetchAll.ToString() + "_" + pageSize + "_" + pageNumber + "_REVIEW");
+                if (_reviewSummaryDTO == null)
+                {
+                    FetchAndCacheReviews(dealerIdBranch, type, fetchAll, pageSize, pageNumber);
+                }
+            }
+            return _reviewSummaryDTO;
+        }
+
         private void FetchAndCache(string dealerIdBranch)
         {
             _authToken = GetAuthToken();
@@ -82,6 +96,53 @@ namespace Zalrador.Core.Services.Ratings
                     catch (Exception ex)
                     {
                         _logger.LogError(ex, "Podium RATING FETCH Exception for ID:" + dealerIdBranch + " and for DEALER:" + _tenant.Name + "/" + _tenant.IdFord);
+                    }
+                }
+            }
+        }
+
+        private void FetchAndCacheReviews(string dealerIdBranch, string type, bool fetchAll, int pageSize, int pageNumber)
+        {
+            _authToken = GetAuthToken();
+            if (_authToken != null)
+            {
+                using (HttpClient client = new HttpClient(_clientHandler, false))
+                {
+                    try
+                    {
+                        client.DefaultRequestHeaders.Add("Authorization", _authToken);
+
+                        var fetchURL = RATINGS_URL + dealerIdBranch + "/reviews?pageSize=" + pageSize + "&pageNumber=" + pageNumber + "&sort=date:desc";
+                        if (!string.IsNullOrEmpty(type))
+                        {
+                            if (type.ToLower().Equals("sales") || type.ToLower().Equals("service"))
+                            {
+                                fetchURL += "&type=" + type.ToLower();
+                            }
+                        }
+
+                        _response = client.GetAsync(fetchURL).Result;
+                        if (_response.IsSuccessStatusCode)
+                        {
+                            _reviewSummaryDTO = JsonConvert.DeserializeObject<ReviewSummaryDTO>(_response.Content.ReadAsStringAsync().Result);
+                            if (fetchAll && _reviewSummaryDTO.meta.totalItems > _reviewSummaryDTO.meta.page.size)
+                            {
+                                _response = client.GetAsync(fetchURL.Replace("?pageSize=" + pageSize + "&pageNumber=" + pageNumber, "?pageSize=" + _reviewSummaryDTO.meta.totalItems + "&pageNumber=1")).Result;
+                                if (_response.IsSuccessStatusCode)
+                                {
+                                    _reviewSummaryDTO = JsonConvert.DeserializeObject<ReviewSummaryDTO>(_response.Content.ReadAsStringAsync().Result);
+                                }
+                            }
+                            _cache.Set<ReviewSummaryDTO>(CACHE_KEY + dealerIdBranch + "_" + type + "_" + fetchAll.ToString() + "_" + pageSize + "_" + pageNumber + "_REVIEW", _reviewSummaryDTO);
+                        }
+                        else
+                        {
+                            _logger.LogWarning("Podium REVIEWS FETCH StatusCode Error for ID:" + dealerIdBranch + " and for DEALER:" + _tenant.Name + "/" + _tenant.IdFord + " - Status code: " + _response.StatusCode.ToString() + " - PageSize: " + pageSize + " - PageNumber: " + pageNumber);
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        _logger.LogError(ex, "Podium REVIEWS FETCH Exception for ID:" + dealerIdBranch + " and for DEALER:" + _tenant.Name + "/" + _tenant.IdFord);
                     }
                 }
             }

@@ -8,20 +8,8 @@ using Microsoft.Extensions.Logging;
 using Zalrador.Core.Services.Http;
 using Zalrador.Core.Services.CacheService;
 using Microsoft.Extensions.Caching.Memory;
-using DealerRating = Zalrador.Core.Data.Models.DealerRating;
 using Zalrador.Core.Services.Vehicles;
-using dratatro.umbraco.ModelsStandard.PagineEditoriali;
-using dratatro.umbraco.ModelsStandard.Veicoli;
-using Ratings = Zalrador.Core.Data.Models.Ratings;
-using ReviewDTO = Zalrador.Core.Data.Models.ReviewDTO;
-using AuthorDTO = Zalrador.Core.Data.Models.AuthorDTO;
-using DealersDTO = Zalrador.Core.Data.Models.DealersDTO;
-using VehicleDTO = Zalrador.Core.Data.Models.VehicleDTO;
-using Meta = Zalrador.Core.Data.Models.Meta;
-using dratatro.umbraco.ModelsStandard.Sedi;
-using dratatro.umbraco.ModelsStandard.Promozioni;
 using Zalrador.Core.Data.Providers;
-using dratatro.umbraco.ModelsStandard.Custom;
 using Zalrador.Core.Services.MultiTenancy;
 
 namespace Zalrador.Core.Services.Ratings
@@ -143,7 +131,7 @@ namespace Zalrador.Core.Services.Ratings
                             _reviewSummaryDTO = JsonConvert.DeserializeObject<ReviewSummaryDTO>(_response.Content.ReadAsStringAsync().Result);
                             if (fetchAll && _reviewSummaryDTO.meta.totalItems > _reviewSummaryDTO.meta.page.size)
                             {
-                                _response = client.GetAsync(RATINGS_URL + dealerIdBranch + "/reviews.json?access_token=" + _authToken + "&pageSize=" + _reviewSummaryDTO.meta.totalItems + "&pageNumber=1").Result;
+                                _response = client.GetAsync(fetchURL.Replace("&pageSize=" + pageSize + "&pageNumber=" + pageNumber, "&pageSize=" + _reviewSummaryDTO.meta.totalItems + "&pageNumber=1")).Result;
                                 if (_response.IsSuccessStatusCode)
                                 {
                                     _reviewSummaryDTO = JsonConvert.DeserializeObject<ReviewSummaryDTO>(_response.Content.ReadAsStringAsync().Result);
