@@ -2,14 +2,6 @@ using System.Collections.Generic;
 
 namespace Zalrador.Core.Services.FordCRM
 {
-    public enum LEAPAPISendResultType
-    {
-        InvalidRequest,
-        InvalidAccessToken,
-        OK,
-        TooManyRequest,
-        Error
-    }
     public class LEAPAPISendResult
     {
         public LEAPAPISendResultType Result { get; set; }

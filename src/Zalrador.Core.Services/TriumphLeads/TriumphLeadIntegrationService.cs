@@ -202,7 +202,7 @@ namespace Zalrador.Core.Services.TriumphLeads
 
                                 message.From.Add(new MailboxAddress(_options.nameFrom, _options.mailFrom));
 
-                                List<MailboxAddress> address = item.Recipients.Split(';').Select(s => new MailboxAddress(s)).ToList();
+                                List<MailboxAddress> address = item.Recipients.Split(';').Select(s => MailboxAddress.Parse(s)).ToList();
                                 message.To.AddRange(address);
 
                                 //Creating message body

@@ -2,7 +2,6 @@ using Zalrador.Core.Data.DataDbContexts;
 using Zalrador.Core.Data.Providers;
 using Zalrador.Core.Services.CacheService;
 using Zalrador.Core.Services.Company;
-using Zalrador.Core.Services.Funnels;
 using Zalrador.Core.Services.MultiTenancy;
 using Zalrador.Core.Services.Vehicles;
 using Microsoft.Extensions.Options;

@@ -7,8 +7,6 @@ using Zalrador.Core.Data.Models;
 using Zalrador.Core.Data.Providers;
 using Zalrador.Core.Services.CacheService;
 using Zalrador.Core.Services.Company;
-using Zalrador.Core.Services.Funnels;
-using Zalrador.Core.Services.Leads;
 using Zalrador.Core.Services.MultiTenancy;
 using Zalrador.Core.Services.Vehicles;
 
