@@ -1,5 +1,4 @@
 using TorreRio.FordCRMService;
-using Medallion.Threading;
 using Medallion.Threading.Sql;
 using MailKit.Net.Smtp;
 using Microsoft.Extensions.Logging;
@@ -37,6 +36,7 @@ namespace Zalrador.Core.Services.FordCRM
             _logger = logger;
             _LEAPLeadsToUpdateOnDB = LEAPleadsBufferService;
             _options = options;
+            _endpoint = options?.Value?.CrmEndpoint ?? _endpoint;
             _emailOptions = emailOptions != null && emailOptions.Value != null ? emailOptions.Value : null;
         }
 
@@ -250,18 +250,18 @@ namespace Zalrador.Core.Services.FordCRM
                         {
                             switch (esito.Esito)
                             {
-                                case esito.OK:
+                                case FordCRM.esito.OK:
                                     {
 
                                         _formLeadsProvider.UpdateLeadDelivery(int.Parse(esito.id), FormLeadDeliveryStatus.Delivered, null, DateTime.Now);
                                         break;
                                     }
-                                case esito.KO:
+                                case FordCRM.esito.KO:
                                     {
                                         _formLeadsProvider.UpdateLeadDelivery(int.Parse(esito.id), FormLeadDeliveryStatus.Undelivered, JsonConvert.SerializeObject(esito.Errore), DateTime.Now);
                                         break;
                                     }
-                                case esito.STOP:
+                                case FordCRM.esito.STOP:
                                     {
                                         _formLeadsProvider.UpdateLeadDelivery(int.Parse(esito.id), FormLeadDeliveryStatus.Rejected, JsonConvert.SerializeObject(esito.Errore), DateTime.Now);
                                         break;
@@ -424,7 +424,7 @@ namespace Zalrador.Core.Services.FordCRM
                 }
                 try
                 {
-                    BasicHttpBinding binding = new BasicHttpBinding(BasicHttpSecurityMode.Transport);
+                    BasicHttpBinding binding = new BasicHttpBinding(_endpoint.StartsWith("https") ? BasicHttpSecurityMode.Transport : BasicHttpSecurityMode.None);
                     EndpointAddress endPointAddress = new EndpointAddress(_endpoint);
                     FordCrmSoapClient client = new FordCrmSoapClient(binding, endPointAddress);
                     if (leadDws.Count > 0)

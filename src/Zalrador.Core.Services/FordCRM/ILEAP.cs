@@ -1,4 +1,5 @@
 using Microsoft.Extensions.Logging;
+using Microsoft.Extensions.Options;
 using Newtonsoft.Json;
 using RestSharp;
 using Zalrador.Core.Data.Models;
@@ -23,12 +24,14 @@ namespace Zalrador.Core.Services.FordCRM
         IVehicleServiceMinimalVersion _vehicleService;
         IUrlHelper _urlHelper;
         ICompanyService _companyService;
+        LeadIntegrationServiceOptions _options;
 
         public LEAPAPIHandler(IVehicleServiceMinimalVersion vehicleService,
-            ILogger<LEAPAPIHandler> logger)
+            ILogger<LEAPAPIHandler> logger, IOptions<LeadIntegrationServiceOptions> options = null)
         {
             _vehicleService = vehicleService;
             _logger = logger;
+            _options = options?.Value ?? new LeadIntegrationServiceOptions();
         }
         public LEAPLead MapFormLeadToLeapLead(FormLead formLead)
         {
@@ -653,14 +656,14 @@ namespace Zalrador.Core.Services.FordCRM
                 request = JsonConvert.SerializeObject(lead);
 
                 ///getAccessToken
-                LEAPOAuth2 leapOAuth2 = new LEAPOAuth2();
+                LEAPOAuth2 leapOAuth2 = new LEAPOAuth2(_options);
                 var token = leapOAuth2.GetAccessToken();
 
                 if (!string.IsNullOrEmpty(token))
                 {
 
                     ///REST API LEAP Ford CRM
-                    var client = new RestClient("https://api.mss.ford.com/LeapAPIService/process-engine/rt/CreateLEAPLead");
+                    var client = new RestClient(_options.LeapLeadUrl);
                     var requestREST = new RestRequest
                     {
                         Method = RestSharp.Method.Post
