@@ -6,7 +6,7 @@ namespace Zalrador.Core.Services.FordCRM
         public bool AllowUnQueueLeads { get; set; }
         public string CrmEndpoint { get; set; } = "https://www.crm-service.example/WsCrm/Crm.asmx";
         public string LeapLeadUrl { get; set; } = "https://api.mss.ford.com/LeapAPIService/process-engine/rt/CreateLEAPLead";
-        public string LeapTokenUrl { get; set; } = "https://api.mss.ford.com/oauth2/v1/token";
+        public string LeapTokenUrl { get; set; }
         public string LeapClientId { get; set; }
         public string LeapClientSecret { get; set; }
         public string LeapScope { get; set; }
