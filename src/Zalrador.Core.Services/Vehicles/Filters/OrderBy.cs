@@ -21,7 +21,15 @@ namespace Zalrador.Core.Services.Vehicles
         BrandModelAsc = ModelUp,
         BrandModelDesc = ModelDown,
         Latest = LastUpdateUp,
-        LatestDesc = LastUpdateDown
+        LatestDesc = LastUpdateDown,
+        priceup = PriceUp,
+        pricedown = PriceDown,
+        kmup = KmUp,
+        kmdown = KmDown,
+        modelup = ModelUp,
+        modeldown = ModelDown,
+        lastupdateup = LastUpdateUp,
+        lastupdatedown = LastUpdateDown
     }
 
     public enum OrderExtendedType
