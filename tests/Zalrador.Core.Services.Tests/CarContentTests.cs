@@ -23,12 +23,12 @@ using Zalrador.Core.Services.Vehicles;
 namespace Zalrador.Core.Services.Tests
 {
     /// <summary>One content-API stand-in over a temp folder; each site of a test has its own sub-folder.</summary>
-    public sealed class CarContentApiFixture : IDisposable
+    public sealed class ContentApiFixture : IDisposable
     {
         public string Folder { get; } = Path.Combine(Path.GetTempPath(), "carcontent-" + Guid.NewGuid().ToString("N"));
         public StubServer Server { get; }
 
-        public CarContentApiFixture()
+        public ContentApiFixture()
         {
             Directory.CreateDirectory(Folder);
             Server = ContentApiServer.Start(Folder);
@@ -57,7 +57,7 @@ namespace Zalrador.Core.Services.Tests
         public VehiclesStockDataService StockData { get; }
         private readonly string _folder;
 
-        public CarSite(CarContentApiFixture api, Tenant tenant)
+        public CarSite(ContentApiFixture api, Tenant tenant)
         {
             string site = Guid.NewGuid().ToString("N");
             string b = api.Server.BaseUrl + "/" + site;
@@ -98,11 +98,11 @@ namespace Zalrador.Core.Services.Tests
         }
     }
 
-    public class CarContentTests : IClassFixture<CarContentApiFixture>
+    public class CarContentTests : IClassFixture<ContentApiFixture>
     {
-        private readonly CarContentApiFixture _api;
+        private readonly ContentApiFixture _api;
 
-        public CarContentTests(CarContentApiFixture api)
+        public CarContentTests(ContentApiFixture api)
         {
             _api = api;
         }

@@ -353,7 +353,7 @@ namespace Zalrador.Core.Services.Tests
         [Fact]
         public void ModelService_RangeLinksAndUsedCounts()
         {
-            using var api = new CarContentApiFixture();
+            using var api = new ContentApiFixture();
             var tenant = new Tenant { ID = "1001", Name = "Autosalone Test", UrlProvinceSegment = "pordenone", Provinces = new[] { "Pordenone" }, Cities = new[] { "Udine" } };
             var site = new CarSite(api, tenant);
             site.Options.Value.ModelsAPI = site.Options.Value.CompanyAPI.Replace("/company/", "/models");

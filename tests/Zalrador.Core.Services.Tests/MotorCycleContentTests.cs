@@ -4,7 +4,6 @@ using System.Linq;
 using dratatro.umbraco.ModelsStandard.Chi_siamo;
 using Microsoft.Extensions.Logging.Abstractions;
 using Microsoft.Extensions.Options;
-using Stubs;
 using Xunit;
 using Zalrador.Core.Data.Providers;
 using Zalrador.Core.Services.Banners;
@@ -19,28 +18,9 @@ using Zalrador.Core.Services.Pages;
 
 namespace Zalrador.Core.Services.Tests
 {
-    /// <summary>One content-API stand-in over a temp folder for the motorcycle-site content tests.</summary>
-    public sealed class MotorCycleContentFixture : IDisposable
+    public class MotorCycleContentTests : IClassFixture<ContentApiFixture>
     {
-        public string Root { get; } = Path.Combine(Path.GetTempPath(), "mccontent_" + Guid.NewGuid().ToString("N"));
-        public StubServer Api { get; }
-
-        public MotorCycleContentFixture()
-        {
-            Directory.CreateDirectory(Root);
-            Api = ContentApiServer.Start(Root);
-        }
-
-        public void Dispose()
-        {
-            Api.Dispose();
-            Directory.Delete(Root, true);
-        }
-    }
-
-    public class MotorCycleContentTests : IClassFixture<MotorCycleContentFixture>
-    {
-        private readonly MotorCycleContentFixture _fixture;
+        private readonly ContentApiFixture _fixture;
         private readonly string _site = Guid.NewGuid().ToString("N");
         private readonly ICacheHandler _cache = BasicsTests.NewCache();
         private readonly IOptions<DataProvidersOptions> _options;
@@ -50,10 +30,10 @@ namespace Zalrador.Core.Services.Tests
             Provinces = new[] { "udine" }, Cities = new[] { "tavagnacco", " " }
         };
 
-        public MotorCycleContentTests(MotorCycleContentFixture fixture)
+        public MotorCycleContentTests(ContentApiFixture fixture)
         {
             _fixture = fixture;
-            string moto = fixture.Api.BaseUrl + "/" + _site + "/moto/";
+            string moto = fixture.Server.BaseUrl + "/" + _site + "/moto/";
             _options = Options.Create(new DataProvidersOptions
             {
                 MotorCycleCompanyAPI = moto + "company/",
@@ -72,7 +52,7 @@ namespace Zalrador.Core.Services.Tests
         /// <summary>Writes a content file (single quotes stand for double quotes) served at /moto/{path}.</summary>
         private void Write(string path, string json)
         {
-            string file = Path.Combine(_fixture.Root, _site, "moto", path + ".json");
+            string file = Path.Combine(_fixture.Folder, _site, "moto", path + ".json");
             Directory.CreateDirectory(Path.GetDirectoryName(file));
             File.WriteAllText(file, json.Replace('\'', '"'));
         }
