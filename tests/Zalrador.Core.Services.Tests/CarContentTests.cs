@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
 using lanbevan.umbraco.ModelsStandard;
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging.Abstractions;
 using Microsoft.Extensions.Options;
 using Newtonsoft.Json;
@@ -401,6 +403,30 @@ namespace Zalrador.Core.Services.Tests
             none.Write("offices/1001", new { maps = new object[0], sedi = new[] { Sede(1, "sede", false) } });
             Assert.Empty(none.Offices.GetOfficialOffices());
             Assert.Empty(none.Offices.GetUnOfficialOffices(OfficeType.Officina));
+        }
+
+        [Fact]
+        public void Offices_LinkedRetailersJoinTheDealer_AndTheParentsJoinTheRetailer()
+        {
+            var dealer = new Tenant { ID = "7007", Name = "Concessionario", Enabled = true };
+            var retailer = new Tenant { ID = "7008", Name = "Rivenditore", Enabled = true,
+                Retailer = new Retailer { HasParent = true, ParentID = "7007", ShowRetailerOfficesInParentContainer = true, ShowParentOffices = true } };
+            var site = new CarSite(_api, dealer);
+            site.Write("offices/7007", new { maps = new object[0], sedi = new[] { Sede(1, "sede-pn", true), Sede(2, "officina-pn", false, "officina") } });
+            site.Write("offices/7008", new { maps = new object[0], sedi = new[] { Sede(8, "salone-ts", false) } });
+            var tenants = new ServiceCollection().Configure<MultitenancyOptions>(o => o.Tenants = new Collection<Tenant> { dealer, retailer })
+                .BuildServiceProvider().CreateScope().ServiceProvider.GetRequiredService<IOptionsSnapshot<MultitenancyOptions>>();
+
+            var offices = new OfficeService(site.Options, site.Cache, dealer, NullLogger<OfficeService>.Instance, tenants);
+            Assert.Equal(new[] { 1, 2, 8 }, offices.GetOffices().sedi.Select(s => s.id));
+            Assert.Equal(OfficeType.Dealership, offices.GetOfficeInfos(8).Type);
+            Assert.Equal("/altre-sedi/rivenditori/salone-ts-8", offices.GetOfficeInfos(8).RelativeUrl);
+            Assert.Equal(new[] { 2, 8 }, offices.GetUnOfficialOffices().Select(s => s.id));
+            Assert.Equal(new[] { 2 }, offices.GetUnOfficialOfficesWithoutRetailer().Select(s => s.id));
+            Assert.Equal(new[] { 1 }, offices.GetOfficialOfficesWithoutRetailer().Select(s => s.id));
+
+            var retailerOffices = new OfficeService(site.Options, BasicsTests.NewCache(), retailer, NullLogger<OfficeService>.Instance, tenants);
+            Assert.Equal(new[] { 8, 1, 2 }, retailerOffices.GetOffices().sedi.Select(s => s.id));
         }
 
         [Fact]

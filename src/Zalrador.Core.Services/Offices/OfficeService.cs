@@ -69,6 +69,8 @@ namespace Zalrador.Core.Services.Offices
                 {
                     _offices = JsonConvert.DeserializeObject<sediMapsDto>(json);
                     _officesWithoutLinkedRetailers = JsonConvert.DeserializeObject<sediMapsDto>(json);
+                    AddLinkedRetailersOffices();
+                    if (_tenant.Retailer != null) AddLinkedDealerOffices();
                     _cache.Set(CACHE_KEY, _offices);
                     _cache.Set(CACHE_KEY_WITHOUT_RETAILERS, _officesWithoutLinkedRetailers);
                 }
