@@ -105,9 +105,9 @@ namespace Zalrador.Core.Services.Tests
         {
             var service = _stock.Service();
             Assert.Equal(new[] { Golf, Focus }, Uids(service.GetFavourites(new[] { 3, 6, 7 })));
-            var random = service.GetRandomVehicles(3);
-            Assert.InRange(random.Count, 1, 3);
-            Assert.Equal(random.Count, random.Select(v => v.UID).Distinct().Count());
+            var all = Uids(service.GetAllVehicles()).OrderBy(u => u).ToArray();
+            for (int i = 0; i < 5; i++)
+                Assert.Equal(all, Uids(service.GetRandomVehicles(all.Length)).OrderBy(u => u));
             Assert.Equal(new[] { Golf, Transit, Focus }, Uids(service.GetSampleVehicles(8, "usata")));
             Assert.Equal(new[] { Puma, Golf }, Uids(service.GetSampleVehicles(2, "usata", ispromo: true)));
             Assert.Equal(new[] { Puma, Puma2 }, Uids(service.GetVehiclesOnPromotion(2, "", priorityOnBrand: "ford", tryToFillSequence: true)));

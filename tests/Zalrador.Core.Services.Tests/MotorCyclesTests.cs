@@ -145,7 +145,8 @@ namespace Zalrador.Core.Services.Tests
             var query = new NameValueCollection { { "brand", "triumph" }, { "model", "tiger" } };
             Assert.Equal(("triumph tiger", "tiger"), (service.QueryStringParametersToString(query), service.QueryStringParametersToString(query, "model")));
             Assert.Equal("1", Uids(service.GetSampleVehicles()));
-            Assert.All(service.GetRandomVehicles(3), b => Assert.Contains(b, stock));
+            for (int i = 0; i < 5; i++)
+                Assert.Equal("1,2,3,4,5", Uids(service.GetRandomVehicles(5).OrderBy(b => b.UID)));
         }
 
         [Fact]

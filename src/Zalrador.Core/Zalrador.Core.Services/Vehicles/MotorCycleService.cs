@@ -814,7 +814,7 @@ namespace Zalrador.Core.Services.Vehicles
 
             if (stock != null && stock.Count() > 0)
             {
-                List<int> indexes = GetRandomRangeIndexes(quantity, stock.Count() + 1);
+                List<int> indexes = GetRandomRangeIndexes(quantity, stock.Count());
 
                 foreach (int item in indexes)
                     try { result.Add(stock[item]); }

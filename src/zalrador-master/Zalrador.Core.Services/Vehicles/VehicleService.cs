@@ -144,7 +144,7 @@ namespace Zalrador.Core.Services.Vehicles
 
             if (allVehicles != null && allVehicles.Count > 0)
             {
-                var indexes = GetRandomRangeIndexes(quantity, allVehicles.Count + 1);
+                var indexes = GetRandomRangeIndexes(quantity, allVehicles.Count);
                 foreach (int i in indexes)
                 {
                     try
