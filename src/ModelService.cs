@@ -57,9 +57,10 @@ namespace Zalrador.Core.Services.Models
                     this._models = JsonConvert.DeserializeObject<IList<gammaDto>>(response);
                     this._cache.Set<IList<gammaDto>>(CACHE_KEY, this._models);
                 }
-                catch
+                catch (Exception ex)
                 {
-                    this._models = new List<gammaDto>();
+                    this._logger.LogError(ex, "Error reading models from " + this.MODELS_URL);
+                    this._models = this._models ?? new List<gammaDto>();
                 }
             }
             else
@@ -156,7 +157,7 @@ namespace Zalrador.Core.Services.Models
             var cat = default(categoriaDto);
             var allPromos = this._offerService.GetOffers().promozioni.ToList();
             var categories = this._offerService.GetOffersCategories();
-            var offer = allPromos.Where(o => o.modello.Any(m => m.key == modelDetail.key)).FirstOrDefault();
+            var offer = allPromos.Where(o => o.modello != null && o.modello.Any(m => m.key == modelDetail.key)).FirstOrDefault();
             if (offer != null)
             {
                 cat = categories?.Where(cat => cat.key == offer.idCategoria)?.FirstOrDefault();

@@ -55,8 +55,9 @@ namespace Zalrador.Core.Services.News
                     this._news = JsonConvert.DeserializeObject<IList<newsDto>>(response);
                     this._cache.Set<IList<newsDto>>(onlyDealer ? CACHE_KEY_DEALER : CACHE_KEY, this._news);
                 }
-                catch
+                catch (Exception ex)
                 {
+                    this._logger.LogError(ex, "Error reading news from " + (onlyDealer ? this.NEWS_URL_DEALER : this.NEWS_URL));
                     this._news = new List<newsDto>();
                 }
             }

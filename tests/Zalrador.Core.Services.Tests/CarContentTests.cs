@@ -15,6 +15,7 @@ using Zalrador.Core.Services.Banners;
 using Zalrador.Core.Services.CacheService;
 using Zalrador.Core.Services.Company;
 using Zalrador.Core.Services.Landings;
+using Zalrador.Core.Services.Models;
 using Zalrador.Core.Services.MultiTenancy;
 using Zalrador.Core.Services.News;
 using Zalrador.Core.Services.Offers;
@@ -125,11 +126,11 @@ namespace Zalrador.Core.Services.Tests
             ? new { closed = false, open = "00:00", close = "23:59:59" }
             : new { closed = true, open = "", close = "" };
 
-        private static object Vendita(Func<DayOfWeek, bool> openOn, DateTime? specialDay = null) => new
+        private static object Vendita(Func<DayOfWeek, bool> openOn, DateTime? specialDay = null, bool openOnSpecialDay = true) => new
         {
             tipo = "Vendita",
             orari = Enumerable.Range(0, 7).ToDictionary(d => DayNames[d], d => (object)new { continuato = false, mattino = Hours(openOn((DayOfWeek)d)), pomeriggio = Hours(false) }),
-            SpecialDay = specialDay == null ? null : new[] { new { day = specialDay.Value.ToString("yyyy-MM-dd'T'00:00:00"), mattino = Hours(true), pomeriggio = Hours(false) } }
+            SpecialDay = specialDay == null ? null : new[] { new { day = specialDay.Value.ToString("yyyy-MM-dd'T'00:00:00"), mattino = Hours(openOnSpecialDay), pomeriggio = Hours(false) } }
         };
 
         private static object Sede(int id, string urlName, bool official, string label = null, bool principale = false, bool fordStore = false,
@@ -245,6 +246,10 @@ namespace Zalrador.Core.Services.Tests
             Assert.Equal("", list[1].note);
             Assert.Equal("Porte aperte a pordenone", list[0].titolo);
             Assert.Equal(new[] { "gamma" }, retailer.Banners.GetBanners().Select(b => b.name));
+
+            var noLink = NewSite();
+            noLink.Write("banners/1001", new[] { new { sortOrder = 1, nazionale = true, name = "solo-testo", linkUrl = (string)null, titolo = "{dealername}", sottotitolo = "", testoCTA = "", note = "" } });
+            Assert.Equal("Autosalone Test", noLink.Banners.GetBanners().Single().titolo);
         }
 
         [Fact]
@@ -448,6 +453,8 @@ namespace Zalrador.Core.Services.Tests
             // A special day of today opens a closed week; one of another day does not.
             Assert.True(OpenNow(Sede(1, "sede", true, principale: true, reparti: new[] { Vendita(d => false, DateTime.Today) })));
             Assert.False(OpenNow(Sede(1, "sede", true, principale: true, reparti: new[] { Vendita(d => false, DateTime.Today.AddDays(1)) })));
+            // A closing day of today closes an open week.
+            Assert.False(OpenNow(Sede(1, "sede", true, principale: true, reparti: new[] { Vendita(d => true, DateTime.Today, openOnSpecialDay: false) })));
         }
 
         [Fact]
@@ -463,10 +470,26 @@ namespace Zalrador.Core.Services.Tests
             Assert.Null(site.Offers.GetOffersByCategory("promo-vuota"));
             Assert.Null(site.Offers.GetOffersByCategory("nessuna"));
             Assert.Equal(new[] { "promo-auto", "promo-furgoni" }, site.Offers.GetOffersCategories().Select(c => c.urlName));
+
+            // Categories without linked promos, a promo of an unknown category, a promo without models.
+            var noLinks = NewSite();
+            noLinks.Options.Value.ModelsAPI = noLinks.Options.Value.CompanyAPI.Replace("/company/", "/models");
+            noLinks.Write("models", new[] { new { id = 1, key = CatAuto, name = "Puma", urlTipologiaModello = "auto" } });
+            noLinks.Write("offers", new
+            {
+                categorie = new[] { new { key = CatAuto, urlName = "promo-auto", name = "Promo auto" }, new { key = CatEmpty, urlName = "promo-vuota", name = "Promo vuota" } },
+                promozioni = new object[] { Promo(1, CatAuto, 1, true, "puma"), Promo(2, CatVans, 2, true, "transit"),
+                                            new { id = 3, idCategoria = CatAuto, sortOrder = 3, urlName = "tagliando", modello = (object)null },
+                                            new { id = 4, idCategoria = CatAuto, sortOrder = 4, urlName = "puma-promo", modello = new[] { new { key = CatAuto } } } }
+            });
+            Assert.Equal(new[] { "promo-auto" }, noLinks.Offers.GetOffersCategories().Select(c => c.urlName));
+            Assert.Equal(new[] { "Promo auto", null }, noLinks.Offers.GetFeaturedOffers(2).Select(o => o.Category?.name));
+            var models = new ModelService(noLinks.Options, noLinks.Cache, noLinks.Company, noLinks.Offers, null, noLinks.Offices, noLinks.Tenant, NullLogger<ModelService>.Instance);
+            Assert.Equal(new[] { "puma-promo" }, models.GetLinkedPromos(models.GetModels().Single()).Select(o => o.Offer.urlName));
         }
 
         [Fact]
-        public void Offers_Featured_InHomeFirst_ToppedUpWhenFewerThanFive()
+        public void Offers_Featured_InHomeFirst_ToppedUpToTheLimit()
         {
             var few = NewSite();
             few.Write("offers", NationalOffers());
@@ -482,7 +505,8 @@ namespace Zalrador.Core.Services.Tests
                 promozioni = Enumerable.Range(1, 6).Select(i => Promo(i, CatAuto, i, i <= 5, "promo-" + i)).ToArray()
             });
             many.Write("offers-dealer/1001", new { categorie = new object[0], promozioni = new[] { Promo(7, Guid.Empty, 2, false, "b"), Promo(8, Guid.Empty, 1, true, "a") } });
-            Assert.Equal(new[] { 1, 2, 3, 4, 5 }, many.Offers.GetFeaturedOffers().Select(o => o.Offer.id));
+            Assert.Equal(new[] { 1, 2, 3, 4, 5, 6 }, many.Offers.GetFeaturedOffers().Select(o => o.Offer.id));
+            Assert.Equal(new[] { 1, 2, 3, 4, 5 }, many.Offers.GetFeaturedOffers(5).Select(o => o.Offer.id));
             var dealer = many.Offers.GetFeaturedDealerOffers();
             Assert.Equal(new[] { 8, 7 }, dealer.Select(o => o.Offer.id));
             Assert.All(dealer, o => Assert.Null(o.Category));

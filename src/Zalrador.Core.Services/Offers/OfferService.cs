@@ -42,9 +42,7 @@ namespace Zalrador.Core.Services.Offers
 
         private int ComparisonHandler(promoDto p1, promoDto p2)
         {
-            if (p1.sortOrder >= p2.sortOrder) return 1;
-
-            return -1;
+            return p1.sortOrder.CompareTo(p2.sortOrder);
         }
 
         private void FetchAndCache(bool onlyDealer = false)
@@ -68,8 +66,9 @@ namespace Zalrador.Core.Services.Offers
 
                     _cache.Set(onlyDealer ? CACHE_KEY_DEALER : CACHE_KEY, _offers);
                 }
-                catch
+                catch (Exception ex)
                 {
+                    _logger.LogError(ex, "Error reading offers from " + (onlyDealer ? OFFERS_URL_DEALER : OFFERS_URL));
                     _offers = new PromoCategoriaDto() { categorie = new List<categoriaDto>(), promozioni = new List<promoDto>() };
                 }
             }
@@ -167,7 +166,7 @@ namespace Zalrador.Core.Services.Offers
             var offers = GetOffers();
             var catGuids = offers.promozioni.Select(promo => promo.idCategoria);
 
-            return offers.categorie.Where(cat => catGuids.Contains(cat.key) || cat.LinkedPromo.Count > 0).ToList();
+            return offers.categorie.Where(cat => catGuids.Contains(cat.key) || (cat.LinkedPromo != null && cat.LinkedPromo.Count > 0)).ToList();
         }
 
         public IList<OfferDto> GetFeaturedOffers(int maxtake = 10)
@@ -176,7 +175,7 @@ namespace Zalrador.Core.Services.Offers
             var offers = GetOffers();
             var featuredOffers = offers.promozioni.Where(o => o.inHome).ToList();
 
-            if (featuredOffers.Count() < 5)
+            if (featuredOffers.Count() < maxtake)
             {
                 featuredOffers.AddRange(offers.promozioni.Where(o => !o.inHome).Take(maxtake - featuredOffers.Count()));
             }
@@ -186,7 +185,7 @@ namespace Zalrador.Core.Services.Offers
                 offerDto.Add(new OfferDto()
                 {
                     Offer = offer,
-                    Category = offers.categorie.First(c => c.key == offer.idCategoria)
+                    Category = offers.categorie.FirstOrDefault(c => c.key == offer.idCategoria)
                 });
             }
 
@@ -199,7 +198,7 @@ namespace Zalrador.Core.Services.Offers
             var offers = GetOffersDealer();
             var featuredOffers = offers.promozioni.Where(o => o.inHome).ToList();
 
-            if (featuredOffers.Count() < 5)
+            if (featuredOffers.Count() < maxtake)
             {
                 featuredOffers.AddRange(offers.promozioni.Where(o => !o.inHome).Take(maxtake - featuredOffers.Count()));
             }

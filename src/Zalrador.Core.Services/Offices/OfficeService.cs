@@ -74,8 +74,9 @@ namespace Zalrador.Core.Services.Offices
                     _cache.Set(CACHE_KEY, _offices);
                     _cache.Set(CACHE_KEY_WITHOUT_RETAILERS, _officesWithoutLinkedRetailers);
                 }
-                catch
+                catch (Exception ex)
                 {
+                    _logger.LogError(ex, "Error reading offices from " + OFFICES_URL);
                     _offices = new sediMapsDto() { maps = new List<mapsJsonDto>(), sedi = new List<sedeDto>() };
                     _officesWithoutLinkedRetailers = _offices;
                 }
@@ -369,9 +370,7 @@ namespace Zalrador.Core.Services.Offices
                             isOpen = CheckTimeRange(reparto.orari.domenica, date.TimeOfDay);
                             break;
                     }
-                    if (isOpen)
-                        break;
-                    if (!isOpen && reparto.SpecialDay != null)
+                    if (reparto.SpecialDay != null)
                     {
                         if (reparto.SpecialDay.Any(s => s.day.ToString("yyyyMMdd") == date.ToString("yyyyMMdd")))
                         {
@@ -381,6 +380,8 @@ namespace Zalrador.Core.Services.Offices
                                 break;
                         }
                     }
+                    if (isOpen)
+                        break;
                 }
                 if (isOpen)
                     break;

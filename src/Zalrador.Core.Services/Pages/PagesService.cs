@@ -91,9 +91,10 @@ namespace Zalrador.Core.Services.Pages
 
                     return _page;
                 }
-                catch
+                catch (Exception ex)
                 {
-                    return _page = Activator.CreateInstance(types);
+                    _logger.LogError(ex, "Error reading page from " + url);
+                    return _page = _page ?? Activator.CreateInstance(types);
                 }                
             }
             else

@@ -37,11 +37,7 @@ namespace Zalrador.Core.Services.Banners
 
         private int ComparisonHandler(bannerDto b1, bannerDto b2)
         {
-            if(b1.sortOrder >= b2.sortOrder)
-            {
-                return 1;
-            }
-            return -1;
+            return b1.sortOrder.CompareTo(b2.sortOrder);
         }
         private void FetchAndCache()
         {
@@ -58,7 +54,7 @@ namespace Zalrador.Core.Services.Banners
                     _banners.Sort(ComparisonHandler);
                     foreach(var banner in _banners)
                     {
-                        if (banner.linkUrl.Contains("{city}"))
+                        if (banner.linkUrl != null && banner.linkUrl.Contains("{city}"))
                         {
                             banner.linkUrl = banner.linkUrl.Replace("{city}", _companyService.GetSeoAddress().MakeSEOCompatible());
                         }

@@ -44,9 +44,10 @@ namespace Zalrador.Core.Services.Company
                     _company = JsonConvert.DeserializeObject<aziendaDto>(response);
                     _cache.Set(CACHE_KEY, _company);
                 }
-                catch
+                catch (Exception ex)
                 {
-                    _company = new aziendaDto();
+                    _logger.LogError(ex, "Error reading company from " + COMPANY_URL);
+                    _company = _company ?? new aziendaDto();
                 }
             }
             else

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using lanbevan.umbraco.ModelsStandard;
@@ -51,16 +52,17 @@ namespace Zalrador.Core.Services.Landings
                     }
                     _cache.Set(CACHE_KEY, _landings);
                 }
-                catch
+                catch (Exception ex)
                 {
-                    //in caso di errore nella deserializzazione costruisci una lista vuota
-                    _landings = new List<landingDto>();
+                    //in caso di errore nella deserializzazione tieni le landing in cache, altrimenti costruisci una lista vuota
+                    _logger.LogError(ex, "Error reading landings from " + LANDINGS_URL);
+                    _landings = _landings ?? new List<landingDto>();
                 }
             }
             else
             {
-                //in caso di errore nel prelievo costruisci una lista vuota
-                _landings = new List<landingDto>();
+                //in caso di errore nel prelievo tieni le landing in cache, altrimenti costruisci una lista vuota
+                _landings = _landings ?? new List<landingDto>();
             }
         }
 
