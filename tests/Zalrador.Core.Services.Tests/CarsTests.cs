@@ -291,6 +291,43 @@ namespace Zalrador.Core.Services.Tests
             Assert.Equal((12000d, 1000d, "Sconto", false), (golf.SalePrice.Value, golf.RetailPricePrimaryDiscount.Value, golf.RetailPricePrimaryDiscountLabel, golf.HasDiscountOverride));
         }
 
+        [Fact]
+        public void DealerPolicies_OneDisableListAndOverridesWithoutOptionalOrExtraDiscount()
+        {
+            DateTime past = DateTime.Now.AddDays(-10), future = DateTime.Now.AddDays(10);
+            _stock.Write("policies-one-list/1001", new
+            {
+                Vehicles = new[] { new { vehicle = new { UID = Puma, RetailPrice = 26000, firstSale = 1500 }, pubblica = true, dataPub = past, finePub = future } },
+                VehiclesUsed = new[] { new { vehicle = new { UID = Golf, RetailPrice = 13000 }, pubblica = true, dataPub = past, finePub = future } },
+                DisableCarline = new[] { "Focus" },
+                DisableVehiclesUsed = new[] { Fiesta }
+            });
+            var stock = _stock.Service(policies: "policies-one-list").GetAllVehicles(true, false, true);
+
+            Assert.Equal(new[] { Puma, Puma2, Focus, Transit, Golf }, Uids(stock));
+            Assert.Equal((24500d, 0d), (stock[0].SalePrice.Value, stock[0].OptionalPrice.Value));
+            Assert.Equal(13000d, stock[4].SalePrice.Value);
+        }
+
+        [Fact]
+        public void Stock_DecimalLengthAndFilterOverCarsWithoutColourBase()
+        {
+            var service = _stock.Service(new Tenant { ID = "3004" });
+            _stock.Write("stock-data/3004", "{}");
+            using (var db = new VehiclesDbContextFactory().CreateDbContext(null))
+            {
+                db.Vehicles.Add(Car(401, 3004001, "Ford", "Ka", "usata", 5000, 90000, len: "3650.5", dealer: 3004));
+                var blue = Car(402, 3004002, "Ford", "Fiesta", "usata", 7000, 70000, dealer: 3004);
+                blue.ColourBase = "Blu";
+                db.Vehicles.Add(blue);
+                db.SaveChanges();
+            }
+
+            Assert.Equal("City Car", service.GetAllVehicles().First(v => v.UID == 3004001).BodyStyle);
+            Assert.Equal("Berlina", service.GetBodyStyle(new Vehicle { VehicleType = "A", BodyStyleCode = "B2V", Length = "4350.0" }));
+            Assert.Equal(new long[] { 3004002 }, Uids(service.GetStockFilteredDTO(new FiltersDTO { colourbase = "blu" })));
+        }
+
         // Parent dealer's new cars
         [Fact]
         public void ParentDealerNewCars_AddedOnceAcrossCacheMisses()

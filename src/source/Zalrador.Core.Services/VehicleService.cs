@@ -29,7 +29,7 @@ namespace Zalrador.Core.Services.Vehicles
                     // Vehicle must have a price
                     vehicle.visible = vehicle.RetailPrice.HasValue && vehicle.RetailPrice.Value > 0;
 
-                    VehicleSinglePers vehicleStockData = stockData.Vehicles?.FirstOrDefault(v => v.vehicle.UID == vehicle.UID);
+                    VehicleSinglePers vehicleStockData = stockData.Vehicles?.FirstOrDefault(v => v.vehicle != null && v.vehicle.UID == vehicle.UID);
                     if (vehicleStockData != null && vehicleStockData.vehicle != null)
                     {
                         vehicle.visible = vehicleStockData.pubblica;
@@ -49,9 +49,9 @@ namespace Zalrador.Core.Services.Vehicles
                             vehicle.RetailPricePrimaryDiscountLabel = stockVehicle.firstSalelbl;
                             vehicle.RetailPriceSecondaryDiscountLabel = stockVehicle.extraSalelbl;
 
-                            vehicle.OptionalPrice = stockVehicle.PrezzoOptional.Value;
+                            vehicle.OptionalPrice = stockVehicle.PrezzoOptional.GetValueOrDefault();
 
-                            vehicle.SalePrice = (vehicle.RetailPrice.Value + stockVehicle.PrezzoOptional.Value - stockVehicle.firstSale.Value - stockVehicle.extrasale.Value);
+                            vehicle.SalePrice = (vehicle.RetailPrice.Value + stockVehicle.PrezzoOptional.GetValueOrDefault() - stockVehicle.firstSale.GetValueOrDefault() - stockVehicle.extrasale.GetValueOrDefault());
 
                             if (!string.IsNullOrWhiteSpace(stockVehicle.CondizioniDiVendita))
                             {
@@ -83,8 +83,8 @@ namespace Zalrador.Core.Services.Vehicles
                         result.Add(vehicle);
                     }
                     // Checks for disabling data (Additional standard)
-                    else if (vehicle.visible && stockData.DisableCarline != null && !stockData.DisableCarline.Any(grpmod => grpmod.ToLower() == vehicle.ModelGroup.ToLower())
-                        && stockData.DisableVehicles != null && !stockData.DisableVehicles.Any(uid => uid == vehicle.UID))
+                    else if (vehicle.visible && (stockData.DisableCarline == null || !stockData.DisableCarline.Any(grpmod => grpmod.ToLower() == vehicle.ModelGroup?.ToLower()))
+                        && (stockData.DisableVehicles == null || !stockData.DisableVehicles.Any(uid => uid == vehicle.UID)))
                     {
                         result.Add(vehicle);
                     }
@@ -96,7 +96,7 @@ namespace Zalrador.Core.Services.Vehicles
                     // Vehicle must have a sale price
                     vehicle.visible = vehicle.SalePrice.HasValue && vehicle.SalePrice.Value > 0;
 
-                    VehicleSinglePers vehicleStockData = stockData.VehiclesUsed?.FirstOrDefault(v => v.vehicle.UID == vehicle.UID);
+                    VehicleSinglePers vehicleStockData = stockData.VehiclesUsed?.FirstOrDefault(v => v.vehicle != null && v.vehicle.UID == vehicle.UID);
                     if (vehicleStockData != null && vehicleStockData.vehicle != null)
                     {
                         vehicle.visible = vehicleStockData.pubblica;
@@ -116,7 +116,7 @@ namespace Zalrador.Core.Services.Vehicles
                             vehicle.RetailPricePrimaryDiscountLabel = stockVehicle.firstSalelbl;
                             vehicle.RetailPriceSecondaryDiscountLabel = stockVehicle.extraSalelbl;
 
-                            vehicle.OptionalPrice = stockVehicle.PrezzoOptional.Value;
+                            vehicle.OptionalPrice = stockVehicle.PrezzoOptional.GetValueOrDefault();
 
                             vehicle.PriceFinanziamento = stockVehicle.PrezzoFinanziamento;
                             vehicle.PriceFinanziamentoLabel = stockVehicle.EtichettaPrezzoFinanziamento;
@@ -128,7 +128,7 @@ namespace Zalrador.Core.Services.Vehicles
                             vehicle.TAEG = stockVehicle.taeg;
                             vehicle.VFG = stockVehicle.vfg;
 
-                            vehicle.SalePrice = (vehicle.RetailPrice.Value + stockVehicle.PrezzoOptional.Value - stockVehicle.firstSale.Value - stockVehicle.extrasale.Value);
+                            vehicle.SalePrice = (vehicle.RetailPrice.Value + stockVehicle.PrezzoOptional.GetValueOrDefault() - stockVehicle.firstSale.GetValueOrDefault() - stockVehicle.extrasale.GetValueOrDefault());
 
                             if (!string.IsNullOrWhiteSpace(stockVehicle.CondizioniDiVendita))
                             {
@@ -161,8 +161,8 @@ namespace Zalrador.Core.Services.Vehicles
                         result.Add(vehicle);
                     }
                     // Checks for disabling data (Additional standard)
-                    else if (vehicle.visible && stockData.DisableCarlineUsed != null && !stockData.DisableCarlineUsed.Any(grpmod => grpmod.ToLower() == vehicle.ModelGroup.ToLower())
-                        && stockData.DisableVehiclesUsed != null && !stockData.DisableVehiclesUsed.Any(uid => uid == vehicle.UID))
+                    else if (vehicle.visible && (stockData.DisableCarlineUsed == null || !stockData.DisableCarlineUsed.Any(grpmod => grpmod.ToLower() == vehicle.ModelGroup?.ToLower()))
+                        && (stockData.DisableVehiclesUsed == null || !stockData.DisableVehiclesUsed.Any(uid => uid == vehicle.UID)))
                     {
                         result.Add(vehicle);
                     }

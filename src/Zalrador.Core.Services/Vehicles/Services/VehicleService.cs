@@ -8,6 +8,7 @@ using Zalrador.Core.Services.MultiTenancy;
 using Zalrador.Core.Services.Utils;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 
 namespace Zalrador.Core.Services.Vehicles
@@ -314,7 +315,7 @@ namespace Zalrador.Core.Services.Vehicles
 
             string res = "";
 
-            var length = !String.IsNullOrWhiteSpace(v.Length) ? Convert.ToInt32(v.Length) : 0;
+            var length = !String.IsNullOrWhiteSpace(v.Length) && double.TryParse(v.Length, NumberStyles.Float, CultureInfo.InvariantCulture, out double lengthValue) ? (int)lengthValue : 0;
 
             if (type == "M")
             {

@@ -75,7 +75,7 @@ namespace Zalrador.Core.Services.Vehicles
 
                 if (!string.IsNullOrWhiteSpace(filter.colourbase))
                 {
-                    filterPredicate = PredicateBuilder.And(filterPredicate, v => v.ColourBase.ToLower() == filter.colourbase.Trim().ToLower());
+                    filterPredicate = PredicateBuilder.And(filterPredicate, v => v.ColourBase != null && v.ColourBase.ToLower() == filter.colourbase.Trim().ToLower());
                 }
 
                 if (!string.IsNullOrWhiteSpace(filter.emissionclass))
@@ -212,7 +212,7 @@ namespace Zalrador.Core.Services.Vehicles
                 if (filter.promo)
                 {
                     filterPredicate =
-                        PredicateBuilder.And(filterPredicate, v => v.IsPromo.Trim().ToLower() == "s");
+                        PredicateBuilder.And(filterPredicate, v => v.IsPromo != null && v.IsPromo.Trim().ToLower() == "s");
                 }
                 
                 if (filter.businesscar)
@@ -352,12 +352,12 @@ namespace Zalrador.Core.Services.Vehicles
                     {
                         /* Se filtro e c'è almeno una selezione, la seconda condizione esclude nel filtro i VIC */
                         if (!string.IsNullOrEmpty(vehicletypechar))
-                            filterPredicateFilterDetailVehicle = PredicateBuilder.Or(filterPredicateFilterDetailVehicle, v => macrousagecode.Contains(v.MacroUsageCode.ToLower()) && v.VehicleType == "R");
+                            filterPredicateFilterDetailVehicle = PredicateBuilder.Or(filterPredicateFilterDetailVehicle, v => mVehicleUsage.Contains(v.MacroUsageCode.ToLower()) && v.VehicleType == "R");
                         else
-                            filterPredicateFilterDetailVehicle = PredicateBuilder.Or(filterPredicateFilterDetailVehicle, v => macrousagecode.Contains(v.MacroUsageCode.ToLower()) && v.VehicleType != "R");
+                            filterPredicateFilterDetailVehicle = PredicateBuilder.Or(filterPredicateFilterDetailVehicle, v => mVehicleUsage.Contains(v.MacroUsageCode.ToLower()) && v.VehicleType != "R");
                     }
                     else
-                        filterPredicateFilterDetailVehicle = PredicateBuilder.Or(filterPredicateFilterDetailVehicle, v => macrousagecode.Contains(v.MacroUsageCode.ToLower()));
+                        filterPredicateFilterDetailVehicle = PredicateBuilder.Or(filterPredicateFilterDetailVehicle, v => mVehicleUsage.Contains(v.MacroUsageCode.ToLower()));
 
                     condizionesearch = true;
                 }
@@ -429,11 +429,7 @@ namespace Zalrador.Core.Services.Vehicles
             }
             List<Vehicle> query_lst = null;
 
-            try
-            {
-                query_lst = query.ToList();
-            }
-            catch { }
+            query_lst = query.ToList();
 
             if (query_lst != null && includeAccessories)
             {
