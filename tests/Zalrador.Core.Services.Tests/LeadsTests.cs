@@ -251,6 +251,11 @@ namespace Zalrador.Core.Services.Tests
             Assert.Equal(("SL1", "ITADWS0003", "Preventivo Usato"), (leapLead.LeadSource.ConsumerRequest, leapLead.LeadSource.CampaignCode, leapLead.CustomerLeadInfo.CampaignName));
             Assert.Equal(("20", "+390212345678"), (leapLead.CustomerContacts.CustomerContactInfo[1].DeviceType, leapLead.CustomerContacts.CustomerContactInfo[1].DeviceValue));
             Assert.Equal(("Ford", "Kuga", null), (leapLead.VOI.VoiMake, leapLead.VOI.VoiModel, leapLead.VOI.VoiNewOrUsed));
+
+            var usedTestDrive = handler.MapFormLeadToLeapLead(LeadsSite.FordLead(12345, FormLeadCategory.Test_Drive_Usato_Ford_Approved));
+            var machETestDrive = handler.MapFormLeadToLeapLead(LeadsSite.FordLead(12345, FormLeadCategory.Richiesta_TDR_MachE));
+            Assert.Equal(("TDR", "ITADWS0016"), (usedTestDrive.LeadSource.ConsumerRequest, usedTestDrive.LeadSource.CampaignCode));
+            Assert.Equal(("TDR", "ITADWS0020"), (machETestDrive.LeadSource.ConsumerRequest, machETestDrive.LeadSource.CampaignCode));
         }
 
         // L4
@@ -262,6 +267,7 @@ namespace Zalrador.Core.Services.Tests
 
             var buffer = new LEAPLeadsSqLiteBufferService();
             Assert.True(buffer.IsLeadInBuffer(id));
+            Assert.True(new LEAPLeadsSqLiteBufferService().AddLeadToBuffer(id, new LEAPAPISendResult { Result = LEAPAPISendResultType.TooManyRequest, ErrorMsg = "429" }));
             Assert.Equal((LEAPAPISendResultType.TooManyRequest, "429"), (buffer.Buffer[id].Result, buffer.Buffer[id].ErrorMsg));
             Assert.True(buffer.RemoveLeadToBuffer(id));
             Assert.False(new LEAPLeadsSqLiteBufferService().IsLeadInBuffer(id));
@@ -423,8 +429,20 @@ namespace Zalrador.Core.Services.Tests
             Assert.Empty(site.Leap.Leads);
             Assert.Equal("verifica@zalrador.it", Assert.Single(site.Mails()).To.Mailboxes.Single().Address);
             var leads = site.FordLeads();
-            Assert.Equal((FormLeadDeliveryStatus.Rejected, (int?)LEAPAPISendResultType.Disabled), (leads[0].DeliveryStatus, leads[0].LEAPResult));
+            Assert.Equal((FormLeadDeliveryStatus.Undelivered, (int?)null), (leads[0].DeliveryStatus, leads[0].LEAPResult));
             Assert.Equal(FormLeadDeliveryStatus.Delivered, leads[1].DeliveryStatus);
+        }
+
+        [Fact]
+        public void CrmUnreachable_LeadsAreNotSentToLeap_NorStoredDelivered()
+        {
+            using var site = new LeadsSite(leads: o => o.CrmEndpoint = "http://127.0.0.1:9/Crm.asmx");
+            site.Ford().QueueLeadInfo(LeadsSite.FordLead(12345, FormLeadCategory.Preventivo_Nuovo));
+
+            site.Ford().SendUndeliveredLeadsToCRM();
+
+            Assert.Empty(site.Leap.Leads);
+            Assert.Equal(FormLeadDeliveryStatus.Processing, Assert.Single(site.FordLeads()).DeliveryStatus);
         }
 
         [Fact]
@@ -474,6 +492,33 @@ namespace Zalrador.Core.Services.Tests
 
             var retried = new FormLeadsTriumphProvider(new FormLeadsTriumphDbContextFactory().CreateDbContext(null)).GetUndeliveredLeads(30);
             Assert.Equal(triumph.ID, Assert.Single(retried).ID);
+        }
+
+        [Fact]
+        public void SendFailures_AreStored_EmptyRecipientEntryIsStop_NoSmtpServerIsKoAndRetried()
+        {
+            using var site = new LeadsSite();
+            site.Triumph().QueueLeadInfo(LeadsSite.TriumphLead(30001, TriumphContact(), recipients: "moto@dealer-triumph.it;"));
+
+            site.Triumph().SendUndeliveredLeads();
+
+            var rejected = Assert.Single(site.TriumphLeads());
+            Assert.Equal(FormLeadDeliveryStatus.Rejected, rejected.DeliveryStatus);
+            Assert.Contains("Error while sending message", rejected.DeliveryError);
+
+            site.Smtp.Stop();
+            site.Triumph().QueueLeadInfo(LeadsSite.TriumphLead(30001, TriumphContact()));
+            site.Ford().QueueLeadInfo(LeadsSite.FordLead(12345, FormLeadCategory.Preventivo_Nuovo, direct: true));
+
+            site.Triumph().SendUndeliveredLeads();
+            site.Ford().SendUndeliveredLeadsToCRM();
+
+            var triumph = site.TriumphLeads()[1];
+            Assert.Equal(FormLeadDeliveryStatus.Undelivered, triumph.DeliveryStatus);
+            Assert.Contains("Error trying to connect", triumph.DeliveryError);
+            var ford = Assert.Single(site.FordLeads());
+            Assert.Equal(FormLeadDeliveryStatus.Undelivered, ford.DeliveryStatus);
+            Assert.Contains("Error trying to connect", ford.DeliveryError);
         }
     }
 }

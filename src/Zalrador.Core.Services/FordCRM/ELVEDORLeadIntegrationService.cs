@@ -156,16 +156,22 @@ namespace Zalrador.Core.Services.FordCRM
                     var leadDirectDealer = GetLeadsMarkedAsSendDirectToDealer(leads);
                     leads = leads.Except(leadDirectDealer, new FormLeadEqualityComparer()).ToList(); //escludo quelli da inviare solo al dealer
 
-                    SendToELVEDOR(leads);
-                    result_leap = SendToLEAP(leads);
+                    //se il CRM non risponde i lead restano in Processing e vengono ripresi dopo 30 minuti
+                    if (SendToELVEDOR(leads) != null || leads.Count == 0)
+                    {
+                        result_leap = SendToLEAP(leads);
+                    }
                     //Invio Email
                     esitiEmail = SendEmail(leadDirectDealer);
 
                 }
 
                 //Accodo y persiststo i risultati di LEAP
-                _LEAPLeadsToUpdateOnDB.AddLeadsToBuffer(result_leap);
-                UpdateDBWithLEAPResponse(result_leap); //persist to db
+                if (!simulate)
+                {
+                    _LEAPLeadsToUpdateOnDB.AddLeadsToBuffer(result_leap);
+                    UpdateDBWithLEAPResponse(result_leap); //persist to db
+                }
 
                 //Aggiorno tutti i risultati di LEAP non salvati nel DB
                 UpdateDBWithLEAPResponse(_LEAPLeadsToUpdateOnDB.Buffer); //persist to db
@@ -473,6 +479,12 @@ namespace Zalrador.Core.Services.FordCRM
                                     esito = esito.KO;
                                     strb.Append($" Protocol error while trying to connect:" + ex.Message);
                                     _logger.LogError(ex, "LEADTOEMAIL Protocol error while trying to connect:" + ex.Message);
+                                }
+                                catch (Exception ex)
+                                {
+                                    esito = esito.KO;
+                                    strb.Append($" Error trying to connect:" + ex.Message);
+                                    _logger.LogError(ex, "LEADTOEMAIL Error trying to connect:" + ex.Message);
                                 }
                             }
 

@@ -54,7 +54,7 @@ namespace Zalrador.Core.Services.FordCRM
             result.LeadSource.SourceLastUpdate = DateTime.Now.ToUniversalTime();
             result.LeadSource.SourceLeadDeliveredDate = DateTime.Now.ToUniversalTime();
             result.LeadSource.DealerCountryCode = "ITA";///senza questa riga non v inviato!!
-            result.LeadSource.ConsumerRequest = fordCampaign.IDCampaign == "65" || fordCampaign.IDCampaign == "66" ? "TDR" : "SL1";///senza questa riga non v inviato!!
+            result.LeadSource.ConsumerRequest = fordCampaign.IDCampaign == "65" || fordCampaign.IDCampaign == "66" || fordCampaign.IDCampaign == "2417" || fordCampaign.IDCampaign == "2489" ? "TDR" : "SL1";///senza questa riga non v inviato!!
 
             result.LeadSource.CampaignCode = !string.IsNullOrEmpty(fordCampaign.IDLeap) ? fordCampaign.IDLeap : "ITADWS0001";
 

@@ -57,9 +57,9 @@ namespace Zalrador.Core.Services.FordCRM
                     {
                         dbContext.LEAPLeads.Add(new LEAPLeadEntity() { ID = leadID, Result = (int)lead.Result, ErrorMsg = lead.ErrorMsg });
                         dbContext.SaveChanges();
-
-                        added = true;
                     }
+
+                    added = true;
                 }
             }
             catch { }

@@ -154,6 +154,12 @@ namespace Zalrador.Core.Services.TriumphLeads
                                     errore.Append(" Protocol error while trying to connect:" + ex.Message);
                                     _logger.LogError(ex, "Protocol error while trying to connect:" + ex.Message);
                                 }
+                                catch (Exception ex)
+                                {
+                                    esito = esito.KO;
+                                    errore.Append(" Error trying to connect:" + ex.Message);
+                                    _logger.LogError(ex, "Error trying to connect:" + ex.Message);
+                                }
                             }
                             #endregion
 
@@ -289,6 +295,10 @@ namespace Zalrador.Core.Services.TriumphLeads
                     catch (Exception ex)
                     {
                         _logger.LogError(ex, $"Item leads {item.Sender}-{item.IDDealer}-{item.Url}  - Error while sending message: " + ex.Message);
+                        if (!esiti.Any(e => e.id == item.ID.ToString()))
+                        {
+                            esiti.Add(new EsitoEmail() { id = item.ID.ToString(), Esito = esito.STOP, Errore = new ErrorDetail() { DateTime = DateTime.Now, msg = " Error while sending message: " + ex.Message } });
+                        }
                     }
 
                 }
