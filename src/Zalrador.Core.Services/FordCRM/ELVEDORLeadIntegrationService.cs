@@ -53,6 +53,7 @@ namespace Zalrador.Core.Services.FordCRM
             catch (Exception ex)
             {
                 _logger.LogError(ex, $"Error queuing lead {lead}");
+                throw;
             }
         }
 

@@ -44,7 +44,7 @@ namespace Zalrador.Core.Services.FordCRM
             ContentData.url_referrer = UrlUtility.RemoveQueryParameters(ContentData.url_referrer, new string[] 
             { "gclid", "utm_source", "utm_medium", "utm_campaign", "utm_term", "utm_content", "_gl", "gbraid" });
 
-            formLead.Url = UrlUtility.RemoveQueryParameters(ContentData.url_referrer, new string[]
+            string leadUrl = UrlUtility.RemoveQueryParameters(formLead.Url, new string[]
             { "gclid", "utm_source", "utm_medium", "utm_campaign", "utm_term", "utm_content", "_gl", "gbraid" });
 
             result.LeadSource.SourceCode = "832"; 
@@ -67,12 +67,12 @@ namespace Zalrador.Core.Services.FordCRM
             result.CustomerInfo.PreferredLanguage = "it-IT";///senza questa riga non v inviato!!
             result.CustomerInfo.CountryCode = "ITA";///senza questa riga non v inviato!!
             string customJSON = PrepareJSONForCommentsInternalData_V2(ContentData, fordCampaign);
-            int charsAvailableForComments = 650 - customJSON.Length - (Environment.NewLine + formLead.Url + Environment.NewLine).Length;
+            int charsAvailableForComments = 650 - customJSON.Length - (Environment.NewLine + leadUrl + Environment.NewLine).Length;
 
             if (charsAvailableForComments > 0)
             {
                 ContentData.note = !string.IsNullOrEmpty(ContentData.note) ? ContentData.note.TruncateAbsolute(charsAvailableForComments) : string.Empty;
-                result.CustomerLeadInfo.Comments = ContentData.note + Environment.NewLine + formLead.Url + Environment.NewLine + customJSON;
+                result.CustomerLeadInfo.Comments = ContentData.note + Environment.NewLine + leadUrl + Environment.NewLine + customJSON;
             }
             else
             {

@@ -37,7 +37,7 @@ namespace Zalrador.Core.Services.TriumphLeads
             {
                 if (_options.TestEmail == false)
                 {
-                    if (lead.Sender.Contains("@pelneria.it"))
+                    if (lead.Sender != null && lead.Sender.Contains("@pelneria.it"))
                     {
                         lead.Recipients = lead.Sender;
                         lead.IDDealer = 5555;
@@ -49,6 +49,7 @@ namespace Zalrador.Core.Services.TriumphLeads
             catch (Exception err)
             {
                 _logger.LogError(err, $"Error queuing lead {lead}");
+                throw;
             }
 
         }
