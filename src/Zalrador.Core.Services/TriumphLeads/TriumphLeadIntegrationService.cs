@@ -37,7 +37,7 @@ namespace Zalrador.Core.Services.TriumphLeads
             {
                 if (_options.TestEmail == false)
                 {
-                    if (lead.Sender.Contains("@pelneria.it"))
+                    if (lead.Sender != null && lead.Sender.Contains("@pelneria.it"))
                     {
                         lead.Recipients = lead.Sender;
                         lead.IDDealer = 5555;
@@ -49,6 +49,7 @@ namespace Zalrador.Core.Services.TriumphLeads
             catch (Exception err)
             {
                 _logger.LogError(err, $"Error queuing lead {lead}");
+                throw;
             }
 
         }
@@ -153,6 +154,12 @@ namespace Zalrador.Core.Services.TriumphLeads
                                     esito = esito.KO;
                                     errore.Append(" Protocol error while trying to connect:" + ex.Message);
                                     _logger.LogError(ex, "Protocol error while trying to connect:" + ex.Message);
+                                }
+                                catch (Exception ex)
+                                {
+                                    esito = esito.KO;
+                                    errore.Append(" Error trying to connect:" + ex.Message);
+                                    _logger.LogError(ex, "Error trying to connect:" + ex.Message);
                                 }
                             }
                             #endregion
@@ -289,6 +296,10 @@ namespace Zalrador.Core.Services.TriumphLeads
                     catch (Exception ex)
                     {
                         _logger.LogError(ex, $"Item leads {item.Sender}-{item.IDDealer}-{item.Url}  - Error while sending message: " + ex.Message);
+                        if (!esiti.Any(e => e.id == item.ID.ToString()))
+                        {
+                            esiti.Add(new EsitoEmail() { id = item.ID.ToString(), Esito = esito.STOP, Errore = new ErrorDetail() { DateTime = DateTime.Now, msg = " Error while sending message: " + ex.Message } });
+                        }
                     }
 
                 }
