@@ -21,7 +21,7 @@ namespace Zalrador.Core.Services
 
         private static TextInfo textInfo = new CultureInfo("it-IT", false).TextInfo;
         private static Regex aSingleHyphenRegex = new Regex("[-]{2,}", RegexOptions.None);
-        private static Random rng = new Random();
+        private static Random rng = Random.Shared;
                 
 
         // Calcola la distanza in base agli offset geometici - restituisce la distanza in miglia ('K' chilometri, 'N' miglia nautiche)
@@ -29,7 +29,7 @@ namespace Zalrador.Core.Services
         {
             double theta = lon1 - lon2;
             double dist = Math.Sin(deg2rad(lat1)) * Math.Sin(deg2rad(lat2)) + Math.Cos(deg2rad(lat1)) * Math.Cos(deg2rad(lat2)) * Math.Cos(deg2rad(theta));
-            dist = Math.Acos(dist);
+            dist = Math.Acos(Math.Min(dist, 1));
             dist = rad2deg(dist);
             dist = dist * 60 * 1.1515;
             if (unit == 'K')
@@ -110,7 +110,7 @@ namespace Zalrador.Core.Services
             if (!str.StartsWith("+") && !str.StartsWith("0039"))
                 return "+39" + str;
             else
-                return str.Replace("0039", "+39");
+                return str.StartsWith("0039") ? "+39" + str.Substring(4) : str;
         }
 
         // Per mettere il prefisso al telefono nel formato whatsapp
@@ -120,7 +120,7 @@ namespace Zalrador.Core.Services
                 return string.Empty;
 
             if (str.StartsWith("+")) str = str.Replace("+", "");
-            if (str.StartsWith("00")) str = str.Replace("00", "");
+            if (str.StartsWith("00")) str = str.Substring(2);
 
             if (!str.StartsWith("39"))
                 return "39" + str;
@@ -151,7 +151,7 @@ namespace Zalrador.Core.Services
         // Cerca e sostituivsce un sotto alla stringa stringa 
         public static string ReplaceInsensitive(this string str, string from, string to)
         {
-            str = Regex.Replace(str, from, to, RegexOptions.IgnoreCase);
+            str = Regex.Replace(str, Regex.Escape(from), to, RegexOptions.IgnoreCase);
             return str;
         }
 
@@ -1133,7 +1133,7 @@ namespace Zalrador.Core.Services
             {
             }
 
-            return sb.ToString();
+            return sb.ToString().TrimStart(',', ' ');
         }
 
 
@@ -1185,14 +1185,13 @@ namespace Zalrador.Core.Services
         /// </summary>
         public static List<T> Shuffle<T>(this List<T> list, int seed = -1)
         {
-            if (seed > -1)
-                rng = new Random(seed);
+            Random random = seed > -1 ? new Random(seed) : rng;
             List<T> objA = list.ToList();
             var i = objA.Count;
             while (i > 1)
             {
                 i--;
-                int j = rng.Next(i + 1);
+                int j = random.Next(i + 1);
                 T temp = objA[j];
                 objA[j] = objA[i];
                 objA[i] = temp;

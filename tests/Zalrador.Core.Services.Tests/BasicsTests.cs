@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 using Zalrador.Core.Services;
@@ -35,6 +37,28 @@ namespace Zalrador.Core.Services.Tests
 
             cache.Clear();
             Assert.Equal(0, cache.Get<int>("other_" + prefix));
+
+            // Requests of their own (each its own cache handler) set entries at once: every key is kept.
+            var start = new System.Threading.Barrier(4);
+            var requests = Enumerable.Range(0, 4).Select(t => NewCache()).Select((request, t) => System.Threading.Tasks.Task.Factory.StartNew(() =>
+            {
+                start.SignalAndWait();
+                for (int i = t; i < 100000; i += 4)
+                {
+                    request.Set(prefix + "_P" + i, i);
+                }
+            }, System.Threading.Tasks.TaskCreationOptions.LongRunning)).ToArray();
+            System.Threading.Tasks.Task.WaitAll(requests);
+            var keys = new HashSet<string>(((CacheHttpServices)cache).GetAllKeys());
+            Assert.All(Enumerable.Range(0, 100000), i => Assert.Contains(prefix + "_P" + i, keys));
+        }
+
+        [Fact]
+        public void ExtensionMethods_WhatsAppPhoneNumber()
+        {
+            Assert.Equal("393331234567", "+393331234567".WhatsAppPhoneNumber());
+            Assert.Equal("393331002003", "00393331002003".WhatsAppPhoneNumber());
+            Assert.Equal("393331002003", "3331002003".WhatsAppPhoneNumber());
         }
 
         [Fact]

@@ -11,12 +11,16 @@ namespace Zalrador.Core.Services.CacheService
         private IMemoryCache _cache;
         private MemoryCacheEntryOptions _cacheOptions;
         private static Dictionary<string, string> _allKeys;
+        private static readonly object _allKeysLock = new object();
 
         public CacheHttpServices(IOptionsSnapshot<CacheServicesOptions> options, IMemoryCache memoryCache)
         {
-            if (_allKeys == null)
+            lock (_allKeysLock)
             {
-                _allKeys = new Dictionary<string, string>();
+                if (_allKeys == null)
+                {
+                    _allKeys = new Dictionary<string, string>();
+                }
             }
             _cache = memoryCache;
             _cacheOptions = new MemoryCacheEntryOptions
@@ -32,18 +36,24 @@ namespace Zalrador.Core.Services.CacheService
 
         public T Set<T>(string key, T data)
         {
-            if (!_allKeys.ContainsKey(key))
+            lock (_allKeysLock)
             {
-                _allKeys.Add(key, key);
+                if (!_allKeys.ContainsKey(key))
+                {
+                    _allKeys.Add(key, key);
+                }
             }
             return _cache.Set(key, data, _cacheOptions);
         }
 
         public T Set<T>(string key, T data, MemoryCacheEntryOptions memoryCacheEntryOptions)
         {
-            if (!_allKeys.ContainsKey(key))
+            lock (_allKeysLock)
             {
-                _allKeys.Add(key, key);
+                if (!_allKeys.ContainsKey(key))
+                {
+                    _allKeys.Add(key, key);
+                }
             }
             return _cache.Set(key, data, memoryCacheEntryOptions);
         }
@@ -75,7 +85,7 @@ namespace Zalrador.Core.Services.CacheService
 
                     foreach (var key in allPrefixedWithKeyPrefix)
                     {
-                        if (key.Contains(keyPrefix))
+                        if (key.StartsWith(keyPrefix))
                         {
                             _cache.Remove(key);
                         }
@@ -106,7 +116,10 @@ namespace Zalrador.Core.Services.CacheService
 
         public List<string> GetAllKeys()
         {
-            return _allKeys.Keys.ToList();
+            lock (_allKeysLock)
+            {
+                return _allKeys.Keys.ToList();
+            }
         }
     }
 }

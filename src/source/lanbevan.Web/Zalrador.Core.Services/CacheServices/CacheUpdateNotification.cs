@@ -10,7 +10,7 @@ namespace Zalrador.Core.Services.CacheService
 
         public override string ToString()
         {
-            return $"Update notification ID: {IDNotification} for Context {Context} with ids: {string.Join("-", IDDealers)}";
+            return $"Update notification ID: {IDNotification} for Context {Context} with ids: {string.Join("-", IDDealers ?? new List<string>())}";
         }
     }
 }
