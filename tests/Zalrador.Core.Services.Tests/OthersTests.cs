@@ -50,16 +50,17 @@ namespace Zalrador.Core.Services.Tests
             return new ReviewInfoDTO { id = id, type = type, rating = rating, author = "Autore " + id, submittedAt = new DateTime(2024, id, 1) };
         }
 
-        private IRatingsService Ratings(string provider, ICacheHandler cache, string password = Password)
+        private IRatingsService Ratings(string provider, ICacheHandler cache, string password = Password, string baseUrl = null)
         {
+            baseUrl = baseUrl ?? _ratingsApi.BaseUrl;
             if (provider == "podium")
             {
                 return new PodiumRatingsService(Options.Create(new PodiumRatingsServiceOptions
                 {
                     username = Email,
                     password = password,
-                    PodiumRatingAuthAPI = _ratingsApi.BaseUrl + RatingsApiServer.PodiumAuthPath,
-                    PodiumRatingAPI = _ratingsApi.BaseUrl + RatingsApiServer.PodiumRatingsPath,
+                    PodiumRatingAuthAPI = baseUrl + RatingsApiServer.PodiumAuthPath,
+                    PodiumRatingAPI = baseUrl + RatingsApiServer.PodiumRatingsPath,
                 }), cache, _tenant, NullLogger<PodiumRatingsService>.Instance);
             }
             return new DominionRatingsService(Options.Create(new DominionRatingsServiceOptions
@@ -68,8 +69,8 @@ namespace Zalrador.Core.Services.Tests
                 password = password,
                 client_id = ClientId,
                 client_secret = ClientSecret,
-                DominionRatingAuthAPI = _ratingsApi.BaseUrl + RatingsApiServer.DominionAuthPath,
-                DominionRatingAPI = _ratingsApi.BaseUrl + RatingsApiServer.DominionDealersPath,
+                DominionRatingAuthAPI = baseUrl + RatingsApiServer.DominionAuthPath,
+                DominionRatingAPI = baseUrl + RatingsApiServer.DominionDealersPath,
             }), cache, _tenant, NullLogger<DominionRatingsService>.Instance);
         }
 
@@ -141,12 +142,24 @@ namespace Zalrador.Core.Services.Tests
         [Theory]
         [InlineData("podium")]
         [InlineData("dominion")]
-        public void Ratings_RefusedLogin_NoRatingNoReviews(string provider)
+        public void Ratings_RefusedLoginOrErrorStatus_NoRatingNoReviews(string provider)
         {
             var service = Ratings(provider, BasicsTests.NewCache(), "sbagliata");
 
             Assert.Null(service.GetRating("100"));
             Assert.Null(service.GetReviews("100"));
+
+            // Logged in, but the rating API answers with an error status and an error body.
+            using var failing = new StubServer(app =>
+            {
+                app.MapPost(RatingsApiServer.PodiumAuthPath, () => Results.Json(new { user = new { id = 1, email = Email, token = "t" } }));
+                app.MapPost(RatingsApiServer.DominionAuthPath, () => Results.Json(new { access_token = "t", refresh_token = "r", expires_in = 3600 }));
+                app.MapGet(RatingsApiServer.PodiumRatingsPath + "{id}", () => Results.Json(new { code = 503, message = "Service unavailable" }, statusCode: 503));
+                app.MapGet(RatingsApiServer.DominionDealersPath + "{id}/ratings.json", () => Results.Json(new { code = 503, message = "Service unavailable" }, statusCode: 503));
+            });
+            var cache = BasicsTests.NewCache();
+            Assert.Null(Ratings(provider, cache, baseUrl: failing.BaseUrl).GetRating("100"));
+            Assert.Equal(5, Ratings(provider, cache).GetRating("100").totalCount);
         }
 
         // O2: PDF from an HTML string and from a URL.
@@ -173,6 +186,12 @@ namespace Zalrador.Core.Services.Tests
             Assert.Contains("/Title (Scheda veicolo) /Author (Zalrador)", paged);
             Assert.Contains("(Autosalone Test - 1 / 1) Tj", paged);
             Assert.Contains("/MediaBox [0 0 842 595]", paged);
+
+            var service = new SelectPdfService("Autosalone Test", "Zalrador", "", "Scheda veicolo", CssMediaType.Print, PageOrientation.Portrait, true, NullLogger<IPdfService>.Instance);
+            service.ConvertHtmlToPdfStream("<p>Ford Focus</p>");
+            var again = Text(service.ConvertHtmlToPdfStream("<p>Ford Kuga</p>"));
+            Assert.Contains("(Autosalone Test - 1 / 1) Tj", again);
+            Assert.Single(System.Text.RegularExpressions.Regex.Matches(again, "Autosalone Test"));
 
             var unpaged = Text(new SelectPdfService("Autosalone Test", null, "", null, CssMediaType.Screen, PageOrientation.Portrait, false, NullLogger<IPdfService>.Instance)
                 .ConvertHtmlToPdfStream("<p>Ford Focus</p>"));

@@ -43,6 +43,7 @@ namespace Zalrador.Core.Services.PdfService
 
         private void Setup()
         {
+            _converter = new HtmlToPdf();
             _converter.Options.DrawBackground = true;
             _converter.Options.EmbedFonts = true;
             _converter.Options.PdfPageSize = PdfPageSize.A4;
@@ -57,11 +58,12 @@ namespace Zalrador.Core.Services.PdfService
             _converter.Options.MaxPageLoadTime = 10;
             _converter.Options.RenderPageOnTimeout = true;
             _converter.Options.PageBreaksEnhancedAlgorithm = true;
+            string footerText = FooterText;
             if (DisplayPagination)
             {
-                FooterText = string.IsNullOrEmpty(FooterText) ? "{page_number} / {total_pages}" : FooterText + " - {page_number} / {total_pages}";
+                footerText = string.IsNullOrEmpty(FooterText) ? "{page_number} / {total_pages}" : FooterText + " - {page_number} / {total_pages}";
             }
-            PdfTextSection text = new PdfTextSection(0, 10, FooterText, new Font("Arial", 8))
+            PdfTextSection text = new PdfTextSection(0, 10, footerText, new Font("Arial", 8))
             {
                 HorizontalAlign = PdfTextHorizontalAlign.Center
             };

@@ -87,7 +87,7 @@ namespace Zalrador.Core.Services.Ratings
                         client.DefaultRequestHeaders.Add("Authorization", _authToken);
 
                         _response = client.GetAsync(RATINGS_URL + dealerIdBranch).Result;
-                    
+                        _response.EnsureSuccessStatusCode();
                         _ratingBranchDTO = JsonConvert.DeserializeObject<RatingBranchDTO>(_response.Content.ReadAsStringAsync().Result);
                         _ratingBranchDTO.FordDealerLocatorURL = "https://www.ford.it/dealer-locator#/dealer/FordIJ" + dealerIdBranch + "%20%20ITA";
 
@@ -154,7 +154,7 @@ namespace Zalrador.Core.Services.Ratings
             {
                 try
                 {
-                    var content = new StringContent("{\"email\":\"" + _username + "\", \"password\":\"" + _password + "\"}", Encoding.ASCII, "application/json");
+                    var content = new StringContent(JsonConvert.SerializeObject(new { email = _username, password = _password }), Encoding.UTF8, "application/json");
                     _response = client.PostAsync(RATINGS_AUTH_URL, content).Result;
                     return JsonConvert.DeserializeObject<PodiumAuthDTO>(_response.Content.ReadAsStringAsync().Result).user.token;
                 }
