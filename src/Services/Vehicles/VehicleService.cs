@@ -458,7 +458,7 @@ namespace Zalrador.Core.Services.Vehicles
                     if (maxPriceAllStock == 0.0)
                         maxPriceAllStock = new double?(500000.0);
                     double minPriceAllStock = allStockForMaxPrices.Min<Vehicle>((Func<Vehicle, double?>)(v => v.SalePrice)).Value;
-                    minPriceAllStock = maxPricesShowed.FirstOrDefault<int>((Func<int, bool>)(i => i <= minPriceAllStock));
+                    minPriceAllStock = maxPricesShowed.LastOrDefault<int>((Func<int, bool>)(i => i <= minPriceAllStock));
                     if (minPriceAllStock == 0.0)
                         minPriceAllStock = 10000.0;
                     stockSummaryDto.MaxPriceSummary.Add(new VehiclePropertySummaryDTO()
@@ -532,7 +532,7 @@ namespace Zalrador.Core.Services.Vehicles
                     if (maxPriceAllStock == 0.0)
                         maxPriceAllStock = new double?(500000.0);
                     double minPriceAllStock = allStockForMinPrices.Min<Vehicle>((Func<Vehicle, double?>)(v => v.SalePrice)).Value;
-                    minPriceAllStock = maxPricesShowed.FirstOrDefault<int>((Func<int, bool>)(i => i <= minPriceAllStock));
+                    minPriceAllStock = maxPricesShowed.LastOrDefault<int>((Func<int, bool>)(i => i <= minPriceAllStock));
                     if (minPriceAllStock == 0.0)
                         minPriceAllStock = 10000.0;
                     stockSummaryDto.MinPriceSummary.Add(new VehiclePropertySummaryDTO()

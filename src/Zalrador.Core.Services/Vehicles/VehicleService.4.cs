@@ -13,16 +13,14 @@ namespace Zalrador.Core.Services.Vehicles
             if (ReferenceEquals(x, null) || ReferenceEquals(y, null))
                 return false;
 
-            return x.OriginalValue.ToLower() == y.OriginalValue.ToLower();
+            return x.OriginalValue?.ToLower() == y.OriginalValue?.ToLower();
         }
 
         public int GetHashCode(MapPathInfo obj)
         {
             int hash = 13;
 
-            hash = string.IsNullOrEmpty(obj.OriginalValue) ? (hash * 7) : (hash * 7) + obj.OriginalValue.GetHashCode();
-            hash = string.IsNullOrEmpty(obj.Parent) ? (hash * 7) : (hash * 7) + obj.Parent.GetHashCode();
-            hash = string.IsNullOrEmpty(obj.EncodedValue) ? (hash * 7) : (hash * 7) + obj.EncodedValue.GetHashCode();
+            hash = string.IsNullOrEmpty(obj.OriginalValue) ? (hash * 7) : (hash * 7) + obj.OriginalValue.ToLower().GetHashCode();
 
             return hash;
         }

@@ -107,8 +107,8 @@ namespace Zalrador.Core.Services.Vehicles
             hash = this.page != null ? (hash * 7) + this.page.Value.GetHashCode() : (hash * 7);
             hash = this.warrantycode != null ? (hash * 7) + this.warrantycode.Value.GetHashCode() : (hash * 7);
             hash = this.statuscode != null ? (hash * 7) + this.statuscode.Value.GetHashCode() : (hash * 7);
-            hash = (this.statuscodeList != null && this.statuscodeList.Count > 0) ? (hash * 7) + this.statuscodeList.GetHashCode() : (hash * 7);
-            hash = (this.vehicletypes != null && this.vehicletypes.Count > 0) ? (hash * 7) + this.vehicletypes.GetHashCode() : (hash * 7);
+            hash = (this.statuscodeList != null && this.statuscodeList.Count > 0) ? (hash * 7) + String.Join(",", this.statuscodeList).GetHashCode() : (hash * 7);
+            hash = (this.vehicletypes != null && this.vehicletypes.Count > 0) ? (hash * 7) + String.Join(",", this.vehicletypes).GetHashCode() : (hash * 7);
             hash = this.claimablevat != null ? (hash * 7) + this.claimablevat.Value.GetHashCode() : (hash * 7);
             hash = this.lat != null ? (hash * 7) + this.lat.Value.GetHashCode() : (hash * 7);
             hash = this.lng != null ? (hash * 7) + this.lng.Value.GetHashCode() : (hash * 7);
@@ -195,6 +195,10 @@ namespace Zalrador.Core.Services.Vehicles
                 result.ContoVendita = this.ContoVendita;
                 result.fordprotect = this.fordprotect;
                 result.license = this.license;
+                result.pageSize = this.pageSize;
+                result.vehicletype = this.vehicletype;
+                result.mobilecontext = this.mobilecontext;
+                result.UsedAndBusinsessCarsAsASingleStock = this.UsedAndBusinsessCarsAsASingleStock;
             }
 
             return result;
