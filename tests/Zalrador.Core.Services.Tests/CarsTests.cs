@@ -129,6 +129,44 @@ namespace Zalrador.Core.Services.Tests
             Assert.Empty(service.GetSameVehicles(Transit, 3));
         }
 
+        // V5 fill-ups: no repeats, only the kind asked for
+        [Fact]
+        public void SubsetsOfTheStock_FillUpsWithoutRepeatsAndOfTheKindAsked()
+        {
+            var service = _stock.Service();
+            Assert.Equal(new[] { Puma, Puma2, Focus, Fiesta, Transit, Golf }.OrderBy(u => u),
+                Uids(service.GetVehiclesOnPromotion(6, "", priorityOnBrand: "ford", tryToFillSequence: true)).OrderBy(u => u));
+            for (int i = 0; i < 20; i++)
+                Assert.Equal(new[] { Focus, Transit, Golf }, Uids(service.GetSampleVehicles(4, "usata", mixVehicle: true)).OrderBy(u => u));
+            Assert.Equal(new[] { Golf }, Uids(service.GetSameVehicles(Focus, 3, onlyMacroUsageCode: "usata", SameBody: true, onlyNearPrive: true)));
+            Assert.All(service.GetSameVehicles(Focus, 4, onlyMacroUsageCode: "usata", randomVehicle: true), v => Assert.Equal("usata", v.MacroUsageCode));
+        }
+
+        // V3 slider, V7 filters and V8 path entries: equal content, equal hash; a copy keeps every criterion
+        [Fact]
+        public void StockSummarySlider_AndFiltersAndPathInfoByContent()
+        {
+            var service = _stock.Service();
+            var filters = new FiltersDTO { newvehicles = true };
+            var slider = service.GetStockSummary(service.GetStockFilteredDTO(filters), filters, slider: true);
+            Assert.Equal(new[] { "20000", "30000" }, slider.MaxPriceSummary.Select(s => s.Code));
+            Assert.Equal(new[] { "20000", "30000" }, slider.MinPriceSummary.Select(s => s.Code));
+
+            Assert.Equal(new FiltersDTO { brand = "ford" }.GetHashCode(), new FiltersDTO { brand = "ford" }.GetHashCode());
+            Assert.Equal(new FiltersDTO { vehicletypes = new List<int> { 0, 1 } }.GetHashCode(), new FiltersDTO { vehicletypes = new List<int> { 0, 1 } }.GetHashCode());
+            var copy = new FiltersDTO { pageSize = 24, vehicletype = "auto", mobilecontext = true, UsedAndBusinsessCarsAsASingleStock = true }.Copy();
+            Assert.Equal((24, "auto", true, true), (copy.pageSize, copy.vehicletype, copy.mobilecontext, copy.UsedAndBusinsessCarsAsASingleStock));
+
+            var paths = new HashSet<MapPathInfo>(new MapPathInfoComparer())
+            {
+                new MapPathInfo { OriginalValue = "Ford", EncodedValue = "ford" },
+                new MapPathInfo { OriginalValue = "FORD", EncodedValue = "ford" },
+                new MapPathInfo { OriginalValue = "Golf", Parent = "Volkswagen", EncodedValue = "golf" },
+                new MapPathInfo { OriginalValue = "Golf", Parent = "VW", EncodedValue = "golf" }
+            };
+            Assert.Equal(2, paths.Count);
+        }
+
         // V6
         [Fact]
         public void ApplyScarcity_MergesOnlyIdenticalNewCars()

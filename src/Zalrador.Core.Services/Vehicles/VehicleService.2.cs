@@ -86,10 +86,10 @@ public partial class VehicleService : IVehicleService
                 result = qrs.OrderBy(o => Guid.NewGuid()).Take(Q1).ToList();
 
                 if (result.Select(s => s.Brand).ToList().Distinct().Count() > 1)
-                    result.AddRange(qrs.OrderBy(o => Guid.NewGuid()).Take(Q2).ToList());
+                    result.AddRange(qrs.Where(w => !result.Contains(w)).OrderBy(o => Guid.NewGuid()).Take(Q2).ToList());
 
                 var resbrand = result.Select(s => s.Brand).Distinct().FirstOrDefault();
-                result.AddRange(qrs.Where(w => w.Brand != resbrand.ToString()).OrderBy(o => Guid.NewGuid()).Take(Q2).ToList());
+                result.AddRange(qrs.Where(w => w.Brand != resbrand.ToString() && !result.Contains(w)).OrderBy(o => Guid.NewGuid()).Take(Q2).ToList());
             }
         }
 

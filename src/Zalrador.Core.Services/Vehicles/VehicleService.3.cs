@@ -90,7 +90,7 @@ namespace Zalrador.Core.Services.Vehicles
 					items.AddRange(itmsNonPromo.Take(take - items.Count).ToList());
 					if (items.Count < take)
 					{
-						itmsNonPromo = q.Where(v => (String.IsNullOrEmpty(v.IsPromo) || v.IsPromo.ToLower() != "s"));
+						itmsNonPromo = q.Where(v => (String.IsNullOrEmpty(v.IsPromo) || v.IsPromo.ToLower() != "s") && v.Brand.ToLower() != priorityOnBrand);
 						items.AddRange(itmsNonPromo.Take(take - items.Count).ToList());
 					}
 				}

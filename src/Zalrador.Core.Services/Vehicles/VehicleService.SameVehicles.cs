@@ -35,6 +35,8 @@ namespace Zalrador.Core.Services.Vehicles
                 if (onlyWithPhoto)
                     vPartList = vPartList.Where(v => v.ImagesCount > 0);
 
+                allVehicles = vPartList.ToList();
+
                 if (sameBodyNearPrice)
                 {
                     vPartList = vPartList.Where(v => v.UID != vehicle.UID
@@ -93,7 +95,7 @@ namespace Zalrador.Core.Services.Vehicles
                                                     )), max);
                 }
 
-                if (dictionarySameVehicles.Count < max && vehicle.VehicleType.ToUpper() != "R" && randomVehicle == true)
+                if (dictionarySameVehicles.Count < max && vehicle.VehicleType.ToUpper() != "R" && randomVehicle == true && allVehicles.Count > 0)
                 {
                     Random rnd = new Random((int)DateTime.Now.Ticks);
                     int count = 500;
