@@ -253,6 +253,7 @@ namespace Zalrador.Core.Services.Tests
             Assert.Equal(KeyTiger, models.GetVehicleModelDetail(2).node_key);
             Assert.Null(models.GetVehicleModelDetail(3));
             Assert.Equal(new[] { "p1", "p3" }, models.GetLinkedPromos(1).Select(p => p.node_url));
+            Assert.Empty(models.GetLinkedPromos(3));
             Assert.Equal(new[] { "p4" }, models.GetLinkedPromos(KeyTiger).Select(p => p.node_url));
             Assert.True(models.IsModelNameValid("Tiger 900"));
             Assert.False(models.IsModelNameValid("Rocket 3"));
@@ -328,8 +329,14 @@ namespace Zalrador.Core.Services.Tests
             Assert.Equal(new[] { "Enduro 1", "Naked 2" }, byLicense.BodyStylesSummary.Select(s => s.Name + " " + s.Count).OrderBy(n => n));
 
             var slider = service.GetStockSummary(service.GetAllVehicles(), new FiltersDTO { minprice = 9000 }, slider: true);
-            Assert.Equal(new[] { "10000", "20000" }, slider.MaxPriceSummary.Select(s => s.Code));
+            Assert.Equal(new[] { "0", "20000" }, slider.MaxPriceSummary.Select(s => s.Code));
             Assert.Equal((20000d, 9000d), (slider.LastSelectedMaxPrice, slider.LastSelectedMinPrice));
+
+            // without filters: the whole stock
+            var all = service.GetStockSummary(service.GetAllVehicles());
+            Assert.Equal((5, 1, 4, 5), (all.AllstockCount, all.AllstockNewCount, all.AllstockUsedCount, all.FilteredstockCount));
+            Assert.Equal(new[] { "Triumph 5" }, all.BrandsSummary.Select(s => s.Name + " " + s.Count));
+            Assert.Equal(new[] { "Enduro 1", "Naked 4" }, all.BodyStylesSummary.Select(s => s.Name + " " + s.Count).OrderBy(n => n));
         }
 
         [Fact]

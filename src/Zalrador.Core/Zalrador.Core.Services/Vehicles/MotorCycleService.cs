@@ -406,7 +406,7 @@ namespace Zalrador.Core.Services.Vehicles
 
             #region Brand
             FilterStock = null;
-            FilterStock = filters.Copy().ClearProperty("brand");
+            FilterStock = filters?.Copy().ClearProperty("brand");
 
             stockSummary.BrandsSummary = GetStockFilteredDTO(FilterStock).GroupBy(g => g.Brand.ToLower())
                                                                             .Select(s => new VehiclePropertySummaryDTO
@@ -420,7 +420,7 @@ namespace Zalrador.Core.Services.Vehicles
 
             #region Bodystyle
             FilterStock = null;
-            FilterStock = filters.Copy().ClearProperty("bodystyle");
+            FilterStock = filters?.Copy().ClearProperty("bodystyle");
 
             stockSummary.BodyStylesSummary = GetStockFilteredDTO(FilterStock).GroupBy(g => g.BodyStyle.ToLower())
                                                                                 .Select(s => new VehiclePropertySummaryDTO
@@ -434,7 +434,7 @@ namespace Zalrador.Core.Services.Vehicles
 
             #region Fuel
             FilterStock = null;
-            FilterStock = filters.Copy().ClearProperty("fuel");
+            FilterStock = filters?.Copy().ClearProperty("fuel");
 
             stockSummary.FuelsSummary = GetStockFilteredDTO(FilterStock).GroupBy(g => g.Fuel.ToLower())
                                                                         .Select(s => new VehiclePropertySummaryDTO
@@ -448,7 +448,7 @@ namespace Zalrador.Core.Services.Vehicles
 
             #region Model
             FilterStock = null;
-            FilterStock = filters.Copy().ClearProperty("model");
+            FilterStock = filters?.Copy().ClearProperty("model");
 
             stockSummary.ModelsSummary = GetStockFilteredDTO(FilterStock).GroupBy(g => g.Model.ToLower())
                                                                         .Select(s => new VehiclePropertySummaryDTO
@@ -462,7 +462,7 @@ namespace Zalrador.Core.Services.Vehicles
 
             #region Transmission
             FilterStock = null;
-            FilterStock = filters.Copy().ClearProperty("transmission");
+            FilterStock = filters?.Copy().ClearProperty("transmission");
 
             stockSummary.TransmissionsSummary = GetStockFilteredDTO(FilterStock).GroupBy(g => g.Transmission.ToLower())
                                                                                 .Select(s => new VehiclePropertySummaryDTO
@@ -476,7 +476,7 @@ namespace Zalrador.Core.Services.Vehicles
 
             #region Anno
             FilterStock = null;
-            FilterStock = filters.Copy().ClearProperty("minyear");
+            FilterStock = filters?.Copy().ClearProperty("minyear");
 
             stockSummary.YearsSummary = GetStockFilteredDTO(FilterStock).Where(w => w.RegistrationDate != null && w.RegistrationDate != DateTime.MinValue).GroupBy(g => g.RegistrationDate.Value.Year)
                                                                         .Select(s => new VehiclePropertySummaryDTO
@@ -490,7 +490,7 @@ namespace Zalrador.Core.Services.Vehicles
 
             #region Emissioni
             FilterStock = null;
-            FilterStock = filters.Copy().ClearProperty("emissionclass");
+            FilterStock = filters?.Copy().ClearProperty("emissionclass");
 
             stockSummary.EmissionClassSummary = GetStockFilteredDTO(FilterStock).GroupBy(g => g.EmissionClass)
                                                                             .Select(s => new VehiclePropertySummaryDTO
@@ -504,7 +504,7 @@ namespace Zalrador.Core.Services.Vehicles
 
             #region Patente
             FilterStock = null;
-            FilterStock = filters.Copy().ClearProperty("license");
+            FilterStock = filters?.Copy().ClearProperty("license");
 
             stockSummary.LicenseSummary = GetStockFilteredDTO(FilterStock).Where(x => !string.IsNullOrWhiteSpace(x.LicenseCode)).GroupBy(g => new { g.LicenseCode, g.License })
                                                                 .Select(s => new VehiclePropertySummaryDTO
@@ -519,7 +519,7 @@ namespace Zalrador.Core.Services.Vehicles
 
             #region Location
             FilterStock = null;
-            FilterStock = filters.Copy().ClearProperty("location");
+            FilterStock = filters?.Copy().ClearProperty("location");
 
             stockSummary.LocationsSummary = GetStockFilteredDTO(FilterStock).Where(x => !string.IsNullOrWhiteSpace(x.Location)).GroupBy(g => g.Location)
                                                                             .Select(s => new VehiclePropertySummaryDTO
@@ -534,7 +534,7 @@ namespace Zalrador.Core.Services.Vehicles
 
             #region warrantycode
             FilterStock = null;
-            FilterStock = filters.Copy().ClearProperty("warrantycode");
+            FilterStock = filters?.Copy().ClearProperty("warrantycode");
 
             stockSummary.WarrantySummary = GetStockFilteredDTO(FilterStock).Where(w => w.WarrantyCode != null && !string.IsNullOrWhiteSpace(w.Warranty))
                                                             .GroupBy(g => new { g.WarrantyCode, g.Warranty })
@@ -549,7 +549,7 @@ namespace Zalrador.Core.Services.Vehicles
 
             #region certificationcode
             FilterStock = null;
-            FilterStock = filters.Copy().ClearProperty("certificationcode");
+            FilterStock = filters?.Copy().ClearProperty("certificationcode");
 
             stockSummary.CertificationSummary = GetStockFilteredDTO(FilterStock).GroupBy(g => g.enumCert)
                                                                 .Select(s => new VehiclePropertySummaryDTO
@@ -563,7 +563,7 @@ namespace Zalrador.Core.Services.Vehicles
 
             #region vehicletype
             FilterStock = null;
-            FilterStock = filters.Copy().ClearProperty("vehicletypes");
+            FilterStock = filters?.Copy().ClearProperty("vehicletypes");
 
             stockSummary.VehicleTypeSummary = GetStockFilteredDTO(FilterStock).GroupBy(g => new { g.VehicleType }).Select(s => new VehiclePropertySummaryDTO
                                                                 {
@@ -573,7 +573,7 @@ namespace Zalrador.Core.Services.Vehicles
                                                                 }).OrderBy(o => o.Name).ToList();
             #endregion
 
-            if (!filters.vic)
+            if (filters == null || !filters.vic)
             {
                 stockSummary.AllstockCount = vMachines.Count();
                 stockSummary.AllstockNewCount = vMachines.Count(c => c.MacroUsageCode.ToLower() == "nuova");
@@ -633,10 +633,11 @@ namespace Zalrador.Core.Services.Vehicles
                 if (cVehiclesMaxPrice.Count() > 0)
                 {
                     decimal? maxPriceAllStock = cVehiclesMaxPrice.Max(v => v.SalePrice);
-                    maxPriceAllStock = maxPricesShowed.First(i => (decimal)i >= maxPriceAllStock);
+                    if (maxPriceAllStock <= maxPricesShowed.Last())
+                        maxPriceAllStock = maxPricesShowed.First(i => (decimal)i >= maxPriceAllStock);
 
                     decimal minPriceAllStock = cVehiclesMaxPrice.Min(v => v.SalePrice).Value;
-                    minPriceAllStock = maxPricesShowed.First(i => (decimal)i >= minPriceAllStock);
+                    minPriceAllStock = minPricesShowed.Last(i => (decimal)i <= minPriceAllStock);
 
                     stockSummary.MaxPriceSummary.Add(new VehiclePropertySummaryDTO { Name = minPriceAllStock.ToCustomNumeric(), Code = minPriceAllStock.ToString(), Count = 0 });
                     stockSummary.MaxPriceSummary.Add(new VehiclePropertySummaryDTO { Name = maxPriceAllStock.ToCustomNumeric(), Code = maxPriceAllStock.ToString(), Count = 0 });
@@ -871,8 +872,8 @@ namespace Zalrador.Core.Services.Vehicles
 
             vPartList = vPartList.Where(v => v.Brand != "n.d." && v.ImagesCount > 0);
 
-            IQueryable<MotorCycle> promoQueryList = vPartList.Where(w => w.IsPromo == true && w.Brand.ToLower() != brand);
-            IQueryable<MotorCycle> promoBrandQueryList = vPartList.Where(w => w.IsPromo == true && w.Brand.ToLower() == brand);
+            IQueryable<MotorCycle> promoQueryList = vPartList.Where(w => w.IsPromo == true && w.Brand.ToLower() != (brand ?? "").ToLower());
+            IQueryable<MotorCycle> promoBrandQueryList = vPartList.Where(w => w.IsPromo == true && w.Brand.ToLower() == (brand ?? "").ToLower());
             vPartList = vPartList.Where(w => w.IsPromo == false);
 
             if (!string.IsNullOrWhiteSpace(brand))
@@ -894,11 +895,11 @@ namespace Zalrador.Core.Services.Vehicles
                     result = vPartList.OrderBy(o => Guid.NewGuid()).Take(firstQuantity).ToList();
 
                     if (result.Select(s => s.Brand).Distinct().ToList().Count() > 1) // if I have vehicle in result dataset with different brand, then I pick up a single brand of this groups of brand to have a larger pick
-                        result.AddRange(vPartList.OrderBy(o => Guid.NewGuid()).Take(secondQuantity).ToList());
+                        result.AddRange(vPartList.Where(w => !result.Contains(w)).OrderBy(o => Guid.NewGuid()).Take(secondQuantity).ToList());
 
                     string resbrand = result.Select(s => s.Brand).Distinct().FirstOrDefault();
 
-                    result.AddRange(vPartList.Where(w => w.Brand != resbrand.ToString()).OrderBy(o => Guid.NewGuid()).ToList().Take(secondQuantity));
+                    result.AddRange(vPartList.Where(w => w.Brand != resbrand.ToString() && !result.Contains(w)).OrderBy(o => Guid.NewGuid()).ToList().Take(secondQuantity));
                 }
             }
             #endregion

@@ -91,7 +91,8 @@ namespace Zalrador.Core.Services.Models
             var offers = _offerService.GetOffers().promozioni.Where(p => DateTime.Parse(p.promoEndDate) >= DateTime.Now).ToList();
             var dealerOffers = _offerService.GetOffersDealer().promozioni.Where(p => DateTime.Parse(p.promoEndDate) >= DateTime.Now).ToList();
             offers.AddRange(dealerOffers);
-            return offers.Where(o => o.promoModel == GetVehicleModelDetail(modelNodeId).node_key.ToString("D"))?.ToList();
+            Modello model = GetVehicleModelDetail(modelNodeId);
+            return offers.Where(o => model != null && o.promoModel == model.node_key.ToString("D"))?.ToList();
         }
 
         public IList<Promozione> GetLinkedPromos(Guid modelNodeKey)
