@@ -6,6 +6,7 @@ using Zalrador.Core.Data.Providers;
 using Zalrador.Core.Services.CacheService;
 using Zalrador.Core.Services.Http;
 using Zalrador.Core.Services.MultiTenancy;
+using System;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -46,8 +47,9 @@ namespace Zalrador.Core.Services.News
                     this._news = JsonConvert.DeserializeObject<NewsDto>(response);
                     this._cache.Set<NewsDto>(onlyDealer ? CACHE_KEY_DEALER : CACHE_KEY, this._news);
                 }
-                catch
+                catch (Exception ex)
                 {
+                    this._logger.LogError(ex, "MotorCycleNewsService fetch error.");
                     this._news = new NewsDto() { Eventi = new List<Evento>() };
                 }
             }

@@ -78,9 +78,10 @@ namespace Zalrador.Core.Services.Tristar
                     _company = JsonConvert.DeserializeObject<SiteExt>(response);
                     _cache.Set("MCCOMPANY_" + _tenant, _company);
                 }
-                catch
+                catch (Exception ex)
                 {
-                    _company = new SiteExt();
+                    _logger.LogError(ex, "TristarService company fetch error.");
+                    _company = _company ?? new SiteExt();
                 }
             }
             else
@@ -139,8 +140,9 @@ namespace Zalrador.Core.Services.Tristar
                     _models = JsonConvert.DeserializeObject<GammaDto>(response);
                     _cache.Set("MCMODELS_" + _tenant, _models);
                 }
-                catch
+                catch (Exception ex)
                 {
+                    _logger.LogError(ex, "TristarService models fetch error.");
                     _models = new GammaDto { Modelli = new List<Modello>() };
                 }
             }

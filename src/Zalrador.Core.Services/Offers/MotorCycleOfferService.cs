@@ -84,9 +84,10 @@ namespace Zalrador.Core.Services.Offers
                     // Metto in cache
                     _cache.Set<PromozioniDto>(onlyDealer ? CACHE_KEY_DEALER : CACHE_KEY, _offers);
                 }
-                catch
+                catch (Exception ex)
                 {
 
+                    _logger.LogError(ex, "MotorCycleOfferService fetch error.");
                     _offers = new PromozioniDto
                     {
                         promozioni = new List<Promozione>()

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using dratatro.umbraco.ModelsStandard.Sedi;
@@ -45,16 +46,17 @@ namespace Zalrador.Core.Services.Offices
                     _offices = JsonConvert.DeserializeObject<SediDto>(json);
                     _cache.Set(CACHE_KEY, _offices);
                 }
-                catch
+                catch (Exception ex)
                 {
-                    _offices = new SediDto {
+                    _logger.LogError(ex, "MotorCycleOfficeService fetch error.");
+                    _offices = _offices ?? new SediDto {
                         sedi = new List<Sede>()
                     };
                 }
             }
             else
             {
-                _offices = new SediDto {
+                _offices = _offices ?? new SediDto {
                     sedi = new List<Sede>()
                 };
             }

@@ -6,6 +6,7 @@ using Zalrador.Core.Data.Providers;
 using Zalrador.Core.Services.CacheService;
 using Zalrador.Core.Services.Http;
 using Zalrador.Core.Services.MultiTenancy;
+using System;
 using System.Collections.Generic;
 
 namespace Zalrador.Core.Services.Offices
@@ -66,8 +67,9 @@ namespace Zalrador.Core.Services.Offices
                     
                     // Metto in cache
                     _cache.Set<TeamDto>(CACHE_KEY, _teams);
-                } catch {
+                } catch (Exception ex) {
 
+                    _logger.LogError(ex, "MotorCycleTeamService fetch error.");
                     _teams = new TeamDto
                     {
                         members = new List<Member>()

@@ -47,13 +47,14 @@ namespace Zalrador.Core.Services.Pages
                     _cache.Set<T>(cache_key, _page);
 
                 }
-                catch
+                catch (Exception ex)
                 {
-                    _page = Activator.CreateInstance(types);
+                    _logger.LogError(ex, "MotorCyclePagesService fetch error.");
+                    _page = _page ?? Activator.CreateInstance(types);
                 }
             }
             else
-                return _page = Activator.CreateInstance(types);
+                return _page = _page ?? Activator.CreateInstance(types);
 
             return _page;
         }

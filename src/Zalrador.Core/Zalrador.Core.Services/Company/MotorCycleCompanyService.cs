@@ -44,9 +44,10 @@ namespace Zalrador.Core.Services.Company
                     _company = JsonConvert.DeserializeObject<CompanyDto>(response);
                     _cache.Set(CACHE_KEY, _company);
                 }
-                catch
+                catch (Exception ex)
                 {
-                    _company = new CompanyDto();
+                    _logger.LogError(ex, "MotorCycleCompanyService fetch error.");
+                    _company = _company ?? new CompanyDto();
                 }
             }
             else
