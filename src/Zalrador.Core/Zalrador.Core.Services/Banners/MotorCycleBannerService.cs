@@ -33,15 +33,7 @@ namespace Zalrador.Core.Services.Banners
 
         private int ComparisonHandler(BannersDto b1, BannersDto b2)
         {
-            if (b1.node_sortOrder == b2.node_sortOrder)
-            {
-                return 0;
-            }
-            if (b1.node_sortOrder >= b2.node_sortOrder)
-            {
-                return 1;
-            }
-            return -1;
+            return b1.node_sortOrder.CompareTo(b2.node_sortOrder);
         }
         private void FetchAndCache()
         {
