@@ -448,15 +448,15 @@ namespace Zalrador.Core.Services
             str = ReplaceUndesiderableCharacters(str.Trim());
             str = str.Replace("?", "");
             str = str.Replace("-", "");
-            var str2 = Uri.EscapeUriString(str);
-            return str2.ToLower();
+            str = Uri.EscapeUriString(str);
+            return str.ToLower();
         }
 
         public static string MakeSEOCompatibleV2(this string str)
         {
             str = ReplaceUndesiderableCharacters(str.Trim());
-            var str2 = Uri.EscapeUriString(str);
-            return str2.ToLower();
+            str = Uri.EscapeUriString(str);
+            return str.ToLower();
         }
 
         public static string MakeSEOCompatibleV3(this string str)
@@ -674,7 +674,7 @@ namespace Zalrador.Core.Services
                 lowestDivisor = (int)Math.Pow(10, i);
                 if (lowestDivisor < 10)
                     break;
-                quotient = (int)Math.DivRem(rest, lowestDivisor, out rest);
+                quotient = Math.DivRem(rest, lowestDivisor, out rest);
                 quotientLowestDivisorList.Add(new QuotientLowestDivisor { Quotient = quotient, LowestDivisor = lowestDivisor });
             } while (i > 3);
 

@@ -30,8 +30,7 @@ namespace Zalrador.Core.Services.Http
         {
             try
             {
-                var resp = await HttpClient.GetStringAsync(url);
-                return resp;
+                return await HttpClient.GetStringAsync(url);
             }
             catch (Exception)
             {

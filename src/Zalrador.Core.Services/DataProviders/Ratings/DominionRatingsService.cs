@@ -162,9 +162,7 @@ namespace Zalrador.Core.Services.Ratings
                     _response = client.PostAsync(RATINGS_AUTH_URL, form).Result;
                     if (_response.IsSuccessStatusCode)
                     {
-                        var responseReq = _response.Content.ReadAsStringAsync().Result;
-                        var obj = JsonConvert.DeserializeObject<DominionAuthResponse>(responseReq);
-                        return obj.access_token;
+                        return JsonConvert.DeserializeObject<DominionAuthResponse>(_response.Content.ReadAsStringAsync().Result).access_token;
                     }
                     else 
                     {
