@@ -1186,17 +1186,17 @@ namespace Zalrador.Core.Services
         public static List<T> Shuffle<T>(this List<T> list, int seed = -1)
         {
             Random random = seed > -1 ? new Random(seed) : rng;
-            List<T> objA = list.ToList();
-            var i = objA.Count;
+            List<T> shuffled = list.ToList();
+            var i = shuffled.Count;
             while (i > 1)
             {
                 i--;
                 int j = random.Next(i + 1);
-                T temp = objA[j];
-                objA[j] = objA[i];
-                objA[i] = temp;
+                T temp = shuffled[j];
+                shuffled[j] = shuffled[i];
+                shuffled[i] = temp;
             }
-            return objA;
+            return shuffled;
         }
 
     }

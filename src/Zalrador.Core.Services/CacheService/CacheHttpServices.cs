@@ -81,9 +81,9 @@ namespace Zalrador.Core.Services.CacheService
             {
                 if (!string.IsNullOrWhiteSpace(keyPrefix))
                 {
-                    List<string> allPrefixedWithKeyPrefix = GetAllKeys();
+                    List<string> allKeys = GetAllKeys();
 
-                    foreach (var key in allPrefixedWithKeyPrefix)
+                    foreach (var key in allKeys)
                     {
                         if (key.StartsWith(keyPrefix))
                         {

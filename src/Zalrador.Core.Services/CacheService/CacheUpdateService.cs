@@ -42,7 +42,7 @@ namespace Zalrador.Core.Services.CacheService
             try
             {
 
-                char[] deserializer = new char[] { '-' };
+                char[] separator = new char[] { '-' };
 
                 foreach (var updateEntity in _cacheUpdateProvider.Read())
                 {
@@ -50,7 +50,7 @@ namespace Zalrador.Core.Services.CacheService
                     {
                         IDNotification = updateEntity.ID,
                         Context = updateEntity.Context,
-                        IDDealers = new List<string>(updateEntity.IDDealers.Split(deserializer)),
+                        IDDealers = new List<string>(updateEntity.IDDealers.Split(separator)),
                     });
                 }
             }

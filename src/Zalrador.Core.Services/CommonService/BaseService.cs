@@ -21,15 +21,15 @@ namespace Zalrador.Core.Services
         {
             string city = _companyService.GetSeoAddress();
             List<string> cities = _companyService.GetAllCities();
-            string publicTel = _companyService.GetCompany().telVendita;
-            string privateTel = _companyService.GetCompany().telAssistenza;
+            string telVendita = _companyService.GetCompany().telVendita;
+            string telAssistenza = _companyService.GetCompany().telAssistenza;
             List<string> citiesCopy = ((cities.Count > 1) ? cities.Take(2).ToList() : cities.Take(1).ToList());
             List<string> citiesWithoutPrimary = cities.Clone();
             citiesWithoutPrimary.Remove(city.ToTitleCase());
 
             data = data
-                .Replace("{telVendita}", publicTel)
-                .Replace("{telAssistenza}", privateTel);
+                .Replace("{telVendita}", telVendita)
+                .Replace("{telAssistenza}", telAssistenza);
 
             switch (_tenant.ID)
             {

@@ -17,10 +17,10 @@ namespace Zalrador.Core.Services.Utils
                 try
                 {
                     PhoneNumberUtil _util = PhoneNumberUtil.GetInstance();
-                    PhoneNumber _test = _util.Parse(phoneNumber, "IT");
-                    PhoneNumberType _type = _util.GetNumberType(_test);
+                    PhoneNumber _number = _util.Parse(phoneNumber, "IT");
+                    PhoneNumberType _type = _util.GetNumberType(_number);
                     isMobile = _type == PhoneNumberType.MOBILE;
-                    _result = ((_util.IsValidNumber(_test) && ((_type == PhoneNumberType.MOBILE) || (_type == PhoneNumberType.FIXED_LINE))) ? _util.Format(_test, PhoneNumberFormat.E164) : ERROR_PHONE);
+                    _result = ((_util.IsValidNumber(_number) && ((_type == PhoneNumberType.MOBILE) || (_type == PhoneNumberType.FIXED_LINE))) ? _util.Format(_number, PhoneNumberFormat.E164) : ERROR_PHONE);
                 }
                 catch (Exception)
                 {
@@ -42,9 +42,9 @@ namespace Zalrador.Core.Services.Utils
                 try
                 {
                     PhoneNumberUtil _util = PhoneNumberUtil.GetInstance();
-                    PhoneNumber _test = _util.Parse(phoneNumber, "IT");
-                    PhoneNumberType _type = _util.GetNumberType(_test);
-                    _result = ((_util.IsValidNumber(_test) && ((_type == PhoneNumberType.MOBILE) || (_type == PhoneNumberType.FIXED_LINE))) ? _util.Format(_test, PhoneNumberFormat.E164) : phoneNumber);
+                    PhoneNumber _number = _util.Parse(phoneNumber, "IT");
+                    PhoneNumberType _type = _util.GetNumberType(_number);
+                    _result = ((_util.IsValidNumber(_number) && ((_type == PhoneNumberType.MOBILE) || (_type == PhoneNumberType.FIXED_LINE))) ? _util.Format(_number, PhoneNumberFormat.E164) : phoneNumber);
                 }
                 catch (Exception)
                 {
