@@ -989,7 +989,7 @@ namespace Zalrador.Core.Services
             if (reparto is null) return "";
             if (reparto.orari is null) return "";
             
-            string intervieni = "";
+            string intervalli = "";
             try
             {
                 if (reparto.orari.lunedi.continuato)
@@ -999,12 +999,12 @@ namespace Zalrador.Core.Services
                        );
                 else
                 {
-                    intervieni = reparto.orari.lunedi.mattino.closed ? "" : reparto.orari.lunedi.mattino.open + "-" + reparto.orari.lunedi.mattino.close;
-                    intervieni += reparto.orari.lunedi.pomeriggio.closed ? "" : " " + reparto.orari.lunedi.pomeriggio.open + "-" + reparto.orari.lunedi.pomeriggio.close;
-                    intervieni = intervieni.Trim();
-                    if (!string.IsNullOrEmpty(intervieni))
+                    intervalli = reparto.orari.lunedi.mattino.closed ? "" : reparto.orari.lunedi.mattino.open + "-" + reparto.orari.lunedi.mattino.close;
+                    intervalli += reparto.orari.lunedi.pomeriggio.closed ? "" : " " + reparto.orari.lunedi.pomeriggio.open + "-" + reparto.orari.lunedi.pomeriggio.close;
+                    intervalli = intervalli.Trim();
+                    if (!string.IsNullOrEmpty(intervalli))
                     {
-                        sb.AppendFormat("Mo {0}", intervieni);
+                        sb.AppendFormat("Mo {0}", intervalli);
                     }
                 }
 
@@ -1018,13 +1018,13 @@ namespace Zalrador.Core.Services
                 }
                 else
                 {
-                    intervieni = reparto.orari.martedi.mattino.closed ? "" : reparto.orari.martedi.mattino.open + "-" + reparto.orari.martedi.mattino.close;
-                    intervieni += reparto.orari.martedi.pomeriggio.closed ? "" : " " + reparto.orari.martedi.pomeriggio.open + "-" + reparto.orari.martedi.pomeriggio.close;
-                    intervieni = intervieni.Trim();
-                    if (!string.IsNullOrEmpty(intervieni))
+                    intervalli = reparto.orari.martedi.mattino.closed ? "" : reparto.orari.martedi.mattino.open + "-" + reparto.orari.martedi.mattino.close;
+                    intervalli += reparto.orari.martedi.pomeriggio.closed ? "" : " " + reparto.orari.martedi.pomeriggio.open + "-" + reparto.orari.martedi.pomeriggio.close;
+                    intervalli = intervalli.Trim();
+                    if (!string.IsNullOrEmpty(intervalli))
                     {
                         sb.Append(", ");
-                        sb.AppendFormat("Tu {0}", intervieni);
+                        sb.AppendFormat("Tu {0}", intervalli);
                     }
                 }
 
@@ -1038,13 +1038,13 @@ namespace Zalrador.Core.Services
                 }
                 else
                 {
-                    intervieni = reparto.orari.mercoledi.mattino.closed ? "" : reparto.orari.mercoledi.mattino.open + "-" + reparto.orari.mercoledi.mattino.close;
-                    intervieni += reparto.orari.mercoledi.pomeriggio.closed ? "" : " " + reparto.orari.mercoledi.pomeriggio.open + "-" + reparto.orari.mercoledi.pomeriggio.close;
-                    intervieni = intervieni.Trim();
-                    if (!string.IsNullOrEmpty(intervieni))
+                    intervalli = reparto.orari.mercoledi.mattino.closed ? "" : reparto.orari.mercoledi.mattino.open + "-" + reparto.orari.mercoledi.mattino.close;
+                    intervalli += reparto.orari.mercoledi.pomeriggio.closed ? "" : " " + reparto.orari.mercoledi.pomeriggio.open + "-" + reparto.orari.mercoledi.pomeriggio.close;
+                    intervalli = intervalli.Trim();
+                    if (!string.IsNullOrEmpty(intervalli))
                     {
                         sb.Append(", ");
-                        sb.AppendFormat("We {0}", intervieni);
+                        sb.AppendFormat("We {0}", intervalli);
                     }
                 }
 
@@ -1058,13 +1058,13 @@ namespace Zalrador.Core.Services
                 }
                 else
                 {
-                    intervieni = reparto.orari.giovedi.mattino.closed ? "" : reparto.orari.giovedi.mattino.open + "-" + reparto.orari.giovedi.mattino.close;
-                    intervieni += reparto.orari.giovedi.pomeriggio.closed ? "" : " " + reparto.orari.giovedi.pomeriggio.open + "-" + reparto.orari.giovedi.pomeriggio.close;
-                    intervieni = intervieni.Trim();
-                    if (!string.IsNullOrEmpty(intervieni))
+                    intervalli = reparto.orari.giovedi.mattino.closed ? "" : reparto.orari.giovedi.mattino.open + "-" + reparto.orari.giovedi.mattino.close;
+                    intervalli += reparto.orari.giovedi.pomeriggio.closed ? "" : " " + reparto.orari.giovedi.pomeriggio.open + "-" + reparto.orari.giovedi.pomeriggio.close;
+                    intervalli = intervalli.Trim();
+                    if (!string.IsNullOrEmpty(intervalli))
                     {
                         sb.Append(", ");
-                        sb.AppendFormat("Th {0}", intervieni);
+                        sb.AppendFormat("Th {0}", intervalli);
                     }
                 }
 
@@ -1078,13 +1078,13 @@ namespace Zalrador.Core.Services
                 }
                 else
                 {
-                    intervieni = reparto.orari.venerdi.mattino.closed ? "" : reparto.orari.venerdi.mattino.open + "-" + reparto.orari.venerdi.mattino.close;
-                    intervieni += reparto.orari.venerdi.pomeriggio.closed ? "" : " " + reparto.orari.venerdi.pomeriggio.open + "-" + reparto.orari.venerdi.pomeriggio.close;
-                    intervieni = intervieni.Trim();
-                    if (!string.IsNullOrEmpty(intervieni))
+                    intervalli = reparto.orari.venerdi.mattino.closed ? "" : reparto.orari.venerdi.mattino.open + "-" + reparto.orari.venerdi.mattino.close;
+                    intervalli += reparto.orari.venerdi.pomeriggio.closed ? "" : " " + reparto.orari.venerdi.pomeriggio.open + "-" + reparto.orari.venerdi.pomeriggio.close;
+                    intervalli = intervalli.Trim();
+                    if (!string.IsNullOrEmpty(intervalli))
                     {
                         sb.Append(", ");
-                        sb.AppendFormat("Fr {0}", intervieni);
+                        sb.AppendFormat("Fr {0}", intervalli);
                     }
                 }
 
@@ -1099,13 +1099,13 @@ namespace Zalrador.Core.Services
                 }
                 else
                 {
-                    intervieni = reparto.orari.sabato.mattino.closed ? "" : reparto.orari.sabato.mattino.open + "-" + reparto.orari.sabato.mattino.close;
-                    intervieni += reparto.orari.sabato.pomeriggio.closed ? "" : " " + reparto.orari.sabato.pomeriggio.open + "-" + reparto.orari.sabato.pomeriggio.close;
-                    intervieni = intervieni.Trim();
-                    if (!string.IsNullOrEmpty(intervieni))
+                    intervalli = reparto.orari.sabato.mattino.closed ? "" : reparto.orari.sabato.mattino.open + "-" + reparto.orari.sabato.mattino.close;
+                    intervalli += reparto.orari.sabato.pomeriggio.closed ? "" : " " + reparto.orari.sabato.pomeriggio.open + "-" + reparto.orari.sabato.pomeriggio.close;
+                    intervalli = intervalli.Trim();
+                    if (!string.IsNullOrEmpty(intervalli))
                     {
                         sb.Append(", ");
-                        sb.AppendFormat("Sa {0}", intervieni);
+                        sb.AppendFormat("Sa {0}", intervalli);
                     }
                 }
 
@@ -1119,13 +1119,13 @@ namespace Zalrador.Core.Services
                 }
                 else
                 {
-                    intervieni = reparto.orari.domenica.mattino.closed ? "" : reparto.orari.domenica.mattino.open + "-" + reparto.orari.domenica.mattino.close;
-                    intervieni += reparto.orari.domenica.pomeriggio.closed ? "" : " " + reparto.orari.domenica.pomeriggio.open + "-" + reparto.orari.domenica.pomeriggio.close;
-                    intervieni = intervieni.Trim();
-                    if (!string.IsNullOrEmpty(intervieni))
+                    intervalli = reparto.orari.domenica.mattino.closed ? "" : reparto.orari.domenica.mattino.open + "-" + reparto.orari.domenica.mattino.close;
+                    intervalli += reparto.orari.domenica.pomeriggio.closed ? "" : " " + reparto.orari.domenica.pomeriggio.open + "-" + reparto.orari.domenica.pomeriggio.close;
+                    intervalli = intervalli.Trim();
+                    if (!string.IsNullOrEmpty(intervalli))
                     {
                         sb.Append(", ");
-                        sb.AppendFormat("Su {0}", intervieni);
+                        sb.AppendFormat("Su {0}", intervalli);
                     }
                 }
             }
