@@ -102,8 +102,7 @@ namespace Zalrador.Core.Services.FordCRM
             if( !string.IsNullOrWhiteSpace(ContentData.telefono))
             {
                 bool isCellPhone;
-                var convertedPhoneNumberTuple = PhoneUtils.PhoneNumberE164(ContentData.telefono, out isCellPhone);
-                string convertedPhone = convertedPhoneNumberTuple;
+                string convertedPhone = PhoneUtils.PhoneNumberE164(ContentData.telefono, out isCellPhone);
                 if (convertedPhone != null)
                 {
                     result.CustomerContacts.CustomerContactInfo.Add(new Customercontactinfo()
@@ -699,7 +698,7 @@ namespace Zalrador.Core.Services.FordCRM
 
 
                         _logger.LogError("LEAP err response - {0} - Tracing json payload: {1}", errResult, (!string.IsNullOrEmpty(request) ? request : "no json to show"));
-                        if ((int)response.StatusCode == 429)
+                        if (response.StatusCode == HttpStatusCode.TooManyRequests)
                         {
                             return new LEAPAPISendResult
                             {
