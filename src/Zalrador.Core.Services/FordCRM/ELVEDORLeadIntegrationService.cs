@@ -141,13 +141,13 @@ namespace Zalrador.Core.Services.FordCRM
                 {
                     foreach (var l in leads)
                     {
-                        if (l.CategoryID == 3 || l.CategoryID == 16 || l.CategoryID == 1)
+                        if (l.CategoryID == (int)FormLeadCategory.Richiesta_TDR_MachE || l.CategoryID == (int)FormLeadCategory.Test_Drive_Nuovo || l.CategoryID == (int)FormLeadCategory.Preventivo_Nuovo)
                         {
                             if (l.IDDealer == 48500 || l.IDDealer == 11200 || l.IDDealer == 27000 || l.IDDealer == 25700 || l.IDDealer == 57100)
                             {
                                 if (l.Url.ToLower().Contains("mach-e"))
                                 {
-                                    l.CategoryID = 3;
+                                    l.CategoryID = (int)FormLeadCategory.Richiesta_TDR_MachE;
                                 }
                             }
                         }
@@ -320,7 +320,7 @@ namespace Zalrador.Core.Services.FordCRM
 
                     enableSend = true;
                     //disabilito invio lead a leap di tipo testdrive pulse 
-                    if (lead.CategoryID == 24 || lead.CategoryID == 25 || lead.CategoryID == 26 || lead.CategoryID == 23)
+                    if (lead.CategoryID == (int)FormLeadCategory.Assistenza_Officina_hidden_page || lead.CategoryID == (int)FormLeadCategory.Assistenza_Carrozzeria_hidden_page || lead.CategoryID == (int)FormLeadCategory.Assistenza_Revisione_hidden_page || lead.CategoryID == (int)FormLeadCategory.Assistenza_Tagliando_hidden_page)
                     {
                         enableSend = false;
                     }
@@ -332,7 +332,7 @@ namespace Zalrador.Core.Services.FordCRM
                     }
 
                     //si disattiva nuovamente l'invio dei moduli di contatto per assistenza
-                    if (lead.CategoryID == 10 || lead.CategoryID == 9 || lead.CategoryID == 11 || lead.CategoryID == 8)
+                    if (lead.CategoryID == (int)FormLeadCategory.Assistenza_Carrozzeria || lead.CategoryID == (int)FormLeadCategory.Assistenza_Officina || lead.CategoryID == (int)FormLeadCategory.Assistenza_Revisione || lead.CategoryID == (int)FormLeadCategory.Assistenza_Tagliando)
                     {
                         enableSend = false;
                     }
