@@ -25,7 +25,7 @@ namespace Zalrador.Core.Services.FordCRM
         private ILEAPFormLeadIntegrationService _leapService;
         private ILeadsBufferService<LEAPAPISendResult> _LEAPLeadsToUpdateOnDB;
         private IOptionsSnapshot<LeadIntegrationServiceOptions> _options;
-          private string _endpoint = "https://www.crm-service.example/WsCrm/Crm.asmx";
+        private string _endpoint = "https://www.crm-service.example/WsCrm/Crm.asmx";
         private EmailOptions _emailOptions;
 
         public ELVEDORLeadIntegrationService(IFormLeadsProvider formLeadsProvider, ILeadsBufferService<LEAPAPISendResult> LEAPleadsBufferService,
@@ -117,11 +117,10 @@ namespace Zalrador.Core.Services.FordCRM
                     List<EsitoDws> esitiDws = new List<EsitoDws>();
                     foreach (var l in leads.ToArray())
                     {
-                        LeadDws v = MapToLeadDWS(l);
+                        MapToLeadDWS(l);
 
                         esitiDws.Add(new EsitoDws() { id = l.ID.ToString(), Esito = "OK", Errore = "" });
                     }
-                    var esites = esitiDws.ToArray();
 
                     //cerco i lead da inviare direttamente al dealer
                     var leadDirectDealer = GetLeadsMarkedAsSendDirectToDealer(leads);
