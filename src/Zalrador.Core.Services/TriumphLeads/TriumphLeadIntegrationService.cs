@@ -73,13 +73,12 @@ namespace Zalrador.Core.Services.TriumphLeads
             {
                 if (simulate)
                 {
-                    List<EsitoEmail> l = new List<EsitoEmail>();
+                    esiti = new List<EsitoEmail>();
                     foreach (var item in leads.ToArray())
                     {
 
-                        l.Add(new EsitoEmail() { id = item.ID.ToString(), Esito = esito.OK, Errore = new ErrorDetail() { DateTime = DateTime.Now, msg = "" } });
+                        esiti.Add(new EsitoEmail() { id = item.ID.ToString(), Esito = esito.OK, Errore = new ErrorDetail() { DateTime = DateTime.Now, msg = "" } });
                     }
-                    esiti = l;
                 }
                 else
                 {
@@ -514,7 +513,7 @@ namespace Zalrador.Core.Services.TriumphLeads
             xml = xml.Replace("{tel}", XmlString(data.telefono ?? "n.d."));
             xml = xml.Replace("{city}", "");
             xml = xml.Replace("{zip_code}", "");
-            xml = xml.Replace("{message}", !string.IsNullOrEmpty(data.note) ? XmlString(data.note.ToString()) : "");
+            xml = xml.Replace("{message}", !string.IsNullOrEmpty(data.note) ? XmlString(data.note) : "");
             xml = xml.Replace("{privacy_mkt}", !string.IsNullOrEmpty(data.privacy_marketing) && data.privacy_marketing.ToLower() == "si" ? "1" : "0");
 
             return xml;
@@ -563,7 +562,7 @@ namespace Zalrador.Core.Services.TriumphLeads
             xml = xml.Replace("{tel}", XmlString(data.booking_telefono ?? "n.d."));
             xml = xml.Replace("{city}", XmlString(data.booking_citta ?? ""));
             xml = xml.Replace("{zip_code}", XmlString(data.booking_cap ?? ""));
-            xml = xml.Replace("{message}", !string.IsNullOrEmpty(data.booking_note) ? XmlString(data.booking_note.ToString()) : "");
+            xml = xml.Replace("{message}", !string.IsNullOrEmpty(data.booking_note) ? XmlString(data.booking_note) : "");
             xml = xml.Replace("{privacy_mkt}", !string.IsNullOrEmpty(data.booking_privacy_marketing) && data.booking_privacy_marketing.ToLower() == "si" ? "1" : "0");
 
             return xml;
