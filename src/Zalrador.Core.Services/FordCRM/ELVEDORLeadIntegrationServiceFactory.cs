@@ -23,9 +23,9 @@ namespace Zalrador.Core.Services.FordCRM
 
         public ELVEDORLeadIntegrationService CreateService(bool withLocalContext = false)
         {
-            var options = withLocalContext ? new string[] { "localContext" } : null;
+            var args = withLocalContext ? new string[] { "localContext" } : null;
 
-            var providerLeads = new FormLeadsProvider(new FormLeadsDbContextFactory().CreateDbContext(options));
+            var providerLeads = new FormLeadsProvider(new FormLeadsDbContextFactory().CreateDbContext(args));
 
             var providerLogger = _loggerFactory.CreateLogger<ELVEDORLeadIntegrationService>();
 
