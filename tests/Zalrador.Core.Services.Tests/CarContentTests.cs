@@ -424,7 +424,7 @@ namespace Zalrador.Core.Services.Tests
 
             var offices = new OfficeService(site.Options, site.Cache, dealer, NullLogger<OfficeService>.Instance, tenants);
             Assert.Equal(new[] { 1, 2, 8 }, offices.GetOffices().sedi.Select(s => s.id));
-            Assert.Equal(OfficeType.Dealership, offices.GetOfficeInfos(8).Type);
+            Assert.Equal(OfficeType.Rivenditore, offices.GetOfficeInfos(8).Type);
             Assert.Equal("/altre-sedi/rivenditori/salone-ts-8", offices.GetOfficeInfos(8).RelativeUrl);
             Assert.Equal(new[] { 2, 8 }, offices.GetUnOfficialOffices().Select(s => s.id));
             Assert.Equal(new[] { 2 }, offices.GetUnOfficialOfficesWithoutRetailer().Select(s => s.id));

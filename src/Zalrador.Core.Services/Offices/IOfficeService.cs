@@ -9,33 +9,23 @@ namespace Zalrador.Core.Services.Offices
 
         List<sedeDto> GetOfficialOffices();
 
-
         List<sedeDto> GetUnOfficialOffices(OfficeType officeType = OfficeType.Tutti);
-
 
         List<sedeDto> GetOfficialOfficesWithoutRetailer();
 
-
         List<sedeDto> GetUnOfficialOfficesWithoutRetailer();
-
 
         sedeDto GetOfficeDetail(int id);
 
-
         bool IsCityValid(string city);
-
 
         bool IsDealerOpenNow();
 
-
         bool IsFordStore();
-
 
         List<string> GetAllCities();
 
-
         List<string> GetAllLocations();
-
 
         List<string> GetAllTarga();
         sedeDto GetSedePrincipale();
@@ -50,11 +40,6 @@ namespace Zalrador.Core.Services.Offices
         Rivenditore = 1,
         Officina = 2,
         Carrozzeria = 3,
-        Quicklane = 4,
-        General = Tutti,
-        Dealership = Rivenditore,
-        Workshop = Officina,
-        Bodyshop = Carrozzeria,
-        Quickshop = Quicklane
+        Quicklane = 4
     }
 }

@@ -119,26 +119,26 @@ namespace Zalrador.Core.Services.Offices
 
                 foreach (var office in _offices.sedi)
                 {
-                    OfficeType otype = OfficeType.General;
+                    OfficeType otype = OfficeType.Tutti;
 
                     if (office.labels.Any(kvp => kvp.Key.ToLower().Contains("officina")))
                     {
-                        otype = OfficeType.Workshop;
+                        otype = OfficeType.Officina;
                     }
                     else if (office.labels.Any(kvp => kvp.Key.ToLower().Contains("carrozzeria")))
                     {
-                        otype = OfficeType.Bodyshop;
+                        otype = OfficeType.Carrozzeria;
                     }
                     else if (office.labels.Any(kvp => kvp.Key.ToLower().Contains("quick")))
                     {
-                        otype = OfficeType.Quickshop;
+                        otype = OfficeType.Quicklane;
                     }
                     else if (office.labels.Any(kvp => kvp.Key.ToLower().Contains("rivenditore")) || _officesRetailersOnly.Any(o => o.id == office.id))
                     {
-                        otype = OfficeType.Dealership;
+                        otype = OfficeType.Rivenditore;
                     }
 
-                    if (otype == OfficeType.General)
+                    if (otype == OfficeType.Tutti)
                     {
                         _officeInfos.Add(office.id, new OfficeInfos
                         {
@@ -197,7 +197,7 @@ namespace Zalrador.Core.Services.Offices
             // When not found we're assuming a generic offices
             return new OfficeInfos
             {
-                Type = OfficeType.General,
+                Type = OfficeType.Tutti,
                 RelativeUrl = "",
                 ParentRelativeUrl = ""
             };
@@ -239,7 +239,7 @@ namespace Zalrador.Core.Services.Offices
 
             return _offices.sedi.Where(s => s.isSedeUfficiale).ToList();
         }
-        public List<sedeDto> GetUnOfficialOffices(OfficeType officeType = OfficeType.General)
+        public List<sedeDto> GetUnOfficialOffices(OfficeType officeType = OfficeType.Tutti)
         {
             GetOffices();
             // Loads the office info in cache if not already loaded
@@ -250,7 +250,7 @@ namespace Zalrador.Core.Services.Offices
                 // Filter only the offices we need
                 var filtered = _offices.sedi.Where(s => !s.isSedeUfficiale).ToList();
 
-                if (officeType != OfficeType.General)
+                if (officeType != OfficeType.Tutti)
                 {
                     var keys = _officeInfos.Where(o => o.Value.Type == officeType).Select(o => o.Key).ToList();
 
