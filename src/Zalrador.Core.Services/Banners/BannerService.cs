@@ -28,7 +28,7 @@ namespace Zalrador.Core.Services.Banners
                              Tenant tenant, ILogger<BannerService> logger) : base(companyService, tenant)
         {
             BANNERS_URL = options.Value.BannersAPI + tenant.ID;
-            CACHE_KEY = CONTEXT + "_" + tenant.ID; ;
+            CACHE_KEY = CONTEXT + "_" + tenant.ID;
             _cache = cache;
             _tenant = tenant;
             _logger = logger;
@@ -84,64 +84,64 @@ namespace Zalrador.Core.Services.Banners
             {
                 FetchAndCache();
             }
-            List<string> bannerEuroIde3 = new List<string>()
+            List<string> idFordsWithoutEuro4Banners = new List<string>()
             {
                 "17900",
-"23200",
-"24900",
-"72700",
-"20100",
-"24400",
-"36400",
-"36700",
-"38200",
-"43900",
-"25700",
-"27000",
-"37700",
-"43700",
-"48500",
-"68900",
-"76600",
-"11400",
-"26900",
-"50100",
-"75100",
-"15900",
-"32100",
-"33400",
-"34000",
-"39900",
-"58200",
-"15100",
-"19200",
-"19500",
-"19800",
-"61000",
-"79400",
-"50800",
-"68200",
-"10600",
-"13000",
-"20200",
-"22000",
-"46400",
-"49700",
-"57100",
-"70400",
-"70900",
-"28900",
-"39800",
-"42500",
-"53500"
+                "23200",
+                "24900",
+                "72700",
+                "20100",
+                "24400",
+                "36400",
+                "36700",
+                "38200",
+                "43900",
+                "25700",
+                "27000",
+                "37700",
+                "43700",
+                "48500",
+                "68900",
+                "76600",
+                "11400",
+                "26900",
+                "50100",
+                "75100",
+                "15900",
+                "32100",
+                "33400",
+                "34000",
+                "39900",
+                "58200",
+                "15100",
+                "19200",
+                "19500",
+                "19800",
+                "61000",
+                "79400",
+                "50800",
+                "68200",
+                "10600",
+                "13000",
+                "20200",
+                "22000",
+                "46400",
+                "49700",
+                "57100",
+                "70400",
+                "70900",
+                "28900",
+                "39800",
+                "42500",
+                "53500"
             };
-                    List<string> bannerEuro3 = new List<string>()
+            List<string> idFordsWithoutEuro3Banners = new List<string>()
             {
                 ""
             };
-            
+
             List<bannerDto> banners = new List<bannerDto>();
-            string euroTypeToExclude = bannerEuroIde3.Contains(_tenant.IdFord) ? "euro4" : bannerEuro3.Contains(_tenant.IdFord) ? "euro3" : "";
+            string euroTypeToExclude = idFordsWithoutEuro4Banners.Contains(_tenant.IdFord) ? "euro4" : idFordsWithoutEuro3Banners.Contains(_tenant.IdFord) ? "euro3" : "";
             if (!string.IsNullOrEmpty(euroTypeToExclude))
             {
                 foreach (var banner in _banners)
