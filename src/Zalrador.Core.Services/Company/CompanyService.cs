@@ -27,7 +27,7 @@ namespace Zalrador.Core.Services.Company
         public CompanyService(IOptions<DataProvidersOptions> options, ICacheHandler cache, Tenant tenant, IOfficeService officeService, ILogger<CompanyService> logger)
         {
             COMPANY_URL = options.Value.CompanyAPI + tenant.ID;
-            CACHE_KEY = CONTEXT + "_" + tenant.ID; ;
+            CACHE_KEY = CONTEXT + "_" + tenant.ID;
             _cache = cache;
             _tenant = tenant;
             _logger = logger;
@@ -72,16 +72,14 @@ namespace Zalrador.Core.Services.Company
         {
             var possibleProvinces = _tenant.Provinces.Where(s => !string.IsNullOrWhiteSpace(s));
             var possibleCities = _tenant.Cities.Where(s => !string.IsNullOrWhiteSpace(s));
-            var processedList = possibleProvinces.Union(possibleCities);
-            return processedList.ToList();
+            return possibleProvinces.Union(possibleCities).ToList();
         }
 
         public List<string> GetAllLocations()
         {
             var locations = new List<string>() { GetCompany().Comune.DenominazioneComune.ToLower() };
             locations.AddRange(_officeService.GetAllLocations());
-            var retVal = locations.Distinct().ToTitleCase().ToList();
-            return retVal;
+            return locations.Distinct().ToTitleCase().ToList();
         }
 
         public string GetSeoAddress()
