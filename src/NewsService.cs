@@ -94,16 +94,12 @@ namespace Zalrador.Core.Services.News
         /// <returns></returns>
         public newsDto GetANews(int id)
         {
-            var n = this.GetNews().Where(p => p.id == id).FirstOrDefault();
-            if (n==null) { return null; }
-            return n;
+            return this.GetNews().Where(p => p.id == id).FirstOrDefault();
         }
 
         public newsDto GetANewsDealer(int id)
         {
-            var n = this.GetNewsDealer().Where(p => p.id == id).FirstOrDefault();
-            if (n == null) { return null; }
-            return n;
+            return this.GetNewsDealer().Where(p => p.id == id).FirstOrDefault();
         }
 
         /// <summary>
