@@ -160,7 +160,7 @@ namespace Zalrador.Core.Services.Models
             var offer = allPromos.Where(o => o.modello != null && o.modello.Any(m => m.key == modelDetail.key)).FirstOrDefault();
             if (offer != null)
             {
-                cat = categories?.Where(cat => cat.key == offer.idCategoria)?.FirstOrDefault();
+                cat = categories?.Where(c => c.key == offer.idCategoria).FirstOrDefault();
                 offers.Add(new OfferDto()
                 {
                     Offer = offer,
