@@ -75,7 +75,7 @@ namespace Zalrador.Core.Services.Pages
         /// prepare the object and store it in the cache,
         /// or turn an empty (not null) object if api is not available
         /// </summary>
-        private T FetchAndCache<T>(T source, string url, string cache_key, Type types)
+        private T FetchAndCache<T>(T source, string url, string cacheKey, Type pageType)
         {
             var json = HttpHandler.GetAsync(url).Result;
 
@@ -87,19 +87,19 @@ namespace Zalrador.Core.Services.Pages
 
                     _page = JsonConvert.DeserializeObject(json, source.GetType());
                     
-                    _cache.Set<T>(cache_key, (T)_page);
+                    _cache.Set<T>(cacheKey, (T)_page);
 
                     return _page;
                 }
                 catch (Exception ex)
                 {
                     _logger.LogError(ex, "Error reading page from " + url);
-                    return _page = _page ?? Activator.CreateInstance(types);
+                    return _page = _page ?? Activator.CreateInstance(pageType);
                 }                
             }
             else
             {
-                return _page = Activator.CreateInstance(types);
+                return _page = Activator.CreateInstance(pageType);
             }            
         }
 
@@ -108,8 +108,8 @@ namespace Zalrador.Core.Services.Pages
             _page = _cache.Get<chisiamoDto>(CACHE_KEY_CHISIAMO);
 
             if (_page == null || _cache.IsStaleCache(CONTEXT_CHISIAMO, _tenant.ID)) {
-                var newcs = new chisiamoDto();
-                FetchAndCache(newcs, CHISIAMO_URL, CACHE_KEY_CHISIAMO,newcs.GetType());
+                var newPage = new chisiamoDto();
+                FetchAndCache(newPage, CHISIAMO_URL, CACHE_KEY_CHISIAMO,newPage.GetType());
             }
 
             return _page;
@@ -119,8 +119,8 @@ namespace Zalrador.Core.Services.Pages
             _page = _cache.Get<HomeDto>(CACHE_KEY_HOME);
 
             if (_page == null || _cache.IsStaleCache(CONTEXT_HOME, _tenant.ID)) {
-                var newcs = new HomeDto();
-                FetchAndCache(newcs, HOME_URL, CACHE_KEY_HOME, newcs.GetType());
+                var newPage = new HomeDto();
+                FetchAndCache(newPage, HOME_URL, CACHE_KEY_HOME, newPage.GetType());
             }
 
             return _page;
@@ -131,8 +131,8 @@ namespace Zalrador.Core.Services.Pages
             _page = _cache.Get<fordserviceDto>(CACHE_KEY_FORDSERVICE);
 
             if (_page == null || _cache.IsStaleCache(CONTEXT_FORDSERVICE, _tenant.ID)) {
-                var newcs = new fordserviceDto();
-                FetchAndCache(newcs, FORDSERVICE_URL, CACHE_KEY_FORDSERVICE, newcs.GetType());
+                var newPage = new fordserviceDto();
+                FetchAndCache(newPage, FORDSERVICE_URL, CACHE_KEY_FORDSERVICE, newPage.GetType());
             }
 
             return _page;
