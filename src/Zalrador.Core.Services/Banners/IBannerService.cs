@@ -1,7 +1,6 @@
 using lanbevan.umbraco.ModelsStandard;
 using System.Collections.Generic;
 
-
 namespace Zalrador.Core.Services.Banners
 {
     public interface IBannerService

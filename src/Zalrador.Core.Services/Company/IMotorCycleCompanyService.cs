@@ -1,8 +1,6 @@
 using dratatro.umbraco.ModelsStandard.Azienda;
 using System.Collections.Generic;
 
-
-
 namespace Zalrador.Core.Services.Company
 {
     public interface IMotorCycleCompanyService

@@ -5,8 +5,6 @@ namespace Zalrador.Core.Services.Company
     public class ProvincesOptions
     {
         public Collection<province> Province { get; set; }
-
-
     }
 
     public class province

@@ -1,7 +1,6 @@
 using lanbevan.umbraco.ModelsStandard;
 using System.Collections.Generic;
 
-
 namespace Zalrador.Core.Services.News
 {
     public interface INewsService
@@ -14,7 +13,5 @@ namespace Zalrador.Core.Services.News
         bool IsNewsNameValid(string newsName);
         bool IsNewsNameDealerValid(string newsName);
         bool IsNewsNameValidButMustRedirect(string newsName);
-
-
     }
 }

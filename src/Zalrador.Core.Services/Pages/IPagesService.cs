@@ -4,10 +4,8 @@ namespace Zalrador.Core.Services.Pages
 {
     public interface IPagesService
     {
-
         chisiamoDto GetChiSiamo();
         fordserviceDto GetFordService();
-
 
         HomeDto GetHome();
     }
