@@ -387,7 +387,7 @@ namespace Zalrador.Core.Services.Vehicles
             return vMachines.ToList();
         }
 
-        public StockSummaryDTO GetStockSummary(List<MotorCycle> stock, FiltersDTO filters = null, bool slider = false, bool isTELROTIAFordStock = true, List<PresetParameters> financialParams = null)
+        public StockSummaryDTO GetStockSummary(List<MotorCycle> stock, FiltersDTO filters = null, bool slider = false, bool isLanbeVanStock = true, List<PresetParameters> financialParams = null)
         {
             //normale stock può sempre contenere tutto
             //outlet può contenere solo i nuovi (se present == false)
