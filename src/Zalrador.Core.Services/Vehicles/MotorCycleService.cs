@@ -291,7 +291,7 @@ namespace Zalrador.Core.Services.Vehicles
                     predicate = predicate.And(v => v.RegistrationDate.Value.Year >= filter.minyear);
 
                 if (filter.maxkm != null)
-                    predicate = predicate.And(v => (double?)v.Km <= filter.maxkm);
+                    predicate = predicate.And(v => v.Km <= filter.maxkm);
 
                 if (filter.onlywithphoto == true)
                     predicate = predicate.And(v => v.ImagesCount > 0);
@@ -634,10 +634,10 @@ namespace Zalrador.Core.Services.Vehicles
                 {
                     decimal? maxPriceAllStock = cVehiclesMaxPrice.Max(v => v.SalePrice);
                     if (maxPriceAllStock <= maxPricesShowed.Last())
-                        maxPriceAllStock = maxPricesShowed.First(i => (decimal)i >= maxPriceAllStock);
+                        maxPriceAllStock = maxPricesShowed.First(i => i >= maxPriceAllStock);
 
                     decimal minPriceAllStock = cVehiclesMaxPrice.Min(v => v.SalePrice).Value;
-                    minPriceAllStock = minPricesShowed.Last(i => (decimal)i <= minPriceAllStock);
+                    minPriceAllStock = minPricesShowed.Last(i => i <= minPriceAllStock);
 
                     stockSummary.MaxPriceSummary.Add(new VehiclePropertySummaryDTO { Name = minPriceAllStock.ToCustomNumeric(), Code = minPriceAllStock.ToString(), Count = 0 });
                     stockSummary.MaxPriceSummary.Add(new VehiclePropertySummaryDTO { Name = maxPriceAllStock.ToCustomNumeric(), Code = maxPriceAllStock.ToString(), Count = 0 });
@@ -663,7 +663,7 @@ namespace Zalrador.Core.Services.Vehicles
                 stockSummary.MaxPriceSummary = new List<VehiclePropertySummaryDTO>();
                 for (int i = 1; i < maxPricesShowed.Length; i++)
                 {
-                    if ((count = cVehiclesMaxPrice.Count(v => v.SalePrice <= (decimal)maxPricesShowed[i])) > 0)
+                    if ((count = cVehiclesMaxPrice.Count(v => v.SalePrice <= maxPricesShowed[i])) > 0)
                     {
                         stockSummary.MaxPriceSummary.Add(new VehiclePropertySummaryDTO
                         {
@@ -680,7 +680,7 @@ namespace Zalrador.Core.Services.Vehicles
                 stockSummary.MinPriceSummary = new List<VehiclePropertySummaryDTO>();
                 for (int i = minPricesShowed.Length - 1; i >= 0; i--)
                 {
-                    if ((count = cVehiclesMaxPrice.Count(v => v.SalePrice >= (decimal)minPricesShowed[i])) > 0)
+                    if ((count = cVehiclesMaxPrice.Count(v => v.SalePrice >= minPricesShowed[i])) > 0)
                     {
                         stockSummary.MinPriceSummary.Add(new VehiclePropertySummaryDTO
                         {
@@ -899,7 +899,7 @@ namespace Zalrador.Core.Services.Vehicles
 
                     string resbrand = result.Select(s => s.Brand).Distinct().FirstOrDefault();
 
-                    result.AddRange(vPartList.Where(w => w.Brand != resbrand.ToString() && !result.Contains(w)).OrderBy(o => Guid.NewGuid()).ToList().Take(secondQuantity));
+                    result.AddRange(vPartList.Where(w => w.Brand != resbrand && !result.Contains(w)).OrderBy(o => Guid.NewGuid()).ToList().Take(secondQuantity));
                 }
             }
             #endregion
@@ -982,10 +982,10 @@ namespace Zalrador.Core.Services.Vehicles
                                                     &&
                                                     (
                                                         (v.SalePrice <= vehicle.SalePrice
-                                                        && v.SalePrice >= vehicle.SalePrice - (decimal)3000)
+                                                        && v.SalePrice >= vehicle.SalePrice - 3000)
                                                     ||
                                                         (v.SalePrice >= vehicle.SalePrice
-                                                        && v.SalePrice <= vehicle.SalePrice + (decimal)3000)
+                                                        && v.SalePrice <= vehicle.SalePrice + 3000)
                                                     )
                                                  );
 
@@ -1067,10 +1067,10 @@ namespace Zalrador.Core.Services.Vehicles
                     vPartList = vPartList.Where(v => v.UID != vehicle.UID
                                                    && (
                                                         (v.SalePrice <= vehicle.SalePrice
-                                                        && v.SalePrice >= vehicle.SalePrice - (decimal)3000)
+                                                        && v.SalePrice >= vehicle.SalePrice - 3000)
                                                         ||
                                                         (v.SalePrice >= vehicle.SalePrice
-                                                        && v.SalePrice <= vehicle.SalePrice + (decimal)3000)
+                                                        && v.SalePrice <= vehicle.SalePrice + 3000)
                                                     ));
 
                     foreach (var item in vPartList.ToList())
@@ -1133,8 +1133,7 @@ namespace Zalrador.Core.Services.Vehicles
                 else if (filters.km0 == true)
                     filtersFounds.Add("Km0");
 
-                int? certCode = filters.certificationcode;
-                if (certCode != null)
+                if (filters.certificationcode != null)
                 {
                     switch (filters.certificationcode)
                     {
@@ -1168,13 +1167,13 @@ namespace Zalrador.Core.Services.Vehicles
                     filtersFounds.Add("Dal " + filters.minyear);
 
                 if (filters.maxkm != null)
-                    filtersFounds.Add("Fino a " + ((double?)filters.maxkm).ToCustomNumeric() + " km");
+                    filtersFounds.Add("Fino a " + filters.maxkm.ToCustomNumeric() + " km");
 
                 if (filters.maxprice != null)
-                    filtersFounds.Add("Fino a Euro " + ((double?)filters.maxprice).ToCustomNumeric());
+                    filtersFounds.Add("Fino a Euro " + filters.maxprice.ToCustomNumeric());
 
                 if (filters.minprice != null)
-                    filtersFounds.Add("Da Euro " + ((double?)filters.minprice).ToCustomNumeric());
+                    filtersFounds.Add("Da Euro " + filters.minprice.ToCustomNumeric());
 
                 if(filters.youngdriversfits)
                     filtersFounds.Add("Per Neopatentati");
