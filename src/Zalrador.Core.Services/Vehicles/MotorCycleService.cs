@@ -53,7 +53,7 @@ namespace Zalrador.Core.Services.Vehicles
             "altro"
         };
 
-        private List<int> orderCertification = new List<int>() { 1, 2, 0 };
+        private List<int> orderCertification = new List<int>() { (int)Certification.Approved, (int)Certification.ReGeneration, (int)Certification.Triumph };
 
         public MotorCycleService(ICacheHandler cache, IMotorCyclesProvider dataProvider, IMotorCyclesImagesProvider imageProvider, Tenant tenant, IHostingEnvironmentService hostingEnvironmentService)
         {
