@@ -25,7 +25,7 @@ namespace Zalrador.Core.Services.Banners
                              Tenant tenant, ILogger<MotorCycleBannerService> logger)
         {
             BANNERS_URL = options.Value.MotorCycleBannersAPI + tenant.ID;
-            CACHE_KEY = CONTEXT + "_" + tenant.ID; ;
+            CACHE_KEY = CONTEXT + "_" + tenant.ID;
             _cache = cache;
             _tenant = tenant;
             _logger = logger;

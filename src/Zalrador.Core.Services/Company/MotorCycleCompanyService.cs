@@ -27,7 +27,7 @@ namespace Zalrador.Core.Services.Company
         public MotorCycleCompanyService(IOptions<DataProvidersOptions> options, ICacheHandler cache, Tenant tenant, IMotorCycleOfficeService officeService, ILogger<MotorCycleCompanyService> logger)
         {
             COMPANY_URL = options.Value.MotorCycleCompanyAPI + tenant.ID;
-            CACHE_KEY = CONTEXT + "_" + tenant.ID; ;
+            CACHE_KEY = CONTEXT + "_" + tenant.ID;
             _cache = cache;
             _tenant = tenant;
             _logger = logger;
@@ -82,8 +82,7 @@ namespace Zalrador.Core.Services.Company
             var locations = new List<string>() { GetCompany().companyCity.ToLower() };
             locations.AddRange(_officeService.GetAllCities());
             locations.AddRange(_tenant.Provinces.Union(_tenant.Cities).ToList());
-            var retVal = locations.Distinct().ToTitleCase().ToList();
-            return retVal;
+            return locations.Distinct().ToTitleCase().ToList();
         }
 
         public string GetEmailForm()

@@ -81,9 +81,8 @@ namespace Zalrador.Core.Services.Models
 
         public Modello GetVehicleModelDetail(int modelNodeId)
         {
-            var res = GetModels()
+            return GetModels()
                     .Modelli.Where(m => m.node_id == modelNodeId).FirstOrDefault();
-            return res;
         }
 
         public IList<Promozione> GetLinkedPromos(int modelNodeId)
