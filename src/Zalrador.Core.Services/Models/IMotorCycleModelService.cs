@@ -8,7 +8,7 @@ namespace Zalrador.Core.Services.Models
     public interface IMotorCycleModelService
     {
         IList<Promozione> GetLinkedPromos(int modelNodeId);
-        IList<Promozione> GetLinkedPromos(Guid modelNodeId);
+        IList<Promozione> GetLinkedPromos(Guid modelNodeKey);
         GammaDto GetModels();
         Modello GetVehicleModelDetail(int modelNodeId);
         bool IsModelNameValid(string modelName);

@@ -143,7 +143,7 @@ namespace Zalrador.Core.Services.Vehicles
 
 
 
-        public PagerDTO GenerateWindowedPaginationLinks(string Path, NameValueCollection addedRouteValues,
+        public PagerDTO GenerateWindowedPaginationLinks(string path, NameValueCollection addedRouteValues,
             int stockCount, int pageIndexRequested = 1, int _PageSize = 6, int _PaginationSize = 10)
         {
             this.PageSize = _PageSize;
@@ -159,7 +159,7 @@ namespace Zalrador.Core.Services.Vehicles
                 TotalPages = (TotalPages * PageSize) < TotalElementsCount ? (TotalPages + 1) : TotalPages;
 
                 //Set up routes. 
-                UriBuilder uriBuilder = new UriBuilder(Path);
+                UriBuilder uriBuilder = new UriBuilder(path);
                 NameValueCollection queryString = System.Web.HttpUtility.ParseQueryString(string.Empty);
                 queryString.Add(addedRouteValues);
 
