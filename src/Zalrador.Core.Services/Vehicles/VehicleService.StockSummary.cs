@@ -22,7 +22,7 @@ namespace Zalrador.Core.Services.Vehicles
         {
             StockSummaryDTO stockSummaryDto = new StockSummaryDTO();
             TextInfo textInfo = new CultureInfo("it-IT", false).TextInfo;
-            FiltersDTO filtersDto = (FiltersDTO)null;
+            FiltersDTO filtersDto = null;
             List<Vehicle> allStockVehicles = this.GetAllVehicles(true, false, filterStockWithDealerPolicies, onlyMotorCycles);
             List<Vehicle> allVehicles = this.GetAllVehicles(true, false, filterStockWithDealerPolicies, false);
             List<Vehicle> allMotorCycles = this.GetAllVehicles(true, false, filterStockWithDealerPolicies, true);
@@ -147,7 +147,7 @@ namespace Zalrador.Core.Services.Vehicles
             }
             catch (Exception)
             {
-                stockSummaryDto.CarlineSummary = (IList<VehiclePropertySummaryDTO>)null;
+                stockSummaryDto.CarlineSummary = null;
             }
             filtersDto = filters.Copy().ClearProperty("statuscode").ClearProperty("statuscodeList");
             stockSummaryDto.StatusSummary = this.GetStockFilteredDTO(filtersDto, filterStockWithDealerPolicies, separatesVehiclesFromVic, financialParams, false, onlyMotorCycles, applyScarcity).GroupBy(g => new
@@ -178,48 +178,32 @@ namespace Zalrador.Core.Services.Vehicles
                 Count = s.Count()
             }).OrderBy(o => o.Name).ToList();
             filtersDto = filters.Copy().ClearProperty("claimablevat");
-            stockSummaryDto.ClaimableVATSummary = this.GetStockFilteredDTO(filtersDto, filterStockWithDealerPolicies, separatesVehiclesFromVic, financialParams, false, onlyMotorCycles, applyScarcity).GroupBy(g => g.ClaimableVAT).Select(s =>
+            stockSummaryDto.ClaimableVATSummary = this.GetStockFilteredDTO(filtersDto, filterStockWithDealerPolicies, separatesVehiclesFromVic, financialParams, false, onlyMotorCycles, applyScarcity).GroupBy(g => g.ClaimableVAT).Select(s => new VehiclePropertySummaryDTO
             {
-                int? nullable = s.Key;
-                return new VehiclePropertySummaryDTO
-                {
-                    Name = !nullable.HasValue ? "Altro" : nullable.ToString(),
-                    Code = "0",
-                    Count = s.Count()
-                };
+                Name = !s.Key.HasValue ? "Altro" : s.Key.ToString(),
+                Code = "0",
+                Count = s.Count()
             }).OrderBy(o => o.Name).ToList();
             filtersDto = filters.Copy().ClearProperty("isvatexcluded");
-            stockSummaryDto.VATExcludedSummary = this.GetStockFilteredDTO(filtersDto, filterStockWithDealerPolicies, separatesVehiclesFromVic, financialParams, false, onlyMotorCycles, applyScarcity).GroupBy(g => g.IsVATExcluded).Select(s =>
+            stockSummaryDto.VATExcludedSummary = this.GetStockFilteredDTO(filtersDto, filterStockWithDealerPolicies, separatesVehiclesFromVic, financialParams, false, onlyMotorCycles, applyScarcity).GroupBy(g => g.IsVATExcluded).Select(s => new VehiclePropertySummaryDTO
             {
-                bool? nullable = s.Key;
-                return new VehiclePropertySummaryDTO
-                {
-                    Name = !nullable.HasValue ? "Altro" : nullable.ToString(),
-                    Code = "0",
-                    Count = s.Count()
-                };
+                Name = !s.Key.HasValue ? "Altro" : s.Key.ToString(),
+                Code = "0",
+                Count = s.Count()
             }).OrderBy(o => o.Name).ToList();
             filtersDto = filters.Copy().ClearProperty("haslesaphotos");
-            stockSummaryDto.LESAPhotosSummary = this.GetStockFilteredDTO(filtersDto, filterStockWithDealerPolicies, separatesVehiclesFromVic, financialParams, false, onlyMotorCycles, applyScarcity).GroupBy(g => g.HasLESAPhotos).Select(s =>
+            stockSummaryDto.LESAPhotosSummary = this.GetStockFilteredDTO(filtersDto, filterStockWithDealerPolicies, separatesVehiclesFromVic, financialParams, false, onlyMotorCycles, applyScarcity).GroupBy(g => g.HasLESAPhotos).Select(s => new VehiclePropertySummaryDTO
             {
-                bool? nullable = s.Key;
-                return new VehiclePropertySummaryDTO
-                {
-                    Name = !(nullable.HasValue & nullable.GetValueOrDefault()) ? "No foto Lesa" : "Foto Lesa",
-                    Code = (nullable.HasValue & nullable.GetValueOrDefault()) ? "1" : "0",
-                    Count = s.Count()
-                };
+                Name = s.Key != true ? "No foto Lesa" : "Foto Lesa",
+                Code = s.Key == true ? "1" : "0",
+                Count = s.Count()
             }).OrderBy(o => o.Name).ToList();
             filtersDto = filters.Copy().ClearProperty("haslesavideos");
-            stockSummaryDto.LESAVideosSummary = this.GetStockFilteredDTO(filtersDto, filterStockWithDealerPolicies, separatesVehiclesFromVic, financialParams, false, onlyMotorCycles, applyScarcity).GroupBy(g => g.HasLESAVideos).Select(s =>
+            stockSummaryDto.LESAVideosSummary = this.GetStockFilteredDTO(filtersDto, filterStockWithDealerPolicies, separatesVehiclesFromVic, financialParams, false, onlyMotorCycles, applyScarcity).GroupBy(g => g.HasLESAVideos).Select(s => new VehiclePropertySummaryDTO
             {
-                bool? nullable = s.Key;
-                return new VehiclePropertySummaryDTO
-                {
-                    Name = !(nullable.HasValue & nullable.GetValueOrDefault()) ? "No video Lesa" : "Video Lesa",
-                    Code = (nullable.HasValue & nullable.GetValueOrDefault()) ? "1" : "0",
-                    Count = s.Count()
-                };
+                Name = s.Key != true ? "No video Lesa" : "Video Lesa",
+                Code = s.Key == true ? "1" : "0",
+                Count = s.Count()
             }).OrderBy(o => o.Name).ToList();
             filtersDto = filters.Copy().ClearProperty("location");
             stockSummaryDto.LocationsSummary = this.GetStockFilteredDTO(filtersDto, filterStockWithDealerPolicies, separatesVehiclesFromVic, financialParams, false, onlyMotorCycles, applyScarcity).GroupBy(g => new
@@ -240,17 +224,11 @@ namespace Zalrador.Core.Services.Vehicles
                 Count = s.Count()
             }).OrderBy(o => o.Name).ToList();
             filtersDto = filters.Copy().ClearProperty("seats");
-            stockSummaryDto.SeatsSummary = this.GetStockFilteredDTO(filtersDto, filterStockWithDealerPolicies, separatesVehiclesFromVic, financialParams, false, onlyMotorCycles, applyScarcity).GroupBy(g => g.Seats).Select(s =>
+            stockSummaryDto.SeatsSummary = this.GetStockFilteredDTO(filtersDto, filterStockWithDealerPolicies, separatesVehiclesFromVic, financialParams, false, onlyMotorCycles, applyScarcity).GroupBy(g => g.Seats).Select(s => new VehiclePropertySummaryDTO
             {
-                int? nullable = s.Key;
-                string name = !nullable.HasValue ? "Altro" : nullable.ToString();
-                string code = nullable.HasValue ? nullable.ToString() : "";
-                return new VehiclePropertySummaryDTO
-                {
-                    Name = name,
-                    Code = code,
-                    Count = s.Count()
-                };
+                Name = !s.Key.HasValue ? "Altro" : s.Key.ToString(),
+                Code = s.Key.HasValue ? s.Key.ToString() : "",
+                Count = s.Count()
             }).OrderBy(o => o.Name).ToList();
             filtersDto = filters.Copy().ClearProperty("campoLibero");
             stockSummaryDto.CampoLiberoSummary = this.GetStockFilteredDTO(filtersDto, filterStockWithDealerPolicies, separatesVehiclesFromVic, financialParams, false, onlyMotorCycles, applyScarcity).Where(w => !string.IsNullOrEmpty(w.CampoLibero)).GroupBy(g => g.CampoLibero).Select(s => new VehiclePropertySummaryDTO
@@ -263,213 +241,139 @@ namespace Zalrador.Core.Services.Vehicles
             {
                 if (!filters.vic)
                 {
-                    stockSummaryDto.AllFordApprovedCount = allStockVehicles.Count<Vehicle>((Func<Vehicle, bool>)(c =>
-                    {
-                        int? warrantyCode = c.WarrantyCode;
-                        return warrantyCode.GetValueOrDefault() == 38 && c.VehicleType != "R";
-                    }));
-                    stockSummaryDto.AllFordApprovedUsedCount = allStockVehicles.Count<Vehicle>((Func<Vehicle, bool>)(c =>
-                    {
-                        int? warrantyCode = c.WarrantyCode;
-                        return warrantyCode.GetValueOrDefault() == 38 && c.VehicleType != "R" && c.MacroUsageCode.ToLower() == "usata";
-                    }));
-                    stockSummaryDto.AllFordApprovedKm0Count = allStockVehicles.Count<Vehicle>((Func<Vehicle, bool>)(c =>
-                    {
-                        int? warrantyCode = c.WarrantyCode;
-                        return warrantyCode.GetValueOrDefault() == 38 && c.VehicleType != "R" && c.MacroUsageCode.ToLower() == "km 0";
-                    }));
-                    stockSummaryDto.AllstockCount = allStockVehicles.Count<Vehicle>((Func<Vehicle, bool>)(c => c.VehicleType != "R"));
-                    stockSummaryDto.AllstockNewCount = allStockVehicles.Count<Vehicle>((Func<Vehicle, bool>)(c => c.MacroUsageCode.ToLower() == "nuova" && c.VehicleType != "R"));
-                    stockSummaryDto.AllstockUsedCount = allStockVehicles.Count<Vehicle>((Func<Vehicle, bool>)(c => c.MacroUsageCode.ToLower() == "usata" && c.VehicleType != "R"));
-                    stockSummaryDto.AllstockKm0Count = allStockVehicles.Count<Vehicle>((Func<Vehicle, bool>)(c => c.MacroUsageCode.ToLower() == "km 0" && c.VehicleType != "R"));
-                    stockSummaryDto.FilteredstockCount = stock.Count<Vehicle>((Func<Vehicle, bool>)(c => c.VehicleType != "R"));
-                    stockSummaryDto.IsPromoCount = stock.Count<Vehicle>((Func<Vehicle, bool>)(c => c.IsPromo.ToLower() == "s" && c.VehicleType != "R"));
-                    stockSummaryDto.FilteredBusinessCarCount = stock.Count<Vehicle>((Func<Vehicle, bool>)(c => c.UsageTypeCode == "2" && c.VehicleType != "R"));
+                    stockSummaryDto.AllFordApprovedCount = allStockVehicles.Count(c => c.WarrantyCode.GetValueOrDefault() == 38 && c.VehicleType != "R");
+                    stockSummaryDto.AllFordApprovedUsedCount = allStockVehicles.Count(c => c.WarrantyCode.GetValueOrDefault() == 38 && c.VehicleType != "R" && c.MacroUsageCode.ToLower() == "usata");
+                    stockSummaryDto.AllFordApprovedKm0Count = allStockVehicles.Count(c => c.WarrantyCode.GetValueOrDefault() == 38 && c.VehicleType != "R" && c.MacroUsageCode.ToLower() == "km 0");
+                    stockSummaryDto.AllstockCount = allStockVehicles.Count(c => c.VehicleType != "R");
+                    stockSummaryDto.AllstockNewCount = allStockVehicles.Count(c => c.MacroUsageCode.ToLower() == "nuova" && c.VehicleType != "R");
+                    stockSummaryDto.AllstockUsedCount = allStockVehicles.Count(c => c.MacroUsageCode.ToLower() == "usata" && c.VehicleType != "R");
+                    stockSummaryDto.AllstockKm0Count = allStockVehicles.Count(c => c.MacroUsageCode.ToLower() == "km 0" && c.VehicleType != "R");
+                    stockSummaryDto.FilteredstockCount = stock.Count(c => c.VehicleType != "R");
+                    stockSummaryDto.IsPromoCount = stock.Count(c => c.IsPromo.ToLower() == "s" && c.VehicleType != "R");
+                    stockSummaryDto.FilteredBusinessCarCount = stock.Count(c => c.UsageTypeCode == "2" && c.VehicleType != "R");
                 }
                 else
                 {
-                    stockSummaryDto.AllFordApprovedCount = allStockVehicles.Count<Vehicle>((Func<Vehicle, bool>)(c =>
-                    {
-                        int? warrantyCode = c.WarrantyCode;
-                        return warrantyCode.GetValueOrDefault() == 38 && c.VehicleType == "R";
-                    }));
-                    stockSummaryDto.AllFordApprovedUsedCount = allStockVehicles.Count<Vehicle>((Func<Vehicle, bool>)(c =>
-                    {
-                        int? warrantyCode = c.WarrantyCode;
-                        return warrantyCode.GetValueOrDefault() == 38 && c.VehicleType == "R" && c.MacroUsageCode.ToLower() == "usata";
-                    }));
-                    stockSummaryDto.AllFordApprovedKm0Count = allStockVehicles.Count<Vehicle>((Func<Vehicle, bool>)(c =>
-                    {
-                        int? warrantyCode = c.WarrantyCode;
-                        return warrantyCode.GetValueOrDefault() == 38 && c.VehicleType == "R" && c.MacroUsageCode.ToLower() == "km 0";
-                    }));
-                    stockSummaryDto.AllstockCount = allStockVehicles.Count<Vehicle>((Func<Vehicle, bool>)(c => c.VehicleType == "R"));
-                    stockSummaryDto.AllstockNewCount = allStockVehicles.Count<Vehicle>((Func<Vehicle, bool>)(c => c.MacroUsageCode.ToLower() == "nuova" && c.VehicleType == "R"));
-                    stockSummaryDto.AllstockUsedCount = allStockVehicles.Count<Vehicle>((Func<Vehicle, bool>)(c => c.MacroUsageCode.ToLower() == "usata" && c.VehicleType == "R"));
-                    stockSummaryDto.AllstockKm0Count = allStockVehicles.Count<Vehicle>((Func<Vehicle, bool>)(c => c.MacroUsageCode.ToLower() == "km 0" && c.VehicleType == "R"));
-                    stockSummaryDto.FilteredstockCount = stock.Count<Vehicle>((Func<Vehicle, bool>)(c => c.VehicleType == "R"));
-                    stockSummaryDto.IsPromoCount = stock.Count<Vehicle>((Func<Vehicle, bool>)(c => c.IsPromo.ToLower() == "s" && c.VehicleType == "R"));
-                    stockSummaryDto.FilteredBusinessCarCount = stock.Count<Vehicle>((Func<Vehicle, bool>)(c => c.UsageTypeCode == "2" && c.VehicleType == "R"));
+                    stockSummaryDto.AllFordApprovedCount = allStockVehicles.Count(c => c.WarrantyCode.GetValueOrDefault() == 38 && c.VehicleType == "R");
+                    stockSummaryDto.AllFordApprovedUsedCount = allStockVehicles.Count(c => c.WarrantyCode.GetValueOrDefault() == 38 && c.VehicleType == "R" && c.MacroUsageCode.ToLower() == "usata");
+                    stockSummaryDto.AllFordApprovedKm0Count = allStockVehicles.Count(c => c.WarrantyCode.GetValueOrDefault() == 38 && c.VehicleType == "R" && c.MacroUsageCode.ToLower() == "km 0");
+                    stockSummaryDto.AllstockCount = allStockVehicles.Count(c => c.VehicleType == "R");
+                    stockSummaryDto.AllstockNewCount = allStockVehicles.Count(c => c.MacroUsageCode.ToLower() == "nuova" && c.VehicleType == "R");
+                    stockSummaryDto.AllstockUsedCount = allStockVehicles.Count(c => c.MacroUsageCode.ToLower() == "usata" && c.VehicleType == "R");
+                    stockSummaryDto.AllstockKm0Count = allStockVehicles.Count(c => c.MacroUsageCode.ToLower() == "km 0" && c.VehicleType == "R");
+                    stockSummaryDto.FilteredstockCount = stock.Count(c => c.VehicleType == "R");
+                    stockSummaryDto.IsPromoCount = stock.Count(c => c.IsPromo.ToLower() == "s" && c.VehicleType == "R");
+                    stockSummaryDto.FilteredBusinessCarCount = stock.Count(c => c.UsageTypeCode == "2" && c.VehicleType == "R");
                 }
-                stockSummaryDto.AllStockVehiclesNewCount = allStockVehicles.Count<Vehicle>((Func<Vehicle, bool>)(c => c.MacroUsageCode.ToLower() == "nuova" && c.VehicleType != "R"));
-                stockSummaryDto.AllStockVicNewCount = allStockVehicles.Count<Vehicle>((Func<Vehicle, bool>)(c => c.MacroUsageCode.ToLower() == "nuova" && c.VehicleType == "R"));
-                stockSummaryDto.FordApprovedCount = stock.Count<Vehicle>((Func<Vehicle, bool>)(c =>
-                {
-                    int? warrantyCode = c.WarrantyCode;
-                    return warrantyCode.GetValueOrDefault() == 38;
-                }));
+                stockSummaryDto.AllStockVehiclesNewCount = allStockVehicles.Count(c => c.MacroUsageCode.ToLower() == "nuova" && c.VehicleType != "R");
+                stockSummaryDto.AllStockVicNewCount = allStockVehicles.Count(c => c.MacroUsageCode.ToLower() == "nuova" && c.VehicleType == "R");
+                stockSummaryDto.FordApprovedCount = stock.Count(c => c.WarrantyCode.GetValueOrDefault() == 38);
             }
             else
             {
                 if (!filters.vic)
                 {
-                    stockSummaryDto.AllstockCount = allStockVehicles.Count<Vehicle>();
-                    stockSummaryDto.AllstockNewCount = allStockVehicles.Count<Vehicle>((Func<Vehicle, bool>)(c => c.MacroUsageCode.ToLower() == "nuova"));
-                    stockSummaryDto.AllstockUsedCount = allStockVehicles.Count<Vehicle>((Func<Vehicle, bool>)(c => c.MacroUsageCode.ToLower() == "usata"));
-                    stockSummaryDto.AllstockKm0Count = allStockVehicles.Count<Vehicle>((Func<Vehicle, bool>)(c => c.MacroUsageCode.ToLower() == "km 0"));
-                    stockSummaryDto.FilteredstockCount = stock.Count<Vehicle>();
-                    stockSummaryDto.FordApprovedCount = allStockVehicles.Count<Vehicle>((Func<Vehicle, bool>)(c =>
-                    {
-                        int? warrantyCode = c.WarrantyCode;
-                        return warrantyCode.GetValueOrDefault() == 38;
-                    }));
-                    stockSummaryDto.AllFordApprovedUsedCount = allStockVehicles.Count<Vehicle>((Func<Vehicle, bool>)(c =>
-                    {
-                        int? warrantyCode = c.WarrantyCode;
-                        return warrantyCode.GetValueOrDefault() == 38 && c.MacroUsageCode.ToLower() == "usata";
-                    }));
-                    stockSummaryDto.AllFordApprovedKm0Count = allStockVehicles.Count<Vehicle>((Func<Vehicle, bool>)(c =>
-                    {
-                        int? warrantyCode = c.WarrantyCode;
-                        return warrantyCode.GetValueOrDefault() == 38 && c.MacroUsageCode.ToLower() == "km 0";
-                    }));
-                    stockSummaryDto.FilteredBusinessCarCount = stock.Count<Vehicle>((Func<Vehicle, bool>)(c => c.UsageTypeCode == "2"));
+                    stockSummaryDto.AllstockCount = allStockVehicles.Count();
+                    stockSummaryDto.AllstockNewCount = allStockVehicles.Count(c => c.MacroUsageCode.ToLower() == "nuova");
+                    stockSummaryDto.AllstockUsedCount = allStockVehicles.Count(c => c.MacroUsageCode.ToLower() == "usata");
+                    stockSummaryDto.AllstockKm0Count = allStockVehicles.Count(c => c.MacroUsageCode.ToLower() == "km 0");
+                    stockSummaryDto.FilteredstockCount = stock.Count();
+                    stockSummaryDto.FordApprovedCount = allStockVehicles.Count(c => c.WarrantyCode.GetValueOrDefault() == 38);
+                    stockSummaryDto.AllFordApprovedUsedCount = allStockVehicles.Count(c => c.WarrantyCode.GetValueOrDefault() == 38 && c.MacroUsageCode.ToLower() == "usata");
+                    stockSummaryDto.AllFordApprovedKm0Count = allStockVehicles.Count(c => c.WarrantyCode.GetValueOrDefault() == 38 && c.MacroUsageCode.ToLower() == "km 0");
+                    stockSummaryDto.FilteredBusinessCarCount = stock.Count(c => c.UsageTypeCode == "2");
                 }
                 else
                 {
-                    stockSummaryDto.AllstockCount = allStockVehicles.Count<Vehicle>((Func<Vehicle, bool>)(c => c.VehicleType == "R"));
-                    stockSummaryDto.AllstockNewCount = allStockVehicles.Count<Vehicle>((Func<Vehicle, bool>)(c =>
-                    {
-                        if (c.MacroUsageCode.ToLower() != "nuova" || c.VehicleType != "R")
-                            return false;
-                        int? warrantyCode = c.WarrantyCode;
-                        return warrantyCode.GetValueOrDefault() != 38;
-                    }));
-                    stockSummaryDto.AllstockUsedCount = allStockVehicles.Count<Vehicle>((Func<Vehicle, bool>)(c =>
-                    {
-                        if (c.MacroUsageCode.ToLower() != "usata" || c.VehicleType != "R")
-                            return false;
-                        int? warrantyCode = c.WarrantyCode;
-                        return warrantyCode.GetValueOrDefault() != 38;
-                    }));
-                    stockSummaryDto.AllstockKm0Count = allStockVehicles.Count<Vehicle>((Func<Vehicle, bool>)(c =>
-                    {
-                        if (c.MacroUsageCode.ToLower() != "km 0" || c.VehicleType != "R")
-                            return false;
-                        int? warrantyCode = c.WarrantyCode;
-                        return warrantyCode.GetValueOrDefault() != 38;
-                    }));
-                    stockSummaryDto.FilteredstockCount = stock.Count<Vehicle>((Func<Vehicle, bool>)(c => c.VehicleType == "R"));
-                    stockSummaryDto.FordApprovedCount = allStockVehicles.Count<Vehicle>((Func<Vehicle, bool>)(c =>
-                    {
-                        int? warrantyCode = c.WarrantyCode;
-                        return warrantyCode.GetValueOrDefault() == 38 && c.VehicleType == "R";
-                    }));
-                    stockSummaryDto.AllFordApprovedUsedCount = allStockVehicles.Count<Vehicle>((Func<Vehicle, bool>)(c =>
-                    {
-                        int? warrantyCode = c.WarrantyCode;
-                        return warrantyCode.GetValueOrDefault() == 38 && c.VehicleType == "R" && c.MacroUsageCode.ToLower() == "usata";
-                    }));
-                    stockSummaryDto.AllFordApprovedKm0Count = allStockVehicles.Count<Vehicle>((Func<Vehicle, bool>)(c =>
-                    {
-                        int? warrantyCode = c.WarrantyCode;
-                        return warrantyCode.GetValueOrDefault() == 38 && c.VehicleType == "R" && c.MacroUsageCode.ToLower() == "km 0";
-                    }));
-                    stockSummaryDto.FilteredBusinessCarCount = stock.Count<Vehicle>((Func<Vehicle, bool>)(c => c.UsageTypeCode == "2" && c.VehicleType == "R"));
+                    stockSummaryDto.AllstockCount = allStockVehicles.Count(c => c.VehicleType == "R");
+                    stockSummaryDto.AllstockNewCount = allStockVehicles.Count(c => c.MacroUsageCode.ToLower() == "nuova" && c.VehicleType == "R" && c.WarrantyCode.GetValueOrDefault() != 38);
+                    stockSummaryDto.AllstockUsedCount = allStockVehicles.Count(c => c.MacroUsageCode.ToLower() == "usata" && c.VehicleType == "R" && c.WarrantyCode.GetValueOrDefault() != 38);
+                    stockSummaryDto.AllstockKm0Count = allStockVehicles.Count(c => c.MacroUsageCode.ToLower() == "km 0" && c.VehicleType == "R" && c.WarrantyCode.GetValueOrDefault() != 38);
+                    stockSummaryDto.FilteredstockCount = stock.Count(c => c.VehicleType == "R");
+                    stockSummaryDto.FordApprovedCount = allStockVehicles.Count(c => c.WarrantyCode.GetValueOrDefault() == 38 && c.VehicleType == "R");
+                    stockSummaryDto.AllFordApprovedUsedCount = allStockVehicles.Count(c => c.WarrantyCode.GetValueOrDefault() == 38 && c.VehicleType == "R" && c.MacroUsageCode.ToLower() == "usata");
+                    stockSummaryDto.AllFordApprovedKm0Count = allStockVehicles.Count(c => c.WarrantyCode.GetValueOrDefault() == 38 && c.VehicleType == "R" && c.MacroUsageCode.ToLower() == "km 0");
+                    stockSummaryDto.FilteredBusinessCarCount = stock.Count(c => c.UsageTypeCode == "2" && c.VehicleType == "R");
                 }
-                stockSummaryDto.IsPromoCount = stock.Count<Vehicle>((Func<Vehicle, bool>)(c => c.IsPromo.ToLower() == "s"));
+                stockSummaryDto.IsPromoCount = stock.Count(c => c.IsPromo.ToLower() == "s");
             }
             if (filters != null && filters.vehicletypes != null && filters.vehicletypes.Count > 0)
             {
                 List<string> vehicletypeschar = filters.GetVehicleTypes();
                 if (vehicletypeschar != null && vehicletypeschar.Count > 0)
                 {
-                    stockSummaryDto.AllFordApprovedCount = allStockVehicles.Count<Vehicle>((Func<Vehicle, bool>)(c =>
-                    {
-                        int? warrantyCode = c.WarrantyCode;
-                        return warrantyCode.GetValueOrDefault() == 38 && vehicletypeschar.Contains(c.VehicleType);
-                    }));
-                    stockSummaryDto.AllstockCount = allStockVehicles.Count<Vehicle>((Func<Vehicle, bool>)(c => vehicletypeschar.Contains(c.VehicleType)));
-                    stockSummaryDto.AllstockNewCount = allStockVehicles.Count<Vehicle>((Func<Vehicle, bool>)(c => c.MacroUsageCode.ToLower() == "nuova" && vehicletypeschar.Contains(c.VehicleType)));
-                    stockSummaryDto.AllstockUsedCount = allStockVehicles.Count<Vehicle>((Func<Vehicle, bool>)(c => c.MacroUsageCode.ToLower() == "usata" && vehicletypeschar.Contains(c.VehicleType)));
-                    stockSummaryDto.AllstockKm0Count = allStockVehicles.Count<Vehicle>((Func<Vehicle, bool>)(c => c.MacroUsageCode.ToLower() == "km 0" && vehicletypeschar.Contains(c.VehicleType)));
-                    stockSummaryDto.FilteredstockCount = stock.Count<Vehicle>((Func<Vehicle, bool>)(c => vehicletypeschar.Contains(c.VehicleType)));
-                    stockSummaryDto.IsPromoCount = stock.Count<Vehicle>((Func<Vehicle, bool>)(c => c.IsPromo.ToLower() == "s" && vehicletypeschar.Contains(c.VehicleType)));
-                    stockSummaryDto.FilteredBusinessCarCount = stock.Count<Vehicle>((Func<Vehicle, bool>)(c => c.UsageTypeCode == "2" && vehicletypeschar.Contains(c.VehicleType)));
+                    stockSummaryDto.AllFordApprovedCount = allStockVehicles.Count(c => c.WarrantyCode.GetValueOrDefault() == 38 && vehicletypeschar.Contains(c.VehicleType));
+                    stockSummaryDto.AllstockCount = allStockVehicles.Count(c => vehicletypeschar.Contains(c.VehicleType));
+                    stockSummaryDto.AllstockNewCount = allStockVehicles.Count(c => c.MacroUsageCode.ToLower() == "nuova" && vehicletypeschar.Contains(c.VehicleType));
+                    stockSummaryDto.AllstockUsedCount = allStockVehicles.Count(c => c.MacroUsageCode.ToLower() == "usata" && vehicletypeschar.Contains(c.VehicleType));
+                    stockSummaryDto.AllstockKm0Count = allStockVehicles.Count(c => c.MacroUsageCode.ToLower() == "km 0" && vehicletypeschar.Contains(c.VehicleType));
+                    stockSummaryDto.FilteredstockCount = stock.Count(c => vehicletypeschar.Contains(c.VehicleType));
+                    stockSummaryDto.IsPromoCount = stock.Count(c => c.IsPromo.ToLower() == "s" && vehicletypeschar.Contains(c.VehicleType));
+                    stockSummaryDto.FilteredBusinessCarCount = stock.Count(c => c.UsageTypeCode == "2" && vehicletypeschar.Contains(c.VehicleType));
                 }
             }
-            stockSummaryDto.AllStockVehiclesCount = allVehicles.Count<Vehicle>((Func<Vehicle, bool>)(c => c.VehicleType != "R"));
-            stockSummaryDto.AllVicCount = allVehicles.Count<Vehicle>((Func<Vehicle, bool>)(c => c.VehicleType == "R"));
-            stockSummaryDto.AllStockBusinessCarCount = allVehicles.Count<Vehicle>((Func<Vehicle, bool>)(c => c.UsageTypeCode == "2"));
-            stockSummaryDto.AllStockMotorCyclesCount = allMotorCycles.Count<Vehicle>();
+            stockSummaryDto.AllStockVehiclesCount = allVehicles.Count(c => c.VehicleType != "R");
+            stockSummaryDto.AllVicCount = allVehicles.Count(c => c.VehicleType == "R");
+            stockSummaryDto.AllStockBusinessCarCount = allVehicles.Count(c => c.UsageTypeCode == "2");
+            stockSummaryDto.AllStockMotorCyclesCount = allMotorCycles.Count();
             int priceCount = 0;
-            int[] maxPricesShowed = new int[13]
+            int[] maxPricesShowed = new int[]
             {
-        0,
-        10000,
-        20000,
-        30000,
-        40000,
-        50000,
-        60000,
-        70000,
-        100000,
-        150000,
-        200000,
-        300000,
-        500000
+                0,
+                10000,
+                20000,
+                30000,
+                40000,
+                50000,
+                60000,
+                70000,
+                100000,
+                150000,
+                200000,
+                300000,
+                500000
             };
-            int[] minPricesShowed = new int[13]
+            int[] minPricesShowed = new int[]
             {
-        0,
-        10000,
-        20000,
-        30000,
-        40000,
-        50000,
-        60000,
-        70000,
-        100000,
-        150000,
-        200000,
-        300000,
-        500000
+                0,
+                10000,
+                20000,
+                30000,
+                40000,
+                50000,
+                60000,
+                70000,
+                100000,
+                150000,
+                200000,
+                300000,
+                500000
             };
-            double? lastSelectedMaxPrice = new double?();
+            double? lastSelectedMaxPrice = null;
             filtersDto = filters?.Copy().ClearProperty("maxprice");
             List<Vehicle> allStockForMaxPrices = this.GetStockFilteredDTO(filtersDto, filterStockWithDealerPolicies, separatesVehiclesFromVic, financialParams, false, onlyMotorCycles, applyScarcity);
             if (slider)
             {
                 stockSummaryDto.MaxPriceSummary = new List<VehiclePropertySummaryDTO>();
-                if (allStockForMaxPrices.Count<Vehicle>() > 0)
+                if (allStockForMaxPrices.Count() > 0)
                 {
-                    double? maxPriceAllStock = allStockForMaxPrices.Max<Vehicle>((Func<Vehicle, double?>)(v => v.SalePrice));
-                    maxPriceAllStock = maxPricesShowed.FirstOrDefault<int>((Func<int, bool>)(i => i >= maxPriceAllStock));
+                    double? maxPriceAllStock = allStockForMaxPrices.Max(v => v.SalePrice);
+                    maxPriceAllStock = maxPricesShowed.FirstOrDefault(i => i >= maxPriceAllStock);
                     if (maxPriceAllStock == 0.0)
-                        maxPriceAllStock = new double?(500000.0);
-                    double minPriceAllStock = allStockForMaxPrices.Min<Vehicle>((Func<Vehicle, double?>)(v => v.SalePrice)).Value;
-                    minPriceAllStock = maxPricesShowed.LastOrDefault<int>((Func<int, bool>)(i => i <= minPriceAllStock));
+                        maxPriceAllStock = 500000.0;
+                    double minPriceAllStock = allStockForMaxPrices.Min(v => v.SalePrice).Value;
+                    minPriceAllStock = maxPricesShowed.LastOrDefault(i => i <= minPriceAllStock);
                     if (minPriceAllStock == 0.0)
                         minPriceAllStock = 10000.0;
                     stockSummaryDto.MaxPriceSummary.Add(new VehiclePropertySummaryDTO()
                     {
-                        Name = ExtensionMethods.ToCustomNumeric(minPriceAllStock),
+                        Name = minPriceAllStock.ToCustomNumeric(),
                         Code = minPriceAllStock.ToString(),
                         Count = 0
                     });
                     stockSummaryDto.MaxPriceSummary.Add(new VehiclePropertySummaryDTO()
                     {
-                        Name = ExtensionMethods.ToCustomNumeric(maxPriceAllStock),
+                        Name = maxPriceAllStock.ToCustomNumeric(),
                         Code = maxPriceAllStock.ToString(),
                         Count = 0
                     });
@@ -489,7 +393,7 @@ namespace Zalrador.Core.Services.Vehicles
                         Code = "0",
                         Count = 0
                     });
-                    lastSelectedMaxPrice = new double?(0.0);
+                    lastSelectedMaxPrice = 0.0;
                 }
             }
             else
@@ -497,11 +401,11 @@ namespace Zalrador.Core.Services.Vehicles
                 stockSummaryDto.MaxPriceSummary = new List<VehiclePropertySummaryDTO>();
                 for (int i = 1; i < maxPricesShowed.Length; ++i)
                 {
-                    if ((priceCount = allStockForMaxPrices.Count<Vehicle>((Func<Vehicle, bool>)(v => v.SalePrice <= maxPricesShowed[i]))) > 0)
+                    if ((priceCount = allStockForMaxPrices.Count(v => v.SalePrice <= maxPricesShowed[i])) > 0)
                     {
                         stockSummaryDto.MaxPriceSummary.Add(new VehiclePropertySummaryDTO()
                         {
-                            Name = ExtensionMethods.ToCustomNumeric(maxPricesShowed[i]),
+                            Name = maxPricesShowed[i].ToCustomNumeric(),
                             Code = maxPricesShowed[i].ToString(),
                             Count = priceCount
                         });
@@ -513,37 +417,37 @@ namespace Zalrador.Core.Services.Vehicles
                 {
                     if (filters.maxprice.HasValue)
                     {
-                        VehiclePropertySummaryDTO selectedMaxPrice = stockSummaryDto.MaxPriceSummary.FirstOrDefault<VehiclePropertySummaryDTO>((Func<VehiclePropertySummaryDTO, bool>)(s => double.Parse(s.Code) >= filters.maxprice.Value));
+                        VehiclePropertySummaryDTO selectedMaxPrice = stockSummaryDto.MaxPriceSummary.FirstOrDefault(s => double.Parse(s.Code) >= filters.maxprice.Value);
                         if (selectedMaxPrice != null)
-                            lastSelectedMaxPrice = new double?(double.Parse(selectedMaxPrice.Code));
+                            lastSelectedMaxPrice = double.Parse(selectedMaxPrice.Code);
                     }
                 }
             }
-            double? lastSelectedMinPrice = new double?();
+            double? lastSelectedMinPrice = null;
             filtersDto = filters?.Copy().ClearProperty("minprice");
             List<Vehicle> allStockForMinPrices = this.GetStockFilteredDTO(filtersDto, filterStockWithDealerPolicies, separatesVehiclesFromVic, financialParams, false, onlyMotorCycles, applyScarcity);
             if (slider)
             {
                 stockSummaryDto.MinPriceSummary = new List<VehiclePropertySummaryDTO>();
-                if (allStockForMinPrices.Count<Vehicle>() > 0)
+                if (allStockForMinPrices.Count() > 0)
                 {
-                    double? maxPriceAllStock = allStockForMinPrices.Max<Vehicle>((Func<Vehicle, double?>)(v => v.SalePrice));
-                    maxPriceAllStock = maxPricesShowed.FirstOrDefault<int>((Func<int, bool>)(i => i >= maxPriceAllStock));
+                    double? maxPriceAllStock = allStockForMinPrices.Max(v => v.SalePrice);
+                    maxPriceAllStock = maxPricesShowed.FirstOrDefault(i => i >= maxPriceAllStock);
                     if (maxPriceAllStock == 0.0)
-                        maxPriceAllStock = new double?(500000.0);
-                    double minPriceAllStock = allStockForMinPrices.Min<Vehicle>((Func<Vehicle, double?>)(v => v.SalePrice)).Value;
-                    minPriceAllStock = maxPricesShowed.LastOrDefault<int>((Func<int, bool>)(i => i <= minPriceAllStock));
+                        maxPriceAllStock = 500000.0;
+                    double minPriceAllStock = allStockForMinPrices.Min(v => v.SalePrice).Value;
+                    minPriceAllStock = maxPricesShowed.LastOrDefault(i => i <= minPriceAllStock);
                     if (minPriceAllStock == 0.0)
                         minPriceAllStock = 10000.0;
                     stockSummaryDto.MinPriceSummary.Add(new VehiclePropertySummaryDTO()
                     {
-                        Name = ExtensionMethods.ToCustomNumeric(minPriceAllStock),
+                        Name = minPriceAllStock.ToCustomNumeric(),
                         Code = minPriceAllStock.ToString(),
                         Count = 0
                     });
                     stockSummaryDto.MinPriceSummary.Add(new VehiclePropertySummaryDTO()
                     {
-                        Name = ExtensionMethods.ToCustomNumeric(maxPriceAllStock),
+                        Name = maxPriceAllStock.ToCustomNumeric(),
                         Code = maxPriceAllStock.ToString(),
                         Count = 0
                     });
@@ -563,7 +467,7 @@ namespace Zalrador.Core.Services.Vehicles
                         Code = "0",
                         Count = 0
                     });
-                    lastSelectedMinPrice = new double?(0.0);
+                    lastSelectedMinPrice = 0.0;
                 }
             }
             else
@@ -571,11 +475,11 @@ namespace Zalrador.Core.Services.Vehicles
                 stockSummaryDto.MinPriceSummary = new List<VehiclePropertySummaryDTO>();
                 for (int i = minPricesShowed.Length - 1; i >= 0; --i)
                 {
-                    if ((priceCount = allStockForMinPrices.Count<Vehicle>((Func<Vehicle, bool>)(v => v.SalePrice >= minPricesShowed[i]))) > 0)
+                    if ((priceCount = allStockForMinPrices.Count(v => v.SalePrice >= minPricesShowed[i])) > 0)
                     {
                         stockSummaryDto.MinPriceSummary.Add(new VehiclePropertySummaryDTO()
                         {
-                            Name = ExtensionMethods.ToCustomNumeric(minPricesShowed[i]),
+                            Name = minPricesShowed[i].ToCustomNumeric(),
                             Code = minPricesShowed[i].ToString(),
                             Count = priceCount
                         });
@@ -587,43 +491,43 @@ namespace Zalrador.Core.Services.Vehicles
                 {
                     if (filters.minprice.HasValue)
                     {
-                        VehiclePropertySummaryDTO selectedMinPrice = stockSummaryDto.MinPriceSummary.FirstOrDefault<VehiclePropertySummaryDTO>((Func<VehiclePropertySummaryDTO, bool>)(s => double.Parse(s.Code) <= filters.minprice.Value));
+                        VehiclePropertySummaryDTO selectedMinPrice = stockSummaryDto.MinPriceSummary.FirstOrDefault(s => double.Parse(s.Code) <= filters.minprice.Value);
                         if (selectedMinPrice != null)
-                            lastSelectedMinPrice = new double?(double.Parse(selectedMinPrice.Code));
+                            lastSelectedMinPrice = double.Parse(selectedMinPrice.Code);
                     }
                 }
-                stockSummaryDto.MinPriceSummary = stockSummaryDto.MinPriceSummary.OrderBy<VehiclePropertySummaryDTO, int>((Func<VehiclePropertySummaryDTO, int>)(x => int.Parse(x.Code))).ToList<VehiclePropertySummaryDTO>();
+                stockSummaryDto.MinPriceSummary = stockSummaryDto.MinPriceSummary.OrderBy(x => int.Parse(x.Code)).ToList();
             }
             int kmCount = 0;
-            int[] maxKmsShowed = new int[15]
+            int[] maxKmsShowed = new int[]
             {
-        0,
-        10000,
-        20000,
-        30000,
-        40000,
-        50000,
-        60000,
-        70000,
-        80000,
-        90000,
-        100000,
-        150000,
-        200000,
-        300000,
-        500000
+                0,
+                10000,
+                20000,
+                30000,
+                40000,
+                50000,
+                60000,
+                70000,
+                80000,
+                90000,
+                100000,
+                150000,
+                200000,
+                300000,
+                500000
             };
-            double? lastSelectedMaxKm = new double?();
+            double? lastSelectedMaxKm = null;
             stockSummaryDto.MaxKmSummary = new List<VehiclePropertySummaryDTO>();
             filtersDto = filters?.Copy().ClearProperty("maxkm");
             List<Vehicle> allStockForMaxKM = this.GetStockFilteredDTO(filtersDto, filterStockWithDealerPolicies, separatesVehiclesFromVic, financialParams, false, onlyMotorCycles, applyScarcity);
             for (int i = 1; i < maxKmsShowed.Length; ++i)
             {
-                if ((kmCount = allStockForMaxKM.Count<Vehicle>((Func<Vehicle, bool>)(v => v.Km <= maxKmsShowed[i]))) > 0)
+                if ((kmCount = allStockForMaxKM.Count(v => v.Km <= maxKmsShowed[i])) > 0)
                 {
                     stockSummaryDto.MaxKmSummary.Add(new VehiclePropertySummaryDTO()
                     {
-                        Name = ExtensionMethods.ToCustomNumeric(maxKmsShowed[i]),
+                        Name = maxKmsShowed[i].ToCustomNumeric(),
                         Code = maxKmsShowed[i].ToString(),
                         Count = kmCount
                     });
@@ -635,58 +539,58 @@ namespace Zalrador.Core.Services.Vehicles
             {
                 if (filters.maxkm.HasValue)
                 {
-                    VehiclePropertySummaryDTO selectedMaxKm = stockSummaryDto.MaxKmSummary.FirstOrDefault<VehiclePropertySummaryDTO>((Func<VehiclePropertySummaryDTO, bool>)(s => double.Parse(s.Code) >= filters.maxkm.Value));
+                    VehiclePropertySummaryDTO selectedMaxKm = stockSummaryDto.MaxKmSummary.FirstOrDefault(s => double.Parse(s.Code) >= filters.maxkm.Value);
                     if (selectedMaxKm != null)
-                        lastSelectedMaxKm = new double?(double.Parse(selectedMaxKm.Code));
+                        lastSelectedMaxKm = double.Parse(selectedMaxKm.Code);
                 }
             }
-            double? lastSelectedMinYear = new double?();
+            double? lastSelectedMinYear = null;
             if (filters != null)
             {
                 if (filters.minyear.HasValue)
                 {
-                    VehiclePropertySummaryDTO selectedMinYear = stockSummaryDto.YearsSummary.FirstOrDefault<VehiclePropertySummaryDTO>((Func<VehiclePropertySummaryDTO, bool>)(s => double.Parse(s.Name) >= filters.minyear.Value));
+                    VehiclePropertySummaryDTO selectedMinYear = stockSummaryDto.YearsSummary.FirstOrDefault(s => double.Parse(s.Name) >= filters.minyear.Value);
                     if (selectedMinYear != null)
-                        lastSelectedMinYear = new double?(double.Parse(selectedMinYear.Name));
+                        lastSelectedMinYear = double.Parse(selectedMinYear.Name);
                 }
             }
             int rataCount = 0;
-            int[] maxRataShowed = new int[16]
+            int[] maxRataShowed = new int[]
             {
-        0,
-        100,
-        150,
-        200,
-        250,
-        300,
-        350,
-        400,
-        450,
-        500,
-        550,
-        600,
-        650,
-        700,
-        750,
-        800
+                0,
+                100,
+                150,
+                200,
+                250,
+                300,
+                350,
+                400,
+                450,
+                500,
+                550,
+                600,
+                650,
+                700,
+                750,
+                800
             };
             stockSummaryDto.MaxRataSummary = new List<VehiclePropertySummaryDTO>();
             filtersDto = filters?.Copy().ClearProperty("importRata");
             List<Vehicle> allStockForMaxRata = this.GetStockFilteredDTO(filtersDto, filterStockWithDealerPolicies, separatesVehiclesFromVic, financialParams, false, onlyMotorCycles, applyScarcity);
             for (int i = 1; i < maxRataShowed.Length; ++i)
             {
-                if ((rataCount = allStockForMaxRata.Count<Vehicle>((Func<Vehicle, bool>)(v =>
+                if ((rataCount = allStockForMaxRata.Count(v =>
                 {
                     if (v.MonthlyPayment > 0.0 && v.MonthlyPayment <= maxRataShowed[i])
                         return true;
                     if (v.PF_ValoreRata > 0f)
                         return v.PF_ValoreRata <= maxRataShowed[i];
                     return false;
-                }))) > 0)
+                })) > 0)
                 {
                     stockSummaryDto.MaxRataSummary.Add(new VehiclePropertySummaryDTO()
                     {
-                        Name = ExtensionMethods.ToCustomNumeric(maxRataShowed[i]),
+                        Name = maxRataShowed[i].ToCustomNumeric(),
                         Code = maxRataShowed[i].ToString(),
                         Count = rataCount
                     });
@@ -696,10 +600,10 @@ namespace Zalrador.Core.Services.Vehicles
             }
             List<Vehicle> allStockForYears = this.GetStockFilteredDTO(new FiltersDTO(), filterStockWithDealerPolicies, separatesVehiclesFromVic, financialParams, false, onlyMotorCycles, applyScarcity);
             stockSummaryDto.YearsRangeSummary = new List<VehiclePropertySummaryDTO>();
-            if (allStockForYears.Count<Vehicle>() > 0)
+            if (allStockForYears.Count() > 0)
             {
-                double minYear = allStockForYears.Min<Vehicle>((Func<Vehicle, double?>)(v => v.RegistrationYear)).Value;
-                double maxYear = allStockForYears.Max<Vehicle>((Func<Vehicle, double?>)(v => v.RegistrationYear)).Value;
+                double minYear = allStockForYears.Min(v => v.RegistrationYear).Value;
+                double maxYear = allStockForYears.Max(v => v.RegistrationYear).Value;
                 stockSummaryDto.YearsRangeSummary.Add(new VehiclePropertySummaryDTO()
                 {
                     Name = minYear.ToString(),
@@ -771,7 +675,7 @@ namespace Zalrador.Core.Services.Vehicles
                 stockSummaryDto.LastSelectedStatusCodeList = filters.statuscodeList;
                 stockSummaryDto.LastSelectedVehicleTypes = filters.vehicletypes;
                 stockSummaryDto.LastSelectedClaimableVAT = filters.claimablevat;
-                stockSummaryDto.LastSelectedVATExcluded = new bool?(filters.isvatexcluded);
+                stockSummaryDto.LastSelectedVATExcluded = filters.isvatexcluded;
                 stockSummaryDto.LastSelectedTraction = filters.traction ?? "";
                 stockSummaryDto.LastSelectedPromoLabel = filters.promolabel ?? "";
                 stockSummaryDto.LastSelectedLocation = filters.location ?? "";
