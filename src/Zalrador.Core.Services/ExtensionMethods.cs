@@ -1174,7 +1174,7 @@ namespace Zalrador.Core.Services
                 case "M":
                     return VehicleTypeEnum.Motorcycle;
                 case "B":
-                    return VehicleTypeEnum.ReadyPy;
+                    return VehicleTypeEnum.EBike;
                 default:
                     return VehicleTypeEnum.Automobile;
             }        

@@ -12,7 +12,6 @@ namespace Zalrador.Core.Services.Vehicles
         Commercial = Camion,
         Truck = Fuoristrada,
         Trailer = VeicoloCommerciale,
-        Motorcycle = Moto,
-        ReadyPy = EBike
+        Motorcycle = Moto
     }
 }
