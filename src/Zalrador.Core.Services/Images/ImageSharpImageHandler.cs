@@ -70,7 +70,7 @@ namespace Zalrador.Core.Services.Images
                 imageWidth = image.Size().Width;
                 imageHeight = image.Size().Height;
 
-                isLandscapeOrientation = imageWidth > imageHeight ? true : false;       // rilevo l'orientamento dell'immagine originale
+                isLandscapeOrientation = imageWidth > imageHeight;       // rilevo l'orientamento dell'immagine originale
 
                 Size NewSize = isLandscapeOrientation ? new SixLabors.Primitives.Size(size.Item1, size.Item2) : new SixLabors.Primitives.Size(size.Item2, size.Item1);
 

@@ -45,10 +45,10 @@ namespace Zalrador.Core.Services.Images {
             return _dataProvider.GetVehicleImagesCount(IDVehicle);
         }
         public string VehicleUrlImage(long IDVehicle, int order, ImageSizeVersions version) {
-            return string.Format($"images/vehicles/{IDVehicle}/{order}/{version}").ToLower();
+            return $"images/vehicles/{IDVehicle}/{order}/{version}".ToLower();
         }
         public string VehicleUrlMainImage(long IDVehicle, ImageSizeVersions version) {
-            return string.Format($"images/vehicles/{IDVehicle}/0/{version}").ToLower();
+            return $"images/vehicles/{IDVehicle}/0/{version}".ToLower();
         }
         public byte[] VehicleImage(long IDVehicle, int order, ImageSizeVersions version) {
             return _dataProvider.GetVehicleImage(IDVehicle, order, (int)version);

@@ -188,7 +188,7 @@ namespace Zalrador.Core.Services.Vehicles
                 double salePrice = 0;
                 if (vehicle.MacroUsageCode == "nuova")
                 {
-                    vehicle.HasWellaVioFinancing = vehicle.visible ? true : false;
+                    vehicle.HasWellaVioFinancing = vehicle.visible;
 
                     if (vehicle.RetailPrice.HasValue)
                     {

@@ -89,7 +89,7 @@ public partial class VehicleService : IVehicleService
                     result.AddRange(qrs.Where(w => !result.Contains(w)).OrderBy(o => Guid.NewGuid()).Take(Q2).ToList());
 
                 var resbrand = result.Select(s => s.Brand).Distinct().FirstOrDefault();
-                result.AddRange(qrs.Where(w => w.Brand != resbrand.ToString() && !result.Contains(w)).OrderBy(o => Guid.NewGuid()).Take(Q2).ToList());
+                result.AddRange(qrs.Where(w => w.Brand != resbrand && !result.Contains(w)).OrderBy(o => Guid.NewGuid()).Take(Q2).ToList());
             }
         }
 

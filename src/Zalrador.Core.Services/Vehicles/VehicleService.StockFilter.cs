@@ -32,7 +32,7 @@ namespace Zalrador.Core.Services.Vehicles
         {
             var allVehicles = GetAllVehicles(true, false, filterStockWithDealerPolicies, onlyMotorCycles);
 
-            if ((applyScarcity || APPLY_SCARCITY_FALLBACK_RULE))
+            if (applyScarcity || APPLY_SCARCITY_FALLBACK_RULE)
             {
                 allVehicles = ApplyScarcity(allVehicles, "priceup");
             }
@@ -42,9 +42,9 @@ namespace Zalrador.Core.Services.Vehicles
             if (filter != null)
             {
                 if( financialParams != null && (filter.advancePayment.HasValue || filter.importRata.HasValue))
-                    filterPredicate = PredicateBuilder.And(filterPredicate, v => _financialService.FiltersVehicle(v, filter, financialParams) == true);            
+                    filterPredicate = PredicateBuilder.And(filterPredicate, v => _financialService.FiltersVehicle(v, filter, financialParams));            
                 else if(filter.importRata.HasValue)
-                    filterPredicate = PredicateBuilder.And(filterPredicate, v => _financialService.GetFiltersVehicleByLessThanMonthlyPayment(v, filter.importRata.Value) == true);
+                    filterPredicate = PredicateBuilder.And(filterPredicate, v => _financialService.GetFiltersVehicleByLessThanMonthlyPayment(v, filter.importRata.Value));
                 
                 
                 
@@ -324,13 +324,13 @@ namespace Zalrador.Core.Services.Vehicles
                 /* Macro Usage Code */
                 List<string> macrousage = new List<string>();
                 if (filter.newvehicles)
-                    macrousage.Add("nuova".ToLower());
+                    macrousage.Add("nuova");
 
                 if (filter.usedvehicles)
-                    macrousage.Add("usata".ToLower());
+                    macrousage.Add("usata");
 
                 if (filter.km0)
-                    macrousage.Add("km 0".ToLower());
+                    macrousage.Add("km 0");
 
                 string macrousagecode = string.Join(",", macrousage.ToArray());
 
@@ -427,9 +427,7 @@ namespace Zalrador.Core.Services.Vehicles
                     query = query.OrderBy(v => v.SalePrice);
                     break;
             }
-            List<Vehicle> query_lst = null;
-
-            query_lst = query.ToList();
+            List<Vehicle> query_lst = query.ToList();
 
             if (query_lst != null && includeAccessories)
             {

@@ -140,7 +140,7 @@ namespace Zalrador.Core.Services.Vehicles
             List<Vehicle> ret = new List<Vehicle>();
 
             // Get vehicles
-            List<Vehicle> allVehicles = GetAllVehicles(true, false, filterStockWithDealerPolicies).AsQueryable<Vehicle>().ToList<Vehicle>();
+            List<Vehicle> allVehicles = GetAllVehicles(true, false, filterStockWithDealerPolicies);
 
             if (allVehicles != null && allVehicles.Count > 0)
             {

@@ -41,13 +41,11 @@ namespace Zalrador.Core.Services.WellaVioService
                 var response = client.Execute(rqst);
                 xmlResponse = response.Content;
 
-                var responseObj = DataModelsHelpers.
+                return DataModelsHelpers.
                     ToWellaVioRateResponse(
                     ParseHelpers.ConvertXMLToJSON(response.Content).
                     ParseJSON<Zalrador.Core.Data.WellaVioModels.JSON.EnvelopeRateJsonRoot>()
                     );
-
-                return responseObj;
             }
             catch (Exception ex)
             {
