@@ -395,10 +395,10 @@ namespace Zalrador.Core.Services.Vehicles
 			var cacheKeys = new List<string>();
 			try
 			{
-				var Memcache = _Cache as CacheHttpServices;
-				if (Memcache != null)
+				var memoryCache = _Cache as CacheHttpServices;
+				if (memoryCache != null)
 				{
-					cacheKeys = Memcache.GetAllKeys();
+					cacheKeys = memoryCache.GetAllKeys();
 				}
 			}
 			catch { }

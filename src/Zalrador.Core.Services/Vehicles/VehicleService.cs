@@ -105,7 +105,7 @@ namespace Zalrador.Core.Services.Vehicles
 
         private List<Vehicle> GetAllParentVehiclesRaw(int dealerID)
         {
-            // Nessuna needed cache
+            // No cache needed
             return _dataProvider.GetVehicles(dealerID,out int totalItems,new CPWQuery()).ToList();
         }
 

@@ -33,12 +33,12 @@ namespace Zalrador.Core.Services.Vehicles
 
         private void FetchAndCache()
         {
-            string _data = HttpHandler.GetAsync(VEHICLESTOCKDATA_URL).Result;
-            if (_data != "")
+            string data = HttpHandler.GetAsync(VEHICLESTOCKDATA_URL).Result;
+            if (data != "")
             {
                 try
                 {
-                    _stockData = JsonConvert.DeserializeObject<GestioneStock>(_data);
+                    _stockData = JsonConvert.DeserializeObject<GestioneStock>(data);
                     _cache.Set<GestioneStock>(CACHE_KEY, _stockData);
                 }
                 catch
