@@ -41,83 +41,69 @@ namespace Zalrador.Core.Services.Vehicles
         {
             string vehicleType = v.VehicleType.ToUpper().Trim();
             string vehicleBodyStyleCode = !string.IsNullOrWhiteSpace(v.BodyStyleCode) ? v.BodyStyleCode.ToUpper().Trim() : "";
-            string vehicleBodyStyle = "";
             int length = !string.IsNullOrWhiteSpace(v.Length) ? Convert.ToInt32(v.Length) : 0;
 
             if (vehicleType == "M")
             {
-                vehicleBodyStyle = "Moto";
-                return vehicleBodyStyle;
+                return "Moto";
             }
 
             if (vehicleType == "F" && (vehicleBodyStyleCode == "SW" || vehicleBodyStyleCode == "SUV" || vehicleBodyStyleCode == "FUO"))
             {
-                vehicleBodyStyle = "SUV";
-                return vehicleBodyStyle;
+                return "SUV";
             }
 
             if (vehicleBodyStyleCode == "SW")
             {
-                vehicleBodyStyle = "Wagon";
-                return vehicleBodyStyle;
+                return "Wagon";
             }
 
             if (vehicleType == "R" && (vehicleBodyStyleCode == "A" || vehicleBodyStyleCode == "PU"))
             {
-                vehicleBodyStyle = "Pick-up";
-                return vehicleBodyStyle;
+                return "Pick-up";
             }
 
             if (vehicleBodyStyleCode == "SH" || vehicleBodyStyleCode == "M" || vehicleBodyStyleCode == "MPV" || vehicleBodyStyleCode == "P" || vehicleBodyStyleCode == "PC" || vehicleBodyStyleCode == "PS" || vehicleBodyStyleCode == "S")
             {
-                vehicleBodyStyle = "Furgone";
-                return vehicleBodyStyle;
+                return "Furgone";
             }
 
             if (vehicleType == "R" && vehicleBodyStyleCode == "MPW")
             {
-                vehicleBodyStyle = "Furgone";
-                return vehicleBodyStyle;
+                return "Furgone";
             }
 
             if (vehicleBodyStyleCode == "CC" || vehicleBodyStyleCode == "B2V" && length > 0 && length <= 4100)
             {
-                vehicleBodyStyle = "City Car";
-                return vehicleBodyStyle;
+                return "City Car";
             }
 
             if ((vehicleBodyStyleCode == "B2V" && (length == 0 || length > 4100)) || vehicleBodyStyleCode == "B3V")
             {
-                vehicleBodyStyle = "Berlina";
-                return vehicleBodyStyle;
+                return "Berlina";
             }
 
             if (vehicleBodyStyleCode == "C2V" || vehicleBodyStyleCode == "C3V")
             {
-                vehicleBodyStyle = "Coupé";
-                return vehicleBodyStyle;
+                return "Coupé";
             }
 
             if (vehicleBodyStyleCode == "A")
             {
-                vehicleBodyStyle = "Cabriolet";
-                return vehicleBodyStyle;
+                return "Cabriolet";
             }
 
             if (vehicleBodyStyleCode == "MPW")
             {
-                vehicleBodyStyle = "Monovolume";
-                return vehicleBodyStyle;
+                return "Monovolume";
             }
 
             if (vehicleBodyStyleCode == "CRV")
             {
-                vehicleBodyStyle = "Crossover";
-                return vehicleBodyStyle;
+                return "Crossover";
             }
 
-            vehicleBodyStyle = "Altro";
-            return vehicleBodyStyle;
+            return "Altro";
         }
 
         public Vehicle GetVehicle(long uid, int dealerID)
