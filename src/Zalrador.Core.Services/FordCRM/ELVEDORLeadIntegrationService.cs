@@ -319,7 +319,7 @@ namespace Zalrador.Core.Services.FordCRM
 
                     enableSend = true;
                     //disabilito invio lead a leap di tipo testdrive pulse 
-                    if (lead.CategoryID == (int)FormLeadCategory.Assistenza_Officina_hidden_page || lead.CategoryID == (int)FormLeadCategory.Assistenza_Carrozzeria_hidden_page || lead.CategoryID == (int)FormLeadCategory.Assistenza_Revisione_hidden_page || lead.CategoryID == (int)FormLeadCategory.Assistenza_Tagliando_hidden_page)
+                    if (lead.CategoryID == 24 || lead.CategoryID == 25 || lead.CategoryID == 26 || lead.CategoryID == 23)
                     {
                         enableSend = false;
                     }
